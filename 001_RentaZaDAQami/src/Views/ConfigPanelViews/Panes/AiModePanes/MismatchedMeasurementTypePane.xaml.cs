@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using RentaZa.DAQami.ViewModels.ConfigPanel.Panes.AiModePanes;
+using RentaZa.DAQami.Models.ConfigPanel;
+
+namespace RentaZa.DAQami.Views.ConfigPanelViews.Panes.AiModePanes
+{
+    /// <summary>
+    /// Interaction logic for MismatchedMeasurementTypePane.xaml
+    /// </summary>
+    public partial class MismatchedMeasurementTypePane : AiModePane
+    {
+        public MismatchedMeasurementTypePane()
+        {
+            // The markup holds only an empty grid, so this pane shows no controls.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using RentaZa.DAQami.ViewModels.TriggerViewModels;
+using RentaZa.DAQami.ViewModels;
+
+namespace RentaZa.DAQami.Views.ConfigPanelViews.TriggerConfigPanes
+{
+    /// <summary>
+    /// Interaction logic for DigitalTriggerConfigPane.xaml
+    /// </summary>
+    public partial class DigitalTriggerConfigPane : UserControl
+    {
+        public DigitalTriggerConfigPane()
+        {
+            // Only loads the XAML layout. This class adds no logic of its own.
+            InitializeComponent();
+        }
+    }
+}

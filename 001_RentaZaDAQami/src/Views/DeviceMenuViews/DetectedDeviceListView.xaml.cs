@@ -1,0 +1,23 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using RentaZa.DAQami.ViewModels.DeviceMenuViewModels;
+using Microsoft.Practices.Prism.Events;
+using HAL;
+
+namespace RentaZa.DAQami.Views.DeviceMenuViews
+{
+/// <summary>
+    /// Prism CompositeWPFApp event
+    /// </summary>
+    public class ShowDetectedDeviceListEvent : Microsoft.Practices.Prism.Events.CompositePresentationEvent<Object>
+    {
+    }
+
+    /// <summary>
+    /// Prism CompositeWPFApp event
+    /// </summary>
+    public class DetectedDeviceListRefreshingEvent : Microsoft.Practices.Prism.Events.CompositePresentationEvent<Object>
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using RentaZa.DAQami.ViewModels.TriggerViewModels;
+
+namespace RentaZa.DAQami.Views.TriggerConfigPanes.AnalogTriggerModePanes
+{
+    /// <summary>
+    /// Interaction logic for TrigAboveOrBelow.xaml
+    /// </summary>
+    public partial class TrigAboveOrBelow : UserControl
+    {
+        public TrigAboveOrBelow()
+        {
+            // Only loads the XAML layout. This pane has no code-behind logic.
+            InitializeComponent();
+        }
+    }
+}
