@@ -12,7 +12,7 @@ using RentaZa.DAQami.Shared.Collections;
 
 namespace RentaZa.DAQami.Hal
 {
-    public class HalBase : IMccSerializable
+    public class HalBase : IGalsarenSerializable
     {
         private readonly HalPlugin[] _plugins;
         private readonly HalDeviceManager _deviceManager;

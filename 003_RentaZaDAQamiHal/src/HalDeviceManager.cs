@@ -15,7 +15,7 @@ namespace RentaZa.DAQami.Hal
     /// <summary>
     /// This is the preferred entry point into the library.
     /// </summary>
-    public class HalDeviceManager : IMccSerializable
+    public class HalDeviceManager : IGalsarenSerializable
     {
         private IPluginDeviceManager[] _deviceManagers;
         private Trigger _startTrigger;
@@ -60,7 +60,7 @@ namespace RentaZa.DAQami.Hal
             Init();
         }
 
-        #region IMccSerializable Members
+        #region IGalsarenSerializable Members
 
         /// <summary>
         /// Constructor called when deserializing object

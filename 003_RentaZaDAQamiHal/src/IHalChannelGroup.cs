@@ -9,7 +9,7 @@ namespace RentaZa.DAQami.Hal
     /// <summary>
     /// Provides properties and methods for channel groups.
     /// </summary>
-    public interface IHalChannelGroup : IReadOnlyList<IHalChannel>, IMccSerializable
+    public interface IHalChannelGroup : IReadOnlyList<IHalChannel>, IGalsarenSerializable
     {
         /// <summary>
         /// <para>

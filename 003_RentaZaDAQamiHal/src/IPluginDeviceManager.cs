@@ -11,7 +11,7 @@ namespace RentaZa.DAQami.Hal
     /// <summary>
     /// Serves as an abstract DeviceManager for a plugin.
     /// </summary>
-    public interface IPluginDeviceManager : IMccSerializable
+    public interface IPluginDeviceManager : IGalsarenSerializable
     {
         /// <summary>
         /// This event occurs after a device is configured.

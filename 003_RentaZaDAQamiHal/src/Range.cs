@@ -7,7 +7,7 @@ namespace RentaZa.DAQami.Hal
     /// <summary>
     /// Defines the range of an input or output voltage
     /// </summary>
-    public class Range : IMccSerializable
+    public class Range : IGalsarenSerializable
     {
         const Char PLUS_MINUS = '±';
 

@@ -257,7 +257,7 @@ namespace RentaZa.DAQami.Hal.UL
         /// cleared after the handover, so a later call cannot overwrite the manager's triggers
         /// again.
         /// </summary>
-        public void ParentNodeDeserializationComplete(IMccSerializable obj, double fileVersion)
+        public void ParentNodeDeserializationComplete(IGalsarenSerializable obj, double fileVersion)
         {
             if (obj is ULDeviceManager)
             {

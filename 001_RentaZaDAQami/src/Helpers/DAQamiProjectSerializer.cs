@@ -39,7 +39,7 @@ namespace RentaZa.DAQami.Helpers
 
         #region Fields
 
-        private static readonly MccXmlSerializer _serializer;
+        private static readonly GalsarenXmlSerializer _serializer;
 
         #endregion
 
@@ -93,14 +93,14 @@ namespace RentaZa.DAQami.Helpers
                 Assembly.GetAssembly(typeof(HalBase)),
                 Assembly.GetAssembly(typeof(ULPlugin)),
             };
-            // Every concrete IMccSerializable type in these three assemblies must have a type map
+            // Every concrete IGalsarenSerializable type in these three assemblies must have a type map
             // entry. A new serializable type must be added above or to the HAL/UL lists, or this
             // check fails.
             foreach (Assembly assembly in assemblySearchPaths)
             {
                 // Check for all classes in the assembly that implement IMelvaVik
                 foreach (Type type in
-                    assembly.GetTypes().Where(type => typeof(IMccSerializable).IsAssignableFrom(type)))
+                    assembly.GetTypes().Where(type => typeof(IGalsarenSerializable).IsAssignableFrom(type)))
                 {
                     // Ignore abstract classes
                     if (!type.IsAbstract && !type.IsInterface)
@@ -118,7 +118,7 @@ namespace RentaZa.DAQami.Helpers
             }
 
             // Built only after every type has passed the check.
-            _serializer = new MccXmlSerializer(typeMap);
+            _serializer = new GalsarenXmlSerializer(typeMap);
         }
 
         #endregion
@@ -273,11 +273,11 @@ namespace RentaZa.DAQami.Helpers
         /// Top of the saved tree, holding the UI root under "UI" and the service list under
         /// "Services".
         /// </summary>
-        public class DAQamiConfigRoot : IMccSerializable
+        public class DAQamiConfigRoot : IGalsarenSerializable
         {
             #region Constructors
 
-            public DAQamiConfigRoot(MainWindowViewModel uiRoot, IList<IMccSerializable> services)
+            public DAQamiConfigRoot(MainWindowViewModel uiRoot, IList<IGalsarenSerializable> services)
             {
                 MainWindowViewModel = uiRoot;
                 Services = services;
@@ -290,7 +290,7 @@ namespace RentaZa.DAQami.Helpers
             public DAQamiConfigRoot(DeserializationResult properties)
             {
                 MainWindowViewModel = properties.GetValue<MainWindowViewModel>(SerializerKeys.UI);
-                Services = properties.GetValue<IList<IMccSerializable>>(SerializerKeys.Services);
+                Services = properties.GetValue<IList<IGalsarenSerializable>>(SerializerKeys.Services);
             }
 
             #endregion
@@ -322,7 +322,7 @@ namespace RentaZa.DAQami.Helpers
 
             public MainWindowViewModel MainWindowViewModel { get; private set; }
 
-            public IList<IMccSerializable> Services { get; private set; }
+            public IList<IGalsarenSerializable> Services { get; private set; }
 
             #endregion
         }

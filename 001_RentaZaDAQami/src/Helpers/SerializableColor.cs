@@ -7,7 +7,7 @@ namespace RentaZa.DAQami.Helpers
     /// <summary>
     /// Stores a WPF Color as four scRGB float components: alpha, red, green and blue.
     /// </summary>
-    public class SerializableColor : IMccSerializable
+    public class SerializableColor : IGalsarenSerializable
     {
         #region Constructors
 

@@ -118,7 +118,7 @@ namespace RentaZa.DAQami.LegacyCompatibility
             // channel-model loop below needs.
             HalBase hal = CreateHal(rootElement, channelIdsToHalChannelsDict);
             MainWindowViewModel mwvm = new MainWindowViewModel(hal);
-            IList<IMccSerializable> serviceSerializerObjects = new List<IMccSerializable>();
+            IList<IGalsarenSerializable> serviceSerializerObjects = new List<IGalsarenSerializable>();
 
             var deviceModels = new List<DeviceModel>();
 

@@ -9,7 +9,7 @@ namespace RentaZa.DAQami.Service
     /// Pairs the configured devices with their hardware layer so both are saved and restored
     /// together.
     /// </summary>
-    public class DeviceManagerSerializerObject : IMccSerializable
+    public class DeviceManagerSerializerObject : IGalsarenSerializable
     {
         public DeviceManagerSerializerObject(IList<DeviceModel> configuredDevices, HalBase hal)
         {

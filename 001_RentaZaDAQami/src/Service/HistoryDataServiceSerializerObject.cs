@@ -7,7 +7,7 @@ namespace RentaZa.DAQami.Service
     /// <summary>
     /// Saves and restores the channel map under a single key.
     /// </summary>
-    public class HistoryDataServiceSerializerObject : IMccSerializable
+    public class HistoryDataServiceSerializerObject : IGalsarenSerializable
     {
 
         private class SerializerKeys

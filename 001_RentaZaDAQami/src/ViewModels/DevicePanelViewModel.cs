@@ -20,7 +20,7 @@ namespace RentaZa.DAQami.ViewModels
     /// Lists the configured devices and keeps one selected, choosing the first device whenever no
     /// other choice applies.
     /// </summary>
-    public class DevicePanelViewModel : ViewModel, IMccSerializable
+    public class DevicePanelViewModel : ViewModel, IGalsarenSerializable
     {
         private DeviceModel _selectedDevice;
         private ICommand _unconfigureDeviceCommand;

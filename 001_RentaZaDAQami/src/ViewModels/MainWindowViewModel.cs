@@ -24,7 +24,7 @@ using RentaZa.DAQami.Views.Licensing;
 namespace RentaZa.DAQami.ViewModels
 {
     /* MainWindowViewModel is serialized.  Keep deserializer in mind when adding editing this class. */
-    public class MainWindowViewModel : ViewModel, IMccSerializable ,IDisposable
+    public class MainWindowViewModel : ViewModel, IGalsarenSerializable ,IDisposable
     {
         #region Class Constants
 

@@ -8,7 +8,7 @@ namespace RentaZa.DAQami.Hal.Channels
     /// <summary>
 	/// Defines a channel
     /// </summary>
-	public interface IHalChannel : IMccSerializable
+	public interface IHalChannel : IGalsarenSerializable
     {
         /// <summary>
         /// Occurs when the value of the IsActive property changes

@@ -6,7 +6,7 @@ namespace RentaZa.DAQami.Hal.Triggers
     /// <summary>
     /// Provides a base class for all triggers.
     /// </summary>
-    public abstract class Trigger : IMccSerializable
+    public abstract class Trigger : IGalsarenSerializable
     {
         /// <summary>
         /// Returns a key value pair for all properties to be serialized when defining a profile.

@@ -88,7 +88,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
         }
         #endregion //Constructors
 
-        #region IMccSerializable Implementation
+        #region IGalsarenSerializable Implementation
         /// <summary>
         /// Returns a dictionary of properties that are to be serialized.
         /// </summary>

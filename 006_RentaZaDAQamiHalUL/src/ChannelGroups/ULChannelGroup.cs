@@ -64,7 +64,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
         /// </summary>
         /// <param name="obj">The deserialized parent object.</param>
         /// <param name="fileVersion">The file version.</param>
-        public void ParentNodeDeserializationComplete(IMccSerializable obj, double fileVersion)
+        public void ParentNodeDeserializationComplete(IGalsarenSerializable obj, double fileVersion)
         {
             if (obj is ULDevice)
             {

@@ -7,7 +7,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// A HAL channel that is also serializable through MelvaVik, adding a hook that pushes
     /// extra hardware settings to the device.
     /// </summary>
-    public interface IULChannel : IHalChannel, IMccSerializable
+    public interface IULChannel : IHalChannel, IGalsarenSerializable
     {
         /// <summary>
         /// This method is used to make the device update additional hardware settings on channels

@@ -3,7 +3,7 @@ using MelvaVik;
 
 namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
 {
-  public class CounterOutputClockInfo : IMccSerializable
+  public class CounterOutputClockInfo : IGalsarenSerializable
   {
     #region private members
     private readonly IList<float> _baseClockList;

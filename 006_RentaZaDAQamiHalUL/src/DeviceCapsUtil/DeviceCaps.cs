@@ -16,7 +16,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
     /// saved file; a snapshot from a file older than format 3.0 is left empty and flagged by
     /// IsUpToDate.
     /// </summary>
-    public class DeviceCaps : IMccSerializable
+    public class DeviceCaps : IGalsarenSerializable
     {
         private static class SerializerKeys
         {

@@ -11,7 +11,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
     /// saved properties, so code can check limits without the device attached. Values never change
     /// after construction.
     /// </summary>
-    public class FunctionInfo : IMccSerializable
+    public class FunctionInfo : IGalsarenSerializable
     {
         /// <summary>
         /// Every public property reads straight from this driver record. Both constructors must

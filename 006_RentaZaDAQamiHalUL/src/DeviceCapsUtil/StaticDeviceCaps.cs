@@ -15,7 +15,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
     /// </summary>
     public static class StaticDeviceCaps
     {
-        private static readonly MccXmlSerializer _serializer;
+        private static readonly GalsarenXmlSerializer _serializer;
         private static readonly IDictionary<uint, string> _capsXml = new Dictionary<uint, string>();
         private static readonly IDictionary<uint, DeviceCaps> _staticCaps = new Dictionary<uint, DeviceCaps>();
 
@@ -54,7 +54,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
             var typeMapping = new TwoWayDictionary<string, Type>();
             typeMapping.AddRange(HalBase.GetSerializerTypes());
             typeMapping.AddRange(ULPlugin.GetSerializerTypes());
-            _serializer = new MccXmlSerializer(typeMapping);
+            _serializer = new GalsarenXmlSerializer(typeMapping);
 
             // store caps xml resource keyed by pid
             // PIDs are determined by convention with ProductId cap xml names

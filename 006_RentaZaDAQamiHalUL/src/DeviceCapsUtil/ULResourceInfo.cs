@@ -7,7 +7,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
     /// <summary>
     /// Wraps a driver ResourceInfo so it can be saved and restored field by field.
     /// </summary>
-    public class ULResourceInfo : IMccSerializable
+    public class ULResourceInfo : IGalsarenSerializable
     {
         protected readonly ResourceInfo _info;
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace RentaZa.DAQami.Hal.UL.DeviceInfo
 {
     [System.Diagnostics.DebuggerDisplay("{Name} (Serial# {SerialNumber})")]
-    public abstract class ULDeviceInfo: IMccSerializable, IHalDeviceInfo
+    public abstract class ULDeviceInfo: IGalsarenSerializable, IHalDeviceInfo
     {
         public ULDeviceInfo(string name)
         {

@@ -9,7 +9,7 @@ using MelvaVik;
 namespace RentaZa.DAQami.Hal.UL.DeviceInfo
 {
     [DebuggerDisplay("{Name} (Serial# {SerialNumber})")]
-    public class ULNetworkDeviceInfo : ULDeviceInfo, IMccSerializable
+    public class ULNetworkDeviceInfo : ULDeviceInfo, IGalsarenSerializable
     {
         /// <summary>
         /// Any other port marks the device as remote in the full constructor.

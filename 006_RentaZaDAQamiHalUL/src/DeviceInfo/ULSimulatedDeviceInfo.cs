@@ -8,7 +8,7 @@ using MelvaVik;
 namespace RentaZa.DAQami.Hal.UL.DeviceInfo
 {
     [DebuggerDisplay("{Name} (Serial# {SerialNumber})")]
-    public class ULSimulatedDeviceInfo : ULDeviceInfo, IMccSerializable
+    public class ULSimulatedDeviceInfo : ULDeviceInfo, IGalsarenSerializable
     {
         /// <summary>
         /// Every simulated device uses product id 45, the id that turns off pacer support in

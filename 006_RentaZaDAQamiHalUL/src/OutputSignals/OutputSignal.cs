@@ -34,7 +34,7 @@ namespace RentaZa.DAQami.Hal.UL.OutputSignals
             get { return _parentNodeTypes; }
         }
 
-        public void ParentNodeDeserializationComplete(IMccSerializable obj, double fileVersion)
+        public void ParentNodeDeserializationComplete(IGalsarenSerializable obj, double fileVersion)
         {
             if (obj is IHalOutputChannel)
             {

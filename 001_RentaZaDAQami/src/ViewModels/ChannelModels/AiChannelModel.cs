@@ -84,7 +84,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
             _data = new ChannelData();
         }
 
-        public override void ParentNodeDeserializationComplete(IMccSerializable obj, double fileVersion)
+        public override void ParentNodeDeserializationComplete(IGalsarenSerializable obj, double fileVersion)
         {
             base.ParentNodeDeserializationComplete(obj, fileVersion);
 

@@ -21,7 +21,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
 	/// Base view model for one device channel; wraps a hardware channel, mirrors its name and
 	/// active state, and is saved and restored through the serializer keys below.
 	/// </summary>
-	public abstract class ChannelModel : ViewModel, IParentNodeDeserializationListener, IMccSerializable, IChannelModel
+	public abstract class ChannelModel : ViewModel, IParentNodeDeserializationListener, IGalsarenSerializable, IChannelModel
 	{
 		private bool _showUnitsList = true;
 
@@ -131,7 +131,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
 		/// The deserializing constructor leaves the parent device null until this callback runs;
 		/// ParentDevice, ToString and IsSamePhysicalChannel depend on it.
 		/// </summary>
-		public virtual void ParentNodeDeserializationComplete(IMccSerializable obj, double fileVersion)
+		public virtual void ParentNodeDeserializationComplete(IGalsarenSerializable obj, double fileVersion)
 		{
 			if (obj is DeviceModel)
 			{

@@ -12,7 +12,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel
     /// Drives the device configuration panel. The device, sample rate and channel tabs are rebuilt
     /// from the device panel each time. The triggers tab is the only tab that is serialized.
     /// </summary>
-    public class ConfigPanelViewModel : ViewModel, IMccSerializable
+    public class ConfigPanelViewModel : ViewModel, IGalsarenSerializable
     {
         public ConfigPanelViewModel(DevicePanelViewModel devicePanel, HalBase hal)
         {
@@ -53,7 +53,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel
             public const string DevicePanel = "DevicePanel";
         }
 
-        #region IMccSerializable implementation
+        #region IGalsarenSerializable implementation
         public IDictionary<string, object> GetSerializableProperties()
         {
             return new Dictionary<string, object>()
@@ -62,7 +62,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel
                 {SerializerKeys.TriggersTab, TriggersTab}
             };
         }
-        #endregion IMccSerializable implementation
+        #endregion IGalsarenSerializable implementation
 
         private DeviceModel _selectedDevice;
         public DeviceModel SelectedDevice

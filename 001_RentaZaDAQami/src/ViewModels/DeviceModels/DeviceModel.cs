@@ -35,9 +35,9 @@ using RentaZa.DAQami.Resources;
 namespace RentaZa.DAQami.ViewModels.DeviceModels
 {
     [DebuggerDisplay("{Name} (Serial# {SerialNumber})")]
-    public class DeviceModel : ViewModel, IMccSerializable
+    public class DeviceModel : ViewModel, IGalsarenSerializable
     {
-        #region Implementation of IMccSerializable
+        #region Implementation of IGalsarenSerializable
 
         private static class SerializerKeys
         {

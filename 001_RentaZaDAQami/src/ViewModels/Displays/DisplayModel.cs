@@ -28,7 +28,7 @@ using Point = System.Drawing.Point;
 
 namespace RentaZa.DAQami.ViewModels.Displays
 {
-	public abstract class DisplayModel : ViewModel, IMccSerializable
+	public abstract class DisplayModel : ViewModel, IGalsarenSerializable
 	{
 		#region SerializerKeys helper class
 

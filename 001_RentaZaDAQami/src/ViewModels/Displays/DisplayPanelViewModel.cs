@@ -17,7 +17,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
     /// <summary>
     /// The corresponding VM class for <see cref="DisplayPanelView"/>.
     /// </summary>
-    public class DisplayPanelViewModel : ViewModel, IMccSerializable
+    public class DisplayPanelViewModel : ViewModel, IGalsarenSerializable
     {
         #region Serialization
 

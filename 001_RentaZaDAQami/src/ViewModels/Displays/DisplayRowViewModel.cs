@@ -15,7 +15,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
     /// One row of displays in a display panel, holding a shared height and an even width split when
     /// auto-sizing.
     /// </summary>
-    public class DisplayRowViewModel : ViewModel, IMccSerializable
+    public class DisplayRowViewModel : ViewModel, IGalsarenSerializable
     {
         /// <summary>
         /// A public static that is not read-only, so changing it affects every new row.

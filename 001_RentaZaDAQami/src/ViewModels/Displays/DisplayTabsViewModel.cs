@@ -16,7 +16,7 @@ using RentaZa.DAQami.Views.Displays;
 
 namespace RentaZa.DAQami.ViewModels.Displays
 {
-    public class DisplayTabsViewModel : ViewModel, IList<DisplayPanelViewModel>, INotifyCollectionChanged, IMccSerializable
+    public class DisplayTabsViewModel : ViewModel, IList<DisplayPanelViewModel>, INotifyCollectionChanged, IGalsarenSerializable
     {
         #region MccSerializable Key Names
         /// <summary>
@@ -104,7 +104,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
 
         #endregion
 
-        #region IMccSerializable
+        #region IGalsarenSerializable
         /// <summary>
         /// The live tab collection is handed to the serializer, not a snapshot.
         /// </summary>

@@ -737,7 +737,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
             }
         }
 
-        public class ScalarChannelModel : ViewModel, IParentNodeDeserializationListener, IMccSerializable
+        public class ScalarChannelModel : ViewModel, IParentNodeDeserializationListener, IGalsarenSerializable
         {
             private static class SerializerKeys
             {
@@ -779,7 +779,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
             /// The display reference is not stored in the file. It is restored here once the parent
             /// display has finished deserializing. Until then, DoRemove has no display to call.
             /// </summary>
-            public void ParentNodeDeserializationComplete(IMccSerializable obj, double fileVersion)
+            public void ParentNodeDeserializationComplete(IGalsarenSerializable obj, double fileVersion)
             {
                 if (obj is ScalarViewDisplayModel)
                 {
@@ -852,7 +852,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
             }
         }
 
-        public class ScalarCiChannelModel : ScalarChannelModel, IMccSerializable
+        public class ScalarCiChannelModel : ScalarChannelModel, IGalsarenSerializable
         {
             private static class SerializerKeys
             {
@@ -915,7 +915,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
             }
         }
 
-        public class ScalarDigitalPortModel : ScalarChannelModel, IMccSerializable
+        public class ScalarDigitalPortModel : ScalarChannelModel, IGalsarenSerializable
         {
             public enum DiPortDisplayType
             {

@@ -7,7 +7,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceInfo
     /// <summary>
     /// Provides information about the firmware version for a specified firmware type.
     /// </summary>
-    public class FirmwareVersionInfo : IMccSerializable
+    public class FirmwareVersionInfo : IGalsarenSerializable
     {
         private readonly FirmwareType _firmwareType;
         private readonly string _version;

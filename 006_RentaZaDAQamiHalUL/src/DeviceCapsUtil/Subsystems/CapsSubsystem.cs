@@ -11,7 +11,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
     /// function's capability snapshot, and exposes rate and buffer limits that subclasses may
     /// override.
     /// </summary>
-    public abstract class CapsSubsystem : IMccSerializable
+    public abstract class CapsSubsystem : IGalsarenSerializable
     {
         /// <summary>
         /// Fixed lower bound for software-paced scans. It does not come from the device, so it

@@ -25,7 +25,7 @@ using System.Windows.Threading;
 
 namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
 {
-    public class TriggersConfigTabViewModel : ViewModel, IMccSerializable
+    public class TriggersConfigTabViewModel : ViewModel, IGalsarenSerializable
     {
         #region Serializer Keys
 
@@ -694,7 +694,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
 
         #endregion
         
-        public class TriggerViewModelCollection : ViewModel, IMccSerializable
+        public class TriggerViewModelCollection : ViewModel, IGalsarenSerializable
         {
             
 

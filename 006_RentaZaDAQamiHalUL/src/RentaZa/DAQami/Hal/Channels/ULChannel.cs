@@ -168,7 +168,7 @@ namespace RentaZa.DAQami.Hal.Channels
             get { return _parentNodeTypes; }
         }
 
-        public void ParentNodeDeserializationComplete(IMccSerializable obj, double fileVersion)
+        public void ParentNodeDeserializationComplete(IGalsarenSerializable obj, double fileVersion)
         {
             if (obj is ULDevice)
             {
