@@ -48,9 +48,9 @@ namespace MelvaVik.ObjectNodes
             }
             else
             {
-                // This returns the object unchanged when its type is assignable from the requested
-                // type, that is, the requested type is the same or derived.
-                if (objToConvert.GetType().IsAssignableFrom(resultType))
+                // This returns the object unchanged when the requested type is assignable from its
+                // type, that is, the object already is a requested type.
+                if (resultType.IsAssignableFrom(objToConvert.GetType()))
                 {
                     return objToConvert;
                 }
