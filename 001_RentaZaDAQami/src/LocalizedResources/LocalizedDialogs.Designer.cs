@@ -138,6 +138,15 @@ namespace RentaZa.DAQami.LocalizedResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Removing device.
+        /// </summary>
+        public static string ReasonRemovingDevice {
+            get {
+                return ResourceManager.GetString("ReasonRemovingDevice", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Data File Load Confirmation.
         /// </summary>
         public static string TitleOverwriteCurrentDataConfig {
