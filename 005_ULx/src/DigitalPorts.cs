@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+
+namespace ULx
+{
+   /// <summary>
+   /// Port and bit access shared by the digital and composite controllers. Bits are numbered
+   /// across the board's ports; a bit is read from, and written into, its port's value.
+   /// </summary>
+   internal static class DigitalPorts
+   {
+      private static readonly object portLock = new object();
+
+      internal static bool IsBit(GalsarenDaq.ChannelInfo channel)
+      {
+         return channel.Type == GalsarenDaq.ResourceType.DI_CHAN || channel.Type == GalsarenDaq.ResourceType.DIO_CHAN;
+      }
+
+      internal static int Read(int boardNum, GalsarenDaq.ChannelInfo channel, out uint value)
+      {
+         value = 0;
+         int port = channel.Channel;
+         int bit = -1;
+         if (IsBit(channel) && !DaqDevInfoApi.Instance.GetBitPort(boardNum, channel.Channel, out port, out bit))
+         {
+            return GalsarenDaq.ErrorInfo.ErrorCode.InvalidChannel;
+         }
+         ushort portValue = 0;
+         int result = CbwApi.Instance.DIn(boardNum, port, ref portValue);
+         value = bit < 0 ? portValue : (uint)((portValue >> bit) & 1);
+         return result;
+      }
+
+      internal static int Write(int boardNum, GalsarenDaq.ChannelInfo channel, uint value)
+      {
+         if (!IsBit(channel))
+         {
+            return CbwApi.Instance.DOut(boardNum, channel.Channel, (ushort)value);
+         }
+         int port, bit;
+         if (!DaqDevInfoApi.Instance.GetBitPort(boardNum, channel.Channel, out port, out bit))
+         {
+            return GalsarenDaq.ErrorInfo.ErrorCode.InvalidChannel;
+         }
+         lock (portLock)
+         {
+            ushort portValue = 0;
+            int result = CbwApi.Instance.DIn(boardNum, port, ref portValue);
+            if (result != 0)
+            {
+               return result;
+            }
+            int mask = 1 << bit;
+            portValue = (ushort)(value != 0 ? portValue | mask : portValue & ~mask);
+            return CbwApi.Instance.DOut(boardNum, port, portValue);
+         }
+      }
+
+      /// <summary>
+      /// Sets the direction of every port (or bit's port) of the list that can be either input or
+      /// output (port configuration 3); returns the first driver error.
+      /// </summary>
+      internal static int ConfigurePorts(int boardNum, List<GalsarenDaq.ChannelInfo> channels, int direction)
+      {
+         List<int> done = new List<int>();
+         foreach (GalsarenDaq.ChannelInfo channel in channels)
+         {
+            int port = channel.Channel;
+            int bit;
+            if (IsBit(channel) && !DaqDevInfoApi.Instance.GetBitPort(boardNum, channel.Channel, out port, out bit))
+            {
+               return GalsarenDaq.ErrorInfo.ErrorCode.InvalidChannel;
+            }
+            if (done.Contains(port) || DaqDevInfoApi.Instance.PortConfiguration(boardNum, port, direction) != 3)
+            {
+               continue;
+            }
+            done.Add(port);
+            int result = CbwApi.Instance.DConfigPort(boardNum, port, direction);
+            if (result != 0)
+            {
+               return result;
+            }
+         }
+         return 0;
+      }
+   }
+}
