@@ -194,6 +194,9 @@ namespace ULx
                {
                   functionInfo.numberOfChannels = board.AiChannels + board.Ports.Length + board.CounterTypes.Length;
                   functionInfo.maxSWPacedRate = MaxSoftwarePacedCounterRate;
+                  // Composite input is paced in software here, so its rate limits are the software ones.
+                  functionInfo.maxThroughput = MaxSoftwarePacedCounterRate;
+                  functionInfo.maxHWPacedRate = MaxSoftwarePacedCounterRate;
                   functionInfo.minSWPacedRate = MinSoftwarePacedRate;
                   functionInfo.packetSize = 1;
                   functionInfo.compositeTriggerSupport = true;
@@ -548,11 +551,11 @@ namespace ULx
                string bitName = "Dio" + Num(firstBit + bit);
                if ((port.InMask & (1 << bit)) != 0)
                {
-                  Add(board, GalsarenDaq.ResourceType.DI_CHAN, bitName, firstBit + bit, 1 << bit, 0f, 1f, configurable);
+                  Add(board, GalsarenDaq.ResourceType.DI_CHAN, bitName, port.Code, 1 << bit, 0f, 1f, configurable);
                }
                if ((port.OutMask & (1 << bit)) != 0)
                {
-                  Add(board, GalsarenDaq.ResourceType.DIO_CHAN, bitName, firstBit + bit, 1 << bit, 0f, 1f, configurable);
+                  Add(board, GalsarenDaq.ResourceType.DIO_CHAN, bitName, port.Code, 1 << bit, 0f, 1f, configurable);
                }
             }
             firstBit += port.Bits;

@@ -15,12 +15,31 @@ namespace ULx
          return channel.Type == GalsarenDaq.ResourceType.DI_CHAN || channel.Type == GalsarenDaq.ResourceType.DIO_CHAN;
       }
 
+      /// <summary>
+      /// A bit channel names its port by code (Channel) and its line by a one-bit Mask, as the
+      /// bit resources do; false when the mask names no bit.
+      /// </summary>
+      private static bool GetBitPort(GalsarenDaq.ChannelInfo channel, out int port, out int bit)
+      {
+         port = channel.Channel;
+         bit = 0;
+         if (channel.Mask == 0)
+         {
+            return false;
+         }
+         while ((channel.Mask & (1 << bit)) == 0)
+         {
+            bit++;
+         }
+         return true;
+      }
+
       internal static int Read(int boardNum, GalsarenDaq.ChannelInfo channel, out uint value)
       {
          value = 0;
          int port = channel.Channel;
          int bit = -1;
-         if (IsBit(channel) && !DaqDevInfoApi.Instance.GetBitPort(boardNum, channel.Channel, out port, out bit))
+         if (IsBit(channel) && !GetBitPort(channel, out port, out bit))
          {
             return GalsarenDaq.ErrorInfo.ErrorCode.InvalidChannel;
          }
@@ -37,7 +56,7 @@ namespace ULx
             return CbwApi.Instance.DOut(boardNum, channel.Channel, (ushort)value);
          }
          int port, bit;
-         if (!DaqDevInfoApi.Instance.GetBitPort(boardNum, channel.Channel, out port, out bit))
+         if (!GetBitPort(channel, out port, out bit))
          {
             return GalsarenDaq.ErrorInfo.ErrorCode.InvalidChannel;
          }
@@ -66,7 +85,7 @@ namespace ULx
          {
             int port = channel.Channel;
             int bit;
-            if (IsBit(channel) && !DaqDevInfoApi.Instance.GetBitPort(boardNum, channel.Channel, out port, out bit))
+            if (IsBit(channel) && !GetBitPort(channel, out port, out bit))
             {
                return GalsarenDaq.ErrorInfo.ErrorCode.InvalidChannel;
             }
