@@ -8,6 +8,7 @@
  * UlApi and the DllImport path of ULx use one and the same driver state. Other names load
  * lib<name>.so beside this file, then <name> as given. GetProcAddress is dlsym, FreeLibrary is
  * dlclose. QueryPerformanceFrequency/Counter read the monotonic clock in nanoseconds.
+ * GetShortPathNameW (for the data-file writer of the app) gives the path back unchanged.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -137,4 +138,21 @@ int QueryPerformanceCounter(int64_t *count)
     clock_gettime(CLOCK_MONOTONIC, &now);
     *count = (int64_t)now.tv_sec * 1000000000LL + now.tv_nsec;
     return 1;
+}
+
+/*
+ * GetShortPathNameW: Linux paths have no short (8.3) form, so the path comes back unchanged. Both
+ * strings are UTF-16; the result is the length copied, or the size needed when it does not fit.
+ */
+int GetShortPathNameW(const uint16_t *longPath, uint16_t *shortPath, int size)
+{
+    int length = 0;
+    if (longPath == NULL)
+        return 0;
+    while (longPath[length] != 0)
+        length++;
+    if (shortPath == NULL || length + 1 > size)
+        return length + 1;
+    memcpy(shortPath, longPath, (size_t)(length + 1) * sizeof(uint16_t));
+    return length;
 }
