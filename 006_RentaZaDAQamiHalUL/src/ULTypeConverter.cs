@@ -4,7 +4,7 @@ namespace RentaZa.DAQami.Hal.UL
 
     using RentaZa.DAQami.Hal.Enums;
     using RentaZa.DAQami.Hal.UL.Enums;
-    using RentaZa.DAQami.Hal.UL.Interop.UlApi;
+    using static RentaZa.DAQami.Hal.UL.Interop.UlApi;
     using RentaZa.DAQami.Shared.Collections;
 
     using UlApi = RentaZa.DAQami.Hal.UL.Interop.UlApi;
@@ -52,25 +52,25 @@ namespace RentaZa.DAQami.Hal.UL
             switch (triggerMode)
             {
                 case TriggerTypes.GATE_NEG_HYS:
-                    return AnalogTriggerMode.NegativeHysteresis;
+                    return AnalogTriggerMode.GateNegHys;
                 case TriggerTypes.GATE_POS_HYS:
-                    return AnalogTriggerMode.PositiveHysteresis;
+                    return AnalogTriggerMode.GatePosHys;
                 case TriggerTypes.GATE_ABOVE:
                     return AnalogTriggerMode.GateAbove;
                 case TriggerTypes.GATE_BELOW:
                     return AnalogTriggerMode.GateBelow;
                 case TriggerTypes.GATE_IN_WINDOW:
-                    return AnalogTriggerMode.InsideWindow;
+                    return AnalogTriggerMode.GateInWindow;
                 case TriggerTypes.GATE_OUT_WINDOW:
-                    return AnalogTriggerMode.OutsideWindow;
+                    return AnalogTriggerMode.GateOutWindow;
                 case TriggerTypes.TRIGABOVE:
-                    return AnalogTriggerMode.Above;
+                    return AnalogTriggerMode.TrigAbove;
                 case TriggerTypes.TRIGBELOW:
-                    return AnalogTriggerMode.Below;
+                    return AnalogTriggerMode.TrigBelow;
                 case TriggerTypes.TRIG_RISING:
-                    return AnalogTriggerMode.BelowToAbove;
+                    return AnalogTriggerMode.TrigRising;
                 case TriggerTypes.TRIG_FALLING:
-                    return AnalogTriggerMode.AboveToBelow;
+                    return AnalogTriggerMode.TrigFalling;
                 default:
                     // The cast types the null so the switch yields an AnalogTriggerMode? in every
                     // branch.
@@ -86,25 +86,25 @@ namespace RentaZa.DAQami.Hal.UL
         {
             switch (triggerMode)
             {
-                case AnalogTriggerMode.NegativeHysteresis:
+                case AnalogTriggerMode.GateNegHys:
                     return TriggerTypes.GATE_NEG_HYS;
-                case AnalogTriggerMode.PositiveHysteresis:
+                case AnalogTriggerMode.GatePosHys:
                     return TriggerTypes.GATE_POS_HYS;
                 case AnalogTriggerMode.GateAbove:
                     return TriggerTypes.GATE_ABOVE;
                 case AnalogTriggerMode.GateBelow:
                     return TriggerTypes.GATE_BELOW;
-                case AnalogTriggerMode.InsideWindow:
+                case AnalogTriggerMode.GateInWindow:
                     return TriggerTypes.GATE_IN_WINDOW;
-                case AnalogTriggerMode.OutsideWindow:
+                case AnalogTriggerMode.GateOutWindow:
                     return TriggerTypes.GATE_OUT_WINDOW;
-                case AnalogTriggerMode.Above:
+                case AnalogTriggerMode.TrigAbove:
                     return TriggerTypes.TRIGABOVE;
-                case AnalogTriggerMode.Below:
+                case AnalogTriggerMode.TrigBelow:
                     return TriggerTypes.TRIGBELOW;
-                case AnalogTriggerMode.BelowToAbove:
+                case AnalogTriggerMode.TrigRising:
                     return TriggerTypes.TRIG_RISING;
-                case AnalogTriggerMode.AboveToBelow:
+                case AnalogTriggerMode.TrigFalling:
                     return TriggerTypes.TRIG_FALLING;
                 default:
                     throw new InvalidOperationException("Unknown AnalogTriggerMode");
@@ -120,25 +120,25 @@ namespace RentaZa.DAQami.Hal.UL
             switch (triggerMode)
             {
                 case TriggerTypes.GATE_HIGH:
-                    return DigitalTriggerMode.High;
+                    return DigitalTriggerMode.GateHigh;
                 case TriggerTypes.GATE_LOW:
-                    return DigitalTriggerMode.Low;
+                    return DigitalTriggerMode.GateLow;
                 case TriggerTypes.TRIG_HIGH:
-                    return DigitalTriggerMode.CyclingHigh;
+                    return DigitalTriggerMode.High;
                 case TriggerTypes.TRIG_LOW:
-                    return DigitalTriggerMode.CyclingLow;
+                    return DigitalTriggerMode.Low;
                 case TriggerTypes.TRIG_POS_EDGE:
-                    return DigitalTriggerMode.RisingEdge;
+                    return DigitalTriggerMode.PositiveEdge;
                 case TriggerTypes.TRIG_NEG_EDGE:
-                    return DigitalTriggerMode.FallingEdge;
+                    return DigitalTriggerMode.NegativeEdge;
                 case TriggerTypes.TRIG_PATTERN_EQ:
-                    return DigitalTriggerMode.Equal;
+                    return DigitalTriggerMode.PatternEquals;
                 case TriggerTypes.TRIG_PATTERN_NE:
-                    return DigitalTriggerMode.NotEqual;
+                    return DigitalTriggerMode.PatternNotEquals;
                 case TriggerTypes.TRIG_PATTERN_ABOVE:
-                    return DigitalTriggerMode.GreaterThan;
+                    return DigitalTriggerMode.PatternAbove;
                 case TriggerTypes.TRIG_PATTERN_BELOW:
-                    return DigitalTriggerMode.LessThan;
+                    return DigitalTriggerMode.PatternBelow;
                 default:
                     return (DigitalTriggerMode?)null;
             }
@@ -153,17 +153,17 @@ namespace RentaZa.DAQami.Hal.UL
         {
             switch (triggerMode)
             {
-                case DigitalTriggerMode.RisingEdge:
+                case DigitalTriggerMode.PositiveEdge:
                     return TriggerTypes.TRIG_POS_EDGE;
-                case DigitalTriggerMode.FallingEdge:
+                case DigitalTriggerMode.NegativeEdge:
                     return TriggerTypes.TRIG_NEG_EDGE;
-                case DigitalTriggerMode.CyclingHigh:
-                    return TriggerTypes.TRIG_HIGH;
-                case DigitalTriggerMode.CyclingLow:
-                    return TriggerTypes.TRIG_LOW;
                 case DigitalTriggerMode.High:
-                    return TriggerTypes.GATE_HIGH;
+                    return TriggerTypes.TRIG_HIGH;
                 case DigitalTriggerMode.Low:
+                    return TriggerTypes.TRIG_LOW;
+                case DigitalTriggerMode.GateHigh:
+                    return TriggerTypes.GATE_HIGH;
+                case DigitalTriggerMode.GateLow:
                     return TriggerTypes.GATE_LOW;
                 default:
                     throw new InvalidOperationException("Unknown DigitalTriggerMode");
@@ -191,7 +191,7 @@ namespace RentaZa.DAQami.Hal.UL
         /// A numeric cast, so ULResourceType must keep the underlying values of
         /// ULx.MccDaq.ResourceType member for member.
         /// </summary>
-        public static ULResourceType ConvertFromMccDaqResourceType(ULx.MccDaq.ResourceType resourceType)
+        public static ULResourceType ConvertFromMccDaqResourceType(ULx.GalsarenDaq.ResourceType resourceType)
         {
             return (ULResourceType)resourceType;
         }
@@ -205,7 +205,7 @@ namespace RentaZa.DAQami.Hal.UL
             switch (sensorType)
             {
                 case UlApi.TempSensorType.RTD:
-                    return TempSensorType.Rtd;
+                    return TempSensorType.RTD;
                 case UlApi.TempSensorType.THERMISTOR:
                     return TempSensorType.Thermistor;
                 case UlApi.TempSensorType.THERMOCOUPLE:
@@ -226,7 +226,7 @@ namespace RentaZa.DAQami.Hal.UL
             {
                 case TempSensorType.Thermocouple:
                     return UlApi.TempSensorType.THERMOCOUPLE;
-                case TempSensorType.Rtd:
+                case TempSensorType.RTD:
                     return UlApi.TempSensorType.RTD;
                 case TempSensorType.Thermistor:
                     return UlApi.TempSensorType.THERMISTOR;
@@ -408,9 +408,9 @@ namespace RentaZa.DAQami.Hal.UL
                     return ThermocoupleType.N;
                 // The driver names N14 and N28 map to the application names N14B and N28A.
                 case EnumThermocoupleTypes.N14:
-                    return ThermocoupleType.N14B;
+                    return ThermocoupleType.N14;
                 case EnumThermocoupleTypes.N28:
-                    return ThermocoupleType.N28A;
+                    return ThermocoupleType.N28;
                 default:
                     return ThermocoupleType.J;
             }
@@ -440,9 +440,9 @@ namespace RentaZa.DAQami.Hal.UL
                     return EnumThermocoupleTypes.B;
                 case ThermocoupleType.N:
                     return EnumThermocoupleTypes.N;
-                case ThermocoupleType.N14B:
+                case ThermocoupleType.N14:
                     return EnumThermocoupleTypes.N14;
-                case ThermocoupleType.N28A:
+                case ThermocoupleType.N28:
                     return EnumThermocoupleTypes.N28;
                 default:
                     return EnumThermocoupleTypes.J;
@@ -457,11 +457,11 @@ namespace RentaZa.DAQami.Hal.UL
             switch (direction)
             {
                 case ULx.CountDirection.Up:
-                    return CounterCountDirection.Up;
+                    return CounterCountDirection.CountUp;
                 case ULx.CountDirection.Down:
-                    return CounterCountDirection.Down;
+                    return CounterCountDirection.CountDown;
                 default:
-                    return CounterCountDirection.Up;
+                    return CounterCountDirection.CountUp;
             }
         }
 
@@ -472,9 +472,9 @@ namespace RentaZa.DAQami.Hal.UL
         {
             switch (direction)
             {
-                case CounterCountDirection.Up:
+                case CounterCountDirection.CountUp:
                     return ULx.CountDirection.Up;
-                case CounterCountDirection.Down:
+                case CounterCountDirection.CountDown:
                     return ULx.CountDirection.Down;
                 default:
                     return ULx.CountDirection.Up;
@@ -520,11 +520,11 @@ namespace RentaZa.DAQami.Hal.UL
             switch (gateMode)
             {
                 case ULx.TimingModeGatingMode.Low:
-                    return CounterTimingModeGatingMode.Low;
+                    return CounterTimingModeGatingMode.NonInverted;
                 case ULx.TimingModeGatingMode.High:
-                    return CounterTimingModeGatingMode.High;
+                    return CounterTimingModeGatingMode.Inverted;
                 default:
-                    return CounterTimingModeGatingMode.Low;
+                    return CounterTimingModeGatingMode.NonInverted;
             }
         }
 
@@ -532,9 +532,9 @@ namespace RentaZa.DAQami.Hal.UL
         {
             switch (gateMode)
             {
-                case CounterTimingModeGatingMode.Low:
+                case CounterTimingModeGatingMode.NonInverted:
                     return ULx.TimingModeGatingMode.Low;
-                case CounterTimingModeGatingMode.High:
+                case CounterTimingModeGatingMode.Inverted:
                     return ULx.TimingModeGatingMode.High;
                 default:
                     return ULx.TimingModeGatingMode.Low;
@@ -552,13 +552,13 @@ namespace RentaZa.DAQami.Hal.UL
                 case ULx.GateFunction.Disabled:
                     return CounterGateFunction.Disabled;
                 case ULx.GateFunction.Ctr0:
-                    return CounterGateFunction.Ctr0;
+                    return CounterGateFunction.GateCounter;
                 case ULx.GateFunction.Ctr1:
-                    return CounterGateFunction.Ctr1;
+                    return CounterGateFunction.TriggerCounter;
                 case ULx.GateFunction.Ctr2:
-                    return CounterGateFunction.Ctr2;
+                    return CounterGateFunction.CountDirection;
                 case ULx.GateFunction.Ctr3:
-                    return CounterGateFunction.Ctr3;
+                    return CounterGateFunction.ClearCount;
                 default:
                     return CounterGateFunction.Disabled;
             }
@@ -575,7 +575,7 @@ namespace RentaZa.DAQami.Hal.UL
                 case ULx.FrequencyGateFunction.Disabled:
                     return CounterGateFunction.Disabled;
                 case ULx.FrequencyGateFunction.Ctr0:
-                    return CounterGateFunction.Ctr0;
+                    return CounterGateFunction.GateCounter;
                 default:
                     return CounterGateFunction.Disabled;
             }
@@ -588,7 +588,7 @@ namespace RentaZa.DAQami.Hal.UL
                 case ULx.PeriodGateFunction.Disabled:
                     return CounterGateFunction.Disabled;
                 case ULx.PeriodGateFunction.Ctr0:
-                    return CounterGateFunction.Ctr0;
+                    return CounterGateFunction.GateCounter;
                 default:
                     return CounterGateFunction.Disabled;
             }
@@ -601,7 +601,7 @@ namespace RentaZa.DAQami.Hal.UL
                 case ULx.PulseWidthGateFunction.Disabled:
                     return CounterGateFunction.Disabled;
                 case ULx.PulseWidthGateFunction.Ctr0:
-                    return CounterGateFunction.Ctr0;
+                    return CounterGateFunction.GateCounter;
                 default:
                     return CounterGateFunction.Disabled;
             }
@@ -624,16 +624,16 @@ namespace RentaZa.DAQami.Hal.UL
                     case CounterGateFunction.Disabled:
                         retVal = ULx.GateFunction.Disabled;
                         break;
-                    case CounterGateFunction.Ctr0:
+                    case CounterGateFunction.GateCounter:
                         retVal = ULx.GateFunction.Ctr0;
                         break;
-                    case CounterGateFunction.Ctr1:
+                    case CounterGateFunction.TriggerCounter:
                         retVal = ULx.GateFunction.Ctr1;
                         break;
-                    case CounterGateFunction.Ctr2:
+                    case CounterGateFunction.CountDirection:
                         retVal = ULx.GateFunction.Ctr2;
                         break;
-                    case CounterGateFunction.Ctr3:
+                    case CounterGateFunction.ClearCount:
                         retVal = ULx.GateFunction.Ctr3;
                         break;
                     default:
@@ -650,7 +650,7 @@ namespace RentaZa.DAQami.Hal.UL
                     case CounterGateFunction.Disabled:
                         retVal = ULx.FrequencyGateFunction.Disabled;
                         break;
-                    case CounterGateFunction.Ctr0:
+                    case CounterGateFunction.GateCounter:
                         retVal = ULx.FrequencyGateFunction.Ctr0;
                         break;
                     default:
@@ -665,7 +665,7 @@ namespace RentaZa.DAQami.Hal.UL
                     case CounterGateFunction.Disabled:
                         retVal = ULx.PeriodGateFunction.Disabled;
                         break;
-                    case CounterGateFunction.Ctr0:
+                    case CounterGateFunction.GateCounter:
                         retVal = ULx.PeriodGateFunction.Ctr0;
                         break;
                     default:
@@ -680,7 +680,7 @@ namespace RentaZa.DAQami.Hal.UL
                     case CounterGateFunction.Disabled:
                         retVal = ULx.PulseWidthGateFunction.Disabled;
                         break;
-                    case CounterGateFunction.Ctr0:
+                    case CounterGateFunction.GateCounter:
                         retVal = ULx.PulseWidthGateFunction.Ctr0;
                         break;
                     default:
@@ -856,17 +856,17 @@ namespace RentaZa.DAQami.Hal.UL
             switch (units)
             {
                 case ULx.CounterMeasurement.Event:
-                    return CounterMeasurementSubType.Event;
+                    return CounterMeasurementSubType.Events;
                 case ULx.CounterMeasurement.Frequency:
                     return CounterMeasurementSubType.Frequency;
                 case ULx.CounterMeasurement.PulseWidth:
-                    return CounterMeasurementSubType.PulseWidth;
+                    return CounterMeasurementSubType.Pulse;
                 case ULx.CounterMeasurement.Period:
                     return CounterMeasurementSubType.Period;
                 case ULx.CounterMeasurement.TimingMode:
-                    return CounterMeasurementSubType.TimingMode;
+                    return CounterMeasurementSubType.Timing;
                 default:
-                    return CounterMeasurementSubType.Event;
+                    return CounterMeasurementSubType.Events;
             }
         }
 
@@ -874,15 +874,15 @@ namespace RentaZa.DAQami.Hal.UL
         {
             switch (units)
             {
-                case CounterMeasurementSubType.Event:
+                case CounterMeasurementSubType.Events:
                     return ULx.CounterMeasurement.Event;
                 case CounterMeasurementSubType.Frequency:
                     return ULx.CounterMeasurement.Frequency;
-                case CounterMeasurementSubType.PulseWidth:
+                case CounterMeasurementSubType.Pulse:
                     return ULx.CounterMeasurement.PulseWidth;
                 case CounterMeasurementSubType.Period:
                     return ULx.CounterMeasurement.Period;
-                case CounterMeasurementSubType.TimingMode:
+                case CounterMeasurementSubType.Timing:
                     return ULx.CounterMeasurement.TimingMode;
                 default:
                     return ULx.CounterMeasurement.Event;

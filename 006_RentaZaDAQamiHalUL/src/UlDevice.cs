@@ -144,7 +144,7 @@ namespace RentaZa.DAQami.Hal.UL
             List<FirmwareVersionInfo> versionInfoItems = new List<FirmwareVersionInfo>();
             foreach (var firmwareType in (FirmwareType[])Enum.GetValues(typeof(FirmwareType)))
             {
-                string version = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, boardNum, (int)firmwareType, (int)UlApi.ConfigItem.BIFIRMWAREVERSION);
+                string version = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, boardNum, (int)firmwareType, (int)UlApi.ConfigItem.BIDEVVERSION);
                 if (!string.IsNullOrWhiteSpace(version))
                 {
                     versionInfoItems.Add(new FirmwareVersionInfo(version, firmwareType));
@@ -162,7 +162,7 @@ namespace RentaZa.DAQami.Hal.UL
             IList<FirmwareVersionInfo> versionInfoItems = new List<FirmwareVersionInfo>();
             foreach (FirmwareType firmwareType in Enum.GetValues(typeof(FirmwareType)))
             {
-                string version = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, BoardNum, (int)firmwareType, (int)UlApi.ConfigItem.BIFIRMWAREVERSION);
+                string version = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, BoardNum, (int)firmwareType, (int)UlApi.ConfigItem.BIDEVVERSION);
                 if (!string.IsNullOrWhiteSpace(version))
                 {
                     versionInfoItems.Add(new FirmwareVersionInfo(version, firmwareType));
@@ -493,7 +493,7 @@ namespace RentaZa.DAQami.Hal.UL
                 }
                 else
                 {
-                    var currentRange = UlApi.GetConfigEnum<UlApi.TempSensorType>(UlApi.InfoType.BOARDINFO, BoardNum, chNum, (int)UlApi.ConfigItem.BITSENSORTYPE);
+                    var currentRange = UlApi.GetConfigEnum<UlApi.TempSensorType>(UlApi.InfoType.BOARDINFO, BoardNum, chNum, (int)UlApi.ConfigItem.BITEMPSENSORTYPE);
                     switch (currentRange)
                     {
                         case UlApi.TempSensorType.RTD:
@@ -700,7 +700,7 @@ namespace RentaZa.DAQami.Hal.UL
             int connectionCode = netDeviceInfo.ConnectionCode;
             // The connection code and config state must both be written before the probe loop,
             // because the loop only checks whether the device accepted them.
-            UlApi.SetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, (int)UlApi.ConfigItem.BIENETCONNECTIONCODE, connectionCode);
+            UlApi.SetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, (int)UlApi.ConfigItem.BINETCONNECTCODE, connectionCode);
             UlApi.SetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, (int)UlApi.ConfigItem.BIENETCONFIGSTATE, BIDISCONNECT_PASSWORD);
 
             bool connected = false;
@@ -875,74 +875,74 @@ namespace RentaZa.DAQami.Hal.UL
             /// </summary>
             private void AddMissingChannelGroups(ULDevice device)
             {
-                if (!_channelGroups.ContainsKey(ChannelGroupType.AnalogInput))
+                if (!_channelGroups.ContainsKey(ChannelGroupType.AnalogIn))
                 {
                     AnalogIn = ChannelGroupFactory.BuildAiChannelGroup(device.SelectedChannelMode, device);
-                    _channelGroups.Add(ChannelGroupType.AnalogInput, AnalogIn);
+                    _channelGroups.Add(ChannelGroupType.AnalogIn, AnalogIn);
                 }
                 else
                 {
-                    AnalogIn = (ULAiChannelGroup)_channelGroups[ChannelGroupType.AnalogInput];
+                    AnalogIn = (ULAiChannelGroup)_channelGroups[ChannelGroupType.AnalogIn];
                 }
 
-                if (!_channelGroups.ContainsKey(ChannelGroupType.Digital))
+                if (!_channelGroups.ContainsKey(ChannelGroupType.DigitalIn))
                 {
                     Digital = ChannelGroupFactory.BuildDigitalChannelGroup(device);
-                    _channelGroups.Add(ChannelGroupType.Digital, Digital);
+                    _channelGroups.Add(ChannelGroupType.DigitalIn, Digital);
                 }
                 else
                 {
-                    Digital = (ULDigitalChannelGroup)_channelGroups[ChannelGroupType.Digital];
+                    Digital = (ULDigitalChannelGroup)_channelGroups[ChannelGroupType.DigitalIn];
                 }
 
-                if (!_channelGroups.ContainsKey(ChannelGroupType.CounterInput))
+                if (!_channelGroups.ContainsKey(ChannelGroupType.CounterIn))
                 {
                     CounterIn = ChannelGroupFactory.BuildCiChannelGroup(device);
-                    _channelGroups.Add(ChannelGroupType.CounterInput, CounterIn);
+                    _channelGroups.Add(ChannelGroupType.CounterIn, CounterIn);
                 }
                 else
                 {
-                    CounterIn = (ULCiChannelGroup)_channelGroups[ChannelGroupType.CounterInput];
+                    CounterIn = (ULCiChannelGroup)_channelGroups[ChannelGroupType.CounterIn];
                 }
 
-                if (!_channelGroups.ContainsKey(ChannelGroupType.CompositeInput))
+                if (!_channelGroups.ContainsKey(ChannelGroupType.CompositeIn))
                 {
                     CompositeIn = ChannelGroupFactory.BuildCompositeInChannelGroup(AnalogIn, Digital, CounterIn, device);
-                    _channelGroups.Add(ChannelGroupType.CompositeInput, CompositeIn);
+                    _channelGroups.Add(ChannelGroupType.CompositeIn, CompositeIn);
                 }
                 else
                 {
-                    CompositeIn = (CompositeInChannelGroup)_channelGroups[ChannelGroupType.CompositeInput];
+                    CompositeIn = (CompositeInChannelGroup)_channelGroups[ChannelGroupType.CompositeIn];
                 }
 
-                if (!_channelGroups.ContainsKey(ChannelGroupType.AnalogOutput))
+                if (!_channelGroups.ContainsKey(ChannelGroupType.AnalogOut))
                 {
                     AnalogOut = ChannelGroupFactory.BuildAoChannelGroup(device);
-                    _channelGroups.Add(ChannelGroupType.AnalogOutput, AnalogOut);
+                    _channelGroups.Add(ChannelGroupType.AnalogOut, AnalogOut);
                 }
                 else
                 {
-                    AnalogOut = (ULAoChannelGroup)_channelGroups[ChannelGroupType.AnalogOutput];
+                    AnalogOut = (ULAoChannelGroup)_channelGroups[ChannelGroupType.AnalogOut];
                 }
 
-                if (!_channelGroups.ContainsKey(ChannelGroupType.CompositeOutput))
+                if (!_channelGroups.ContainsKey(ChannelGroupType.CompositeOut))
                 {
                     CompositeOut = ChannelGroupFactory.BuildCompositeOutChannelGroup(AnalogOut, Digital, device);
-                    _channelGroups.Add(ChannelGroupType.CompositeOutput, CompositeOut);
+                    _channelGroups.Add(ChannelGroupType.CompositeOut, CompositeOut);
                 }
                 else
                 {
-                    CompositeOut = (CompositeOutChannelGroup)_channelGroups[ChannelGroupType.CompositeOutput];
+                    CompositeOut = (CompositeOutChannelGroup)_channelGroups[ChannelGroupType.CompositeOut];
                 }
 
-                if (!_channelGroups.ContainsKey(ChannelGroupType.CounterOutput))
+                if (!_channelGroups.ContainsKey(ChannelGroupType.CounterOut))
                 {
                     CounterOut = ChannelGroupFactory.BuildCoChannelGroup(device);
-                    _channelGroups.Add(ChannelGroupType.CounterOutput, CounterOut);
+                    _channelGroups.Add(ChannelGroupType.CounterOut, CounterOut);
                 }
                 else
                 {
-                    CounterOut = (ULCoChannelGroup)_channelGroups[ChannelGroupType.CounterOutput];
+                    CounterOut = (ULCoChannelGroup)_channelGroups[ChannelGroupType.CounterOut];
                 }
             }
 

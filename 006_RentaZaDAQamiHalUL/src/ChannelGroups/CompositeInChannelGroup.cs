@@ -47,7 +47,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
         /// <param name="ciChannelGroup">The CI channel group.</param>
         /// <param name="device">The device.</param>
         public CompositeInChannelGroup(ULAiChannelGroup aiChannelGroup, ULDigitalChannelGroup digitalChannelGroup, ULCiChannelGroup ciChannelGroup, ULDevice device)
-            : base(ChannelGroupType.CompositeInput, GetChannels(aiChannelGroup, ciChannelGroup, digitalChannelGroup), device)
+            : base(ChannelGroupType.CompositeIn, GetChannels(aiChannelGroup, ciChannelGroup, digitalChannelGroup), device)
         {
             this._aiChannelGroup = aiChannelGroup;
             if (this._aiChannelGroup != null)

@@ -82,7 +82,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
                 if (this._channelGroup.DigitalChannelGroup != null)
                 {
                     hasDigInChannels = this._channelGroup.DigitalChannelGroup.Any(
-                        channel => (channel.IsActive && ((ULDigitalChannel)channel).Direction == IODirection.In));
+                        channel => (channel.IsActive && ((ULDigitalChannel)channel).Direction == IODirection.Input));
                 }
                 if (hasDigInChannels && ciActiveChannelCount > 0)
                 {

@@ -41,7 +41,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
         /// <param name="digitalChannelGroup">The digital channel group.</param>
         /// <param name="device">The device.</param>
         public CompositeOutChannelGroup(ULAoChannelGroup aoChannelGroup, ULDigitalChannelGroup digitalChannelGroup, ULDevice device)
-            : base(ChannelGroupType.CompositeOutput, GetChannels(aoChannelGroup, digitalChannelGroup), device)
+            : base(ChannelGroupType.CompositeOut, GetChannels(aoChannelGroup, digitalChannelGroup), device)
         {
             this._aoChannelGroup = aoChannelGroup;
             this._digitalChannelGroup = digitalChannelGroup;
@@ -136,7 +136,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
                 }
 
                 bool hasDigOutChannels = this.DigitalChannelGroup.Any(
-                    channel => (channel.IsActive && ((IHalInputOutputChannel)channel).Direction == IODirection.Out));
+                    channel => (channel.IsActive && ((IHalInputOutputChannel)channel).Direction == IODirection.Output));
 
                 if (!hasDigOutChannels)
                 {
@@ -146,7 +146,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
                 }
 
                 bool hasDigInChannels = this.DigitalChannelGroup.Any(
-                    channel => (channel.IsActive && ((IHalInputOutputChannel)channel).Direction == IODirection.In));
+                    channel => (channel.IsActive && ((IHalInputOutputChannel)channel).Direction == IODirection.Input));
 
                 if (hasDigInChannels)
                 {

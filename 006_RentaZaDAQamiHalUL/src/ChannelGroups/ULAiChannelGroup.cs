@@ -23,7 +23,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
 		/// <param name="channels">The channels that will comprise the group</param>
 		/// <param name="device">The device that will produce input from the channels in this group</param>
 		public ULAiChannelGroup(IList<IHalChannel> channels, ULDevice device)
-			: base(ChannelGroupType.AI, channels, device)
+			: base(ChannelGroupType.AnalogIn, channels, device)
         {
 			RequestedInputScanRate = 1000;
 		}

@@ -27,7 +27,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
 		/// <param name="channels">The channels that will comprise the group</param>
 		/// <param name="device">The device that will produce output from the channels in this AO group</param>
 		public ULAoChannelGroup(IList<IHalChannel> channels, ULDevice device)
-			: base(ChannelGroupType.AO, channels, device)
+			: base(ChannelGroupType.AnalogOut, channels, device)
 		{
 			// Limits are recomputed whenever a channel is switched on or off, because the
 			// per-channel rate depends on how many are active.

@@ -7,11 +7,9 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
 
     using MelvaVik;
 
-    using RentaZa.DAQami.Hal.ChannelGroups;
     using RentaZa.DAQami.Hal.Enums;
     using RentaZa.DAQami.Hal.UL.Channels;
     using RentaZa.DAQami.Hal.UL.Enums;
-    using RentaZa.DAQami.Hal.Utility;
     using RentaZa.DAQami.Hal.Channels;
 
     #endregion //Using

@@ -30,7 +30,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
 		/// <param name="channels">The channels that will comprise the group</param>
 		/// <param name="device">The device that will produce input from the channels in this CI group</param>
 		public ULCiChannelGroup(IList<IHalChannel> channels, ULDevice device)
-			: base(ChannelGroupType.CI, channels, device)
+			: base(ChannelGroupType.CounterIn, channels, device)
 		{
 			// This constructor needs a non-null device, because its caps are read here.
 			DeviceCaps deviceCaps = device.Caps;

@@ -20,7 +20,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
 		/// <param name="channels">The channels that will comprise the group</param>
 		/// <param name="device">The device that will produce output from the channels in this CO group</param>
 		public ULCoChannelGroup(IList<IHalChannel> channels, ULDevice device)
-			: base(ChannelGroupType.CO, channels, device)
+			: base(ChannelGroupType.CounterOut, channels, device)
 		{
 		}
 

@@ -34,7 +34,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
         private bool _suppressMaxOutputRateSettings;
 
         public ULDigitalChannelGroup(IList<IDigitalPort> ports, ULDevice device)
-            : base(ChannelGroupType.Digital, GetAllChannels(ports), device)
+            : base(ChannelGroupType.DigitalIn, GetAllChannels(ports), device)
         {
             _ports = ports;
 
@@ -177,7 +177,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
 
                 _activeOutputPorts = Ports
                     .Where(port => port.Any(
-                        channel => channel.IsActive && channel.Direction == IODirection.Out))
+                        channel => channel.IsActive && channel.Direction == IODirection.Output))
                     .ToArray();
 
                 int digItemsDefined = _activeOutputPorts.Count();
@@ -193,7 +193,7 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
                     else
                     {
                         _bufferEntryCount +=
-                            port.Count(channel => channel.IsActive && channel.Direction == IODirection.Out);
+                            port.Count(channel => channel.IsActive && channel.Direction == IODirection.Output);
                     }
                 }
 
@@ -297,8 +297,8 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
         {
             // True only when the port has active outputs and no active inputs; an inactive bit has
             // no effect either way.
-            bool hasOutChannels = port.Any(channel => channel.IsActive && channel.Direction == IODirection.Out);
-            bool hasInChannels = port.Any(channel => channel.IsActive && channel.Direction == IODirection.In);
+            bool hasOutChannels = port.Any(channel => channel.IsActive && channel.Direction == IODirection.Output);
+            bool hasInChannels = port.Any(channel => channel.IsActive && channel.Direction == IODirection.Input);
             return hasOutChannels && !hasInChannels;
         }
 

@@ -335,7 +335,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 		private static readonly IList<MeasurementType> _supportedMeasurementTypes = new[]{ MeasurementType.Voltage };
 		private IList<Range> _supportedRanges;
 		private Range _selectedRange;
-		private IList<Units> _supportedUnits = new[] {Units.Unknown, Units.Volt, Units.MilliVolt};
+		private IList<Units> _supportedUnits = new[] {Units.None, Units.Volts, Units.MilliVolts};
 
 		#endregion
 

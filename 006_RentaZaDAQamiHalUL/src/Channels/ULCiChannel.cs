@@ -97,7 +97,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 			{
 				switch (counterType)
 				{
-					case CounterMeasurementSubType.Event:
+					case CounterMeasurementSubType.Events:
 						if (EventCounterMeasurementSettings == null)
 							EventCounterMeasurementSettings = new ULEventCounterMeasurementSettings(Device);
 						break;
@@ -197,7 +197,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
         {
             switch( type )
             {
-                case CounterMeasurementSubType.Event:
+                case CounterMeasurementSubType.Events:
                     return EventCounterMeasurementSettings; 
                 case CounterMeasurementSubType.Frequency:
                     return FrequencyCounterMeasurementSettings; 
@@ -232,7 +232,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 
 		private static IList<Units> _supportedUnits = new[] 
 		{
-			Units.Counts
+			Units.None
 		};
 
 		public override IList<Units> SupportedUnits

@@ -28,7 +28,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 			Device = device;
 			var caps = device.Caps;
 
-			StartingEdge = CounterStartEdgeDetection.FallingEdge;
+			StartingEdge = CounterStartEdgeDetection.Falling;
 			GateInvert = false;
 
 			// SupportedUnits is abstract and is called from this constructor, so a derived

@@ -31,7 +31,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     }
     
     private static readonly IList<MeasurementType> _supportedMeasurementTypes = new[]{
-      RentaZa.DAQami.Hal.Enums.MeasurementType.CounterOutput,
+      RentaZa.DAQami.Hal.Enums.MeasurementType.Counter,
     };
 
     public override IList<MeasurementType> SupportedMeasurementTypes
@@ -40,7 +40,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     }
 
     private static readonly IList<Units> _supportedUnits = new[]{
-      RentaZa.DAQami.Hal.Enums.Units.Logic,
+      RentaZa.DAQami.Hal.Enums.Units.None,
     };
 
     public override IList<Units> SupportedUnits

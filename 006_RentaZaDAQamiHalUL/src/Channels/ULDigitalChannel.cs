@@ -29,8 +29,8 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// <summary>
     /// This list holds a single measurement type and is shared, read-only, by all digital channels.
     /// </summary>
-    private static readonly IList<MeasurementType> _supportedMeasurementTypes = new MeasurementType[] { MeasurementType.DigitalInputOutput, };
-    private static IList<Units> _supportedUnits = new Units[] { Units.AsBits };
+    private static readonly IList<MeasurementType> _supportedMeasurementTypes = new MeasurementType[] { MeasurementType.Digital, };
+    private static IList<Units> _supportedUnits = new Units[] { Units.None };
 
     #endregion Private Members
 
@@ -120,7 +120,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             }
 
             // These products do not offer the input direction
-            int productId = value.DeviceInfo.ProductId;
+            int productId = (int)value.DeviceInfo.ProductId;
             switch (productId)
             {
               case 138:

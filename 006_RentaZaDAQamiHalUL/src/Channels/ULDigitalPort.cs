@@ -23,7 +23,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     };
 
     private static IList<Units> _supportedUnits = new[]{
-      RentaZa.DAQami.Hal.Enums.Units.Logic,
+      RentaZa.DAQami.Hal.Enums.Units.None,
     };
 
     private static class SerializerKeys
@@ -83,7 +83,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     {
       // The mask is applied only when some bit is inactive or an output; if every bit is an active
       // input the raw port value passes through unchanged.
-      _useInputMask = _channels.Any(ch => !ch.IsActive || ch.Direction == IODirection.Out);
+      _useInputMask = _channels.Any(ch => !ch.IsActive || ch.Direction == IODirection.Output);
     }
 
     private void UpdateInputMaskBit(ULDigitalChannel channel)
@@ -91,7 +91,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
       var channelNumber = channel.ChannelNumber;
       // A bit counts as input only when it is both active and set to In; any other state clears
       // its mask bit.
-      var isInput = channel.IsActive && channel.Direction == IODirection.In;
+      var isInput = channel.IsActive && channel.Direction == IODirection.Input;
       if (isInput)
         _inputMask |= (ulong)1 << channelNumber;
       else
@@ -163,12 +163,12 @@ namespace RentaZa.DAQami.Hal.UL.Channels
               case 139:
                 break;
               default:
-                  if (InputChannelInfo != null) list.Add(IODirection.In);
+                  if (InputChannelInfo != null) list.Add(IODirection.Input);
                   break;
             }
 
             this.OutputChannelInfo = value.Caps.Do.GetPortInfo(Code);
-            if (this.OutputChannelInfo != null) list.Add(IODirection.Out);
+            if (this.OutputChannelInfo != null) list.Add(IODirection.Output);
             // Directions are rebuilt only when the device changes to a non-null value.
             _supportedDirections = list.ToArray();
           }
@@ -313,7 +313,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
       base.AddData(startIndex, newData, timeStamps, channelGroup);
       foreach (var ch in _channels)
       {
-        if (ch.IsActive && ch.Direction == IODirection.In)
+        if (ch.IsActive && ch.Direction == IODirection.Input)
         {
           ch.AddData(startIndex, newData, timeStamps, channelGroup);
         }

@@ -60,7 +60,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// Static and shared by every instance. Callers get the array itself, so Add or Remove throws
     /// because the array has a fixed size.
     /// </summary>
-    private static IList<Units> _supportedUnits = new Units[] { Units.Ticks, Units.Counts };
+    private static IList<Units> _supportedUnits = new Units[] { Units.Ticks, Units.None };
 
 
     /// <summary>
@@ -71,8 +71,8 @@ namespace RentaZa.DAQami.Hal.UL.Channels
       : base(device)
     {
       ClearOnRead = false;
-      CountDirection = CounterCountDirection.CounterUp;
-      GateFunction = CounterGateFunction.None;
+      CountDirection = CounterCountDirection.CountUp;
+      GateFunction = CounterGateFunction.Disabled;
       InitialCount = 0;
       RangeLimit = false;
       RangeMinimum = 0;
@@ -101,7 +101,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
       Recycle = properties.GetValue<bool>(SerializerKeys.Recycle);
 
       // Handle old propertyset
-      if (SelectedUnits == Units.AsBits)
+      if (!_supportedUnits.Contains(SelectedUnits) && SelectedUnits != Units.Custom)
       {
         // AsBits is not in SupportedUnits for this counter, so an old value is mapped to Ticks.
         // Without this the selection would name a unit the channel does not offer.

@@ -33,7 +33,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// Shared across instances. Frequency units come first, and Ticks and Counts stay available as
     /// raw values.
     /// </summary>
-    private static IList<Units> _supportedUnits = new Units[] { Units.Hertz, Units.Kilohertz, Units.Megahertz, Units.Ticks, Units.Counts };
+    private static IList<Units> _supportedUnits = new Units[] { Units.Hertz, Units.KiloHertz, Units.MegaHertz, Units.Ticks, Units.None };
 
     #endregion Instance Variables
 
@@ -46,7 +46,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     public ULFrequencyCounterMeasurementSettings(ULDevice device)
       : base(device)
     {
-      GateFunction = CounterGateFunction.None;
+      GateFunction = CounterGateFunction.Disabled;
     }
 
     /// <summary>

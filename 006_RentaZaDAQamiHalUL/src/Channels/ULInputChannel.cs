@@ -64,12 +64,12 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             {
                 switch (SelectedUnits)
                 {
-                    case Units.Fahrenheit:
+                    case Units.DegreesFahrenheit:
                     case Units.Kelvin:
-                    case Units.Mega:
-                    case Units.Micro:
-                    case Units.Milli:
-                    case Units.Nano:
+                    case Units.MilliVolts:
+                    case Units.MicroVolts:
+                    case Units.KiloHertz:
+                    case Units.MilliAmps:
                         return true;
 
                     case Units.Custom:
@@ -87,7 +87,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
         {
             switch (SelectedUnits)
             {
-                case Units.Fahrenheit:
+                case Units.DegreesFahrenheit:
                     // Temperature error codes pass through unconverted so they can still be
                     // recognised downstream, e.g. 100 gives 212 but -9999 stays -9999.
                     return IsTempChannelErrorValue(value) ? value : (value * 1.8) + 32;
@@ -95,16 +95,16 @@ namespace RentaZa.DAQami.Hal.UL.Channels
                 case Units.Kelvin:
                     return IsTempChannelErrorValue(value) ? value : value + 273.15;
 
-                case Units.Mega:
+                case Units.MilliVolts:
                     return value * 1000;
 
-                case Units.Micro:
+                case Units.MicroVolts:
                     return value * 1000000;
 
-                case Units.Milli:
+                case Units.KiloHertz:
                     return value / 1000;
 
-                case Units.Nano:
+                case Units.MilliAmps:
                     return value * 1000;
 
                 case Units.Custom:

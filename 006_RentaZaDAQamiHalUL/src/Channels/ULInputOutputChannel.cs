@@ -85,7 +85,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
       List<IODirection> directions = new List<IODirection>();
 
       // These products do not offer the input direction
-      int productId = device.DeviceInfo.ProductId;
+      int productId = (int)device.DeviceInfo.ProductId;
       // Product IDs 138 and 139 never get Input, even when the channel has input info.
       // ULDigitalChannel repeats this rule when Device is set.
       switch (productId)

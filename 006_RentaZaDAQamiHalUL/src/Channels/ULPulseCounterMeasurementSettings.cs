@@ -26,7 +26,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// <summary>
     /// The period and timing settings share these units. This class keeps its own static copy.
     /// </summary>
-    private static IList<Units> _supportedUnits = new Units[] { Units.Seconds, Units.Milliseconds, Units.Microseconds, Units.Ticks, Units.Counts };
+    private static IList<Units> _supportedUnits = new Units[] { Units.Seconds, Units.MilliSeconds, Units.MicroSeconds, Units.Ticks, Units.None };
 
 
     /// <summary>
@@ -36,7 +36,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     public ULPulseCounterMeasurementSettings(ULDevice device)
       : base(device)
     {
-      GateFunction = CounterGateFunction.None;
+      GateFunction = CounterGateFunction.Disabled;
     }
 
     /// <summary>

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RentaZa.DAQami.Hal.Channels;
-using RentaZa.DAQami.Hal.DeviceCaps;
 using RentaZa.DAQami.Hal.Enums;
-using RentaZa.DAQami.Hal.Settings;
 using RentaZa.DAQami.Hal.UL.DeviceCapsUtil;
 using RentaZa.DAQami.Hal.UL.Interop;
 using MelvaVik;
@@ -31,7 +29,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             {
                     MeasurementType.Temperature
             };
-        private static Hal.Enums.Units[] _supportedUnits = { Hal.Enums.Units.Celsius, Hal.Enums.Units.Fahrenheit, Hal.Enums.Units.Kelvin, default(Hal.Enums.Units) };
+        private static Hal.Enums.Units[] _supportedUnits = { Hal.Enums.Units.DegreesCelsius, Hal.Enums.Units.DegreesFahrenheit, Hal.Enums.Units.Kelvin, default(Hal.Enums.Units) };
 
         /// <summary>
         /// Used in device initialization only
@@ -182,9 +180,9 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             {
                 return new List<TempSensorType>()
                 {
-                    TempSensorType.PlatinumRTD,
+                    TempSensorType.RTD,
                     TempSensorType.Thermistor,
-                    TempSensorType.Voltage,
+                    TempSensorType.Semiconductor,
                     TempSensorType.Thermocouple
                 };
             }

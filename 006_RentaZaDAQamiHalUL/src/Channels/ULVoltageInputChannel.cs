@@ -64,7 +64,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
         /// default(Units) is listed alongside the named units, so the default value counts as
         /// supported.
         /// </summary>
-        private static readonly Units[] _supportedUnits = { Units.Volts, Units.Millivolts, Units.Microvolts, default(Units) };
+        private static readonly Units[] _supportedUnits = { Units.Volts, Units.MilliVolts, Units.MicroVolts, default(Units) };
 
         private const int DataRateConfigItem = 121;
         private const int AdRangeConfigItem = 6;
@@ -121,7 +121,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             {
                 // Ignore differential/single-ended config if this is a differential channel
                 // (All differential channels are configured as differential)
-                if (Device.Caps.Ai.DedicatedDifferentialPins || ChannelNumber < Device.ChannelGroups[ChannelGroupType.Ai].Count / 2)
+                if (Device.Caps.Ai.DedicatedDifferentialPins || ChannelNumber < Device.ChannelGroups[ChannelGroupType.AnalogIn].Count / 2)
                     UlApi.AChanInputMode(Device.BoardNum, ChannelNumber, ULTypeConverter.ConvertToULChannelMode(ChannelMode));
             }
             // If SupportedDataRates.Count == 0, we have a specialized ULDevice like a DaqBoard

@@ -27,8 +27,8 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 
         private readonly ULTemperatureChannel _internalTempChannel;
         private readonly ULVoltageInputChannel _internalVoltageChannel;
-        private static readonly Units[] _supportedUnitsVoltage = { Units.AMPERES, Units.MICROAMPERES, Units.MILLIAMPERES, default(Units) };
-        private static Units[] _supportedUnitsTemperature = { Units.CELSIUS, Units.FAHRENHEIT, Units.KELVIN, default(Units) };
+        private static readonly Units[] _supportedUnitsVoltage = { Units.Amps, Units.MicroAmps, Units.MilliAmps, default(Units) };
+        private static Units[] _supportedUnitsTemperature = { Units.DegreesCelsius, Units.DegreesFahrenheit, Units.Kelvin, default(Units) };
 
         #endregion
 
@@ -124,8 +124,8 @@ namespace RentaZa.DAQami.Hal.UL.Channels
                 // channel.
                 return new List<MeasurementType>()
                        {
-                           MeasurementType.VOLTAGE_IN,
-                           MeasurementType.TEMPERATURE
+                           MeasurementType.Voltage,
+                           MeasurementType.Temperature
                        };
             }
         }
@@ -174,7 +174,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
                 // The unit list follows the current measurement type and changes when that type
                 // changes. Any type other than voltage gets the temperature list, and both lists
                 // end with default(Units).
-                if (SelectedMeasurementType == MeasurementType.VOLTAGE_IN)
+                if (SelectedMeasurementType == MeasurementType.Voltage)
                     return _supportedUnitsVoltage;
                 else
                     return _supportedUnitsTemperature;
@@ -192,7 +192,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
                 // The mode setting is written before the inner channel applies its own settings.
                 // Any measurement type other than voltage or temperature leaves the hardware
                 // untouched.
-                if (SelectedMeasurementType == MeasurementType.VOLTAGE_IN)
+                if (SelectedMeasurementType == MeasurementType.Voltage)
                 {
                     //The TEMP_CHANNEL config setting tells whether this channel is temp or 
                     // voltage.
@@ -201,7 +201,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 
                     _internalVoltageChannel.UpdateHardwareSettings();
                 }
-                else if (SelectedMeasurementType == MeasurementType.TEMPERATURE)
+                else if (SelectedMeasurementType == MeasurementType.Temperature)
                 {
                     UlApi.SetConfigInt(UlApi.InfoType.BOARDINFO, Device.BoardNum,
                         ChannelNumber, 355,
@@ -219,7 +219,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 
                 // Only temperature mode uses the temperature channel's name. Every other type,
                 // including an unset one, reports the voltage channel's name.
-                if (SelectedMeasurementType == MeasurementType.TEMPERATURE)
+                if (SelectedMeasurementType == MeasurementType.Temperature)
                     name = _internalTempChannel.InternalName;
                 else
                     name = _internalVoltageChannel.InternalName;

@@ -16,7 +16,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
     /// channelCount entries of the library arrays; those arrays must hold at least that many
     /// entries.
     /// </summary>
-    public CounterOutputClockInfo(int channelCount, ULx.MccDaq.CounterOutputClockInfo info)
+    public CounterOutputClockInfo(int channelCount, ULx.GalsarenDaq.CounterOutputClockInfo info)
     {
       _baseClockList = new float[channelCount];
       _minHWPacedRateList = new float[channelCount];

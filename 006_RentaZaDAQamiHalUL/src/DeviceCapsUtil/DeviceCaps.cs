@@ -7,7 +7,7 @@ using RentaZa.DAQami.Hal.UL.Enums;
 using RentaZa.DAQami.Hal.UL.Interop;
 using MelvaVik;
 using ULx;
-using ULx.MccDaq;
+using static ULx.GalsarenDaq;
 
 namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MelvaVik;
 using ULx;
-using ULx.MccDaq;
+using static ULx.GalsarenDaq;
 
 namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
 {
@@ -17,15 +17,15 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
         /// Every public property reads straight from this driver record. Both constructors must
         /// fill every field that a property exposes.
         /// </summary>
-        private readonly ULx.MccDaq.FunctionInfo _functionInfo;
+        private readonly ULx.GalsarenDaq.FunctionInfo _functionInfo;
 
         /// <summary>
         /// Queries the driver for one function of a board. The board must be reachable when this
         /// runs, but the object can then be serialized and restored offline.
         /// </summary>
-        public FunctionInfo(int boardNum, ULx.MccDaq.FunctionType functionType)
+        public FunctionInfo(int boardNum, ULx.GalsarenDaq.FunctionType functionType)
         {
-            _functionInfo = new ULx.MccDaq.FunctionInfo(); 
+            _functionInfo = new ULx.GalsarenDaq.FunctionInfo(); 
             // Driver info queries go through one shared API instance. Locking it keeps concurrent
             // capability reads from different threads from running against it at the same time.
             lock (DaqDevInfoApi.Instance)
@@ -47,7 +47,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
         {
             // Start from an empty record, then copy each saved field into it. Any field not
             // restored below keeps the record's default value.
-            _functionInfo = new ULx.MccDaq.FunctionInfo();
+            _functionInfo = new ULx.GalsarenDaq.FunctionInfo();
             _functionInfo.numberOfChannels = properties.GetValue<Int32>(SerializerKeys.NumberOfChannels);
             _functionInfo.numberOfRanges = properties.GetValue<Int32>(SerializerKeys.NumberOfRanges);
             _functionInfo.maxCount = properties.GetValue<Int32>(SerializerKeys.MaxCount);

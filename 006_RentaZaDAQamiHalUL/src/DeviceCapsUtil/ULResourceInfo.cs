@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using MelvaVik;
-using ULx.MccDaq;
+using static ULx.GalsarenDaq;
 
 namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
 {

@@ -141,7 +141,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceInfo
         /// <value>The type of the device.</value>
         public override DeviceType DeviceType
         {
-            get { return DeviceType.ProgrammableDevice; }
+            get { return DeviceType.Physical; }
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceInfo
         /// <value>The type of the interface.</value>
         public override InterfaceType InterfaceType
         {
-            get { return InterfaceType.Network; }
+            get { return InterfaceType.Ethernet; }
         }
 
         #endregion

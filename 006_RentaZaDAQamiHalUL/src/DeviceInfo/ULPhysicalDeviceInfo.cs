@@ -35,7 +35,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceInfo
         public ULPhysicalDeviceInfo(string name, IList<FirmwareVersionInfo> firmwareVersions, uint pid, string uniqueId)
             : base(name)
         {
-            _interfaceType = InterfaceType.USB;
+            _interfaceType = InterfaceType.Usb;
             FirmwareVersions = firmwareVersions;
             UniqueId = uniqueId;
             ProductId = (uint)pid;
@@ -81,7 +81,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceInfo
 
         public override DeviceType DeviceType
         {
-            get { return DeviceType.Daq; }
+            get { return DeviceType.Physical; }
         }
 
         #endregion

@@ -67,7 +67,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceInfo
         /// <value>The type of the device.</value>
         public override DeviceType DeviceType
         {
-            get { return DeviceType.SimulatedDevice; }
+            get { return DeviceType.Simulated; }
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceInfo
         /// <value>The type of the interface.</value>
         public override InterfaceType InterfaceType
         {
-            get { return InterfaceType.None; }
+            get { return InterfaceType.Software; }
         }
     }
 }

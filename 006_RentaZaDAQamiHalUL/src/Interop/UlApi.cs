@@ -70,7 +70,7 @@ namespace RentaZa.DAQami.Hal.UL.Interop
         private delegate int cbIgnoreInstaCalP();
         private static cbIgnoreInstaCalP _cbIgnoreInstaCal;
 
-        private delegate int cbGetBoardNumberP(DaqDeviceDescriptor DaqDeviceDescriptor);
+        private delegate int cbGetBoardNumberP(DaqDeviceDescriptor_Struct DaqDeviceDescriptor);
         private static cbGetBoardNumberP _cbGetBoardNumber;
 
         /// <summary>
@@ -96,6 +96,12 @@ namespace RentaZa.DAQami.Hal.UL.Interop
 
         private delegate int cbAChanInputMode(int boardNum, int chNum, int inputMode);
         private static cbAChanInputMode _cbAChanInputMode;
+
+        private delegate int cbPulseOutStartP(int boardNum, int timerNum, ref double frequency, ref double dutyCycle, uint pulseCount, ref double initialDelay, int idleState, int options);
+        private static cbPulseOutStartP _cbPulseOutStart;
+
+        private delegate int cbPulseOutStopP(int boardNum, int timerNum);
+        private static cbPulseOutStopP _cbPulseOutStop;
 
         /// <summary>
         /// Loads the library.
@@ -193,6 +199,10 @@ namespace RentaZa.DAQami.Hal.UL.Interop
 
                 // get a delegate to call the cbAChanInputMode API call.
                 _cbAChanInputMode = GetDelegate<cbAChanInputMode>(_ulDll, "cbAChanInputMode");
+
+                // get delegates to call the cbPulseOutStart and cbPulseOutStop API calls.
+                _cbPulseOutStart = GetDelegate<cbPulseOutStartP>(_ulDll, "cbPulseOutStart");
+                _cbPulseOutStop = GetDelegate<cbPulseOutStopP>(_ulDll, "cbPulseOutStop");
             }
         }
 
@@ -354,7 +364,7 @@ namespace RentaZa.DAQami.Hal.UL.Interop
             lock (_syncRoot)
             {
                 Init();
-                returnValue = _cbGetBoardNumber(descriptor);
+                returnValue = _cbGetBoardNumber(new DaqDeviceDescriptor_Struct(descriptor));
             }
             return returnValue;
         }
@@ -735,6 +745,43 @@ namespace RentaZa.DAQami.Hal.UL.Interop
                 // ChannelMode values pass straight through as the driver's mode number, for
                 // example Grounded as 16.
                 returnValue = _cbAChanInputMode(boardNum, chNum, (int)inputMode);
+            }
+            if (returnValue != 0)
+            {
+                throw new RentaZa.DAQami.Hal.UL.Exceptions.ULException(boardNum, returnValue);
+            }
+        }
+
+        /// <summary>
+        /// Starts a continuous pulse train on a timer output. The driver writes back the frequency
+        /// (Hz) and duty cycle (fraction 0 to 1) it actually uses. Calling it again on a running
+        /// timer changes the pulse train.
+        /// </summary>
+        public static void PulseOutStart(int boardNum, int timerNum, ref double frequency, ref double dutyCycle)
+        {
+            int returnValue;
+            double initialDelay = 0;
+            lock (_syncRoot)
+            {
+                Init();
+                returnValue = _cbPulseOutStart(boardNum, timerNum, ref frequency, ref dutyCycle, 0, ref initialDelay, 0, 0);
+            }
+            if (returnValue != 0)
+            {
+                throw new RentaZa.DAQami.Hal.UL.Exceptions.ULException(boardNum, returnValue);
+            }
+        }
+
+        /// <summary>
+        /// Stops the pulse train of a timer output.
+        /// </summary>
+        public static void PulseOutStop(int boardNum, int timerNum)
+        {
+            int returnValue;
+            lock (_syncRoot)
+            {
+                Init();
+                returnValue = _cbPulseOutStop(boardNum, timerNum);
             }
             if (returnValue != 0)
             {
@@ -1547,6 +1594,11 @@ namespace RentaZa.DAQami.Hal.UL.Interop
             public const Int32 BIDAQOSCANOPTIONS = 0x173;
             public const Int32 BIDEVCLASS = 0x174;
             public const Int32 BIADAIMODE = 0x175;
+            public const Int32 BIDEMOSOURCE = 0x400;
+            public const Int32 BIACHANS = 0x402;
+            public const Int32 BIINUMCHANS = 0x403;
+            public const Int32 BICURRENTGAIN = 0x404;
+            public const Int32 BIENETCONFIGSTATE = 0x407;
 
             public const Int32 DIBASEADR = 0x0;
             public const Int32 DIINITIALIZED = 0x1;

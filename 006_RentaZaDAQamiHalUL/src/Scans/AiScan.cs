@@ -10,14 +10,14 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 	using RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems;
 	using RentaZa.DAQami.Hal.UL.DeviceInfo;
 	using RentaZa.DAQami.Hal.UL.Scans.Buffers;
-	using ULx.MccDaq;
+	using static ULx.GalsarenDaq;
 	using AiDaqController = ULx.AiDaqController;
 	using ViTiDaqController = ULx.ViTiDaqController;
 	using TiDaqController = ULx.TiDaqController;
 	using DaqDevInfoApi = ULx.DaqDevInfoApi;
-	using ResourceType = ULx.MccDaq.ResourceType;
+	using ResourceType = ULx.GalsarenDaq.ResourceType;
 	using ViDaqController = ULx.ViDaqController;
-	using MccDaqController = ULx.MccDaqController;
+	using MccDaqController = ULx.GalsarenDaqController;
 
 	/// <summary>
 	/// Analog and temperature input scan that picks a controller type to suit the device's channel
@@ -143,11 +143,11 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 			foreach (var chan in channelsToAdd)
 			{
 				controller.AddChannel(chan);
-				CheckError(controller);
+				CheckError(controller, false);
 			}
 			// ProcessChannels runs only after every channel has been added and checked.
 			controller.ProcessChannels();
-			CheckError(controller);
+			CheckError(controller, false);
 		}
 
 		protected override double GetMinHWRate()
@@ -220,7 +220,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 			result.ControllerRef = controller;
 			switch (channel.SelectedMeasurementType)
 			{
-				case Enums.MeasurementType.Temperature:
+				case Hal.Enums.MeasurementType.Temperature:
 					// The resource type for temperature channels follows the controller type.
 					// Exact type checks are used, so subclasses fall through to the later
 					// branches.
@@ -263,7 +263,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 					}
 					result.ExtendedAioInfo.MeasurementType = ULx.AnalogMeasurementType.Temperature;
 					break;
-				case Enums.MeasurementType.Voltage:
+				case Hal.Enums.MeasurementType.Voltage:
 					//note that Type always needs to be TE_ANALOG for Voltage measurements.
 					result.Type = ResourceType.TeAnalog;
 

@@ -14,7 +14,6 @@ using RentaZa.DAQami.Shared;
 using RentaZa.DAQami.Hal.Enums;
 
 using ULx;
-using RentaZa.DAQami.Hal.Channels.Config;
 using MelvaVik;
 
 namespace RentaZa.DAQami.Hal.UL.Scans
@@ -56,12 +55,12 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                ULAnalogOutputChannel channel = (ULAnalogOutputChannel)ChannelGroup[chanNum]; 
                // The range is written as a board config item before the controller is built, so
                // the hardware range matches the limits requested per channel.
-               UlApi.SetConfigEnum(UlApi.InfoType.BOARDINFO, _device.BoardNum, channel.ChannelNumber, 114, channel.SelectedRange.ConvertToULRange());
+               UlApi.SetConfigEnum(UlApi.InfoType.BOARDINFO, _device.BoardNum, channel.ChannelNumber, 114, ULTypeConverter.ConvertToULRange(channel.SelectedRange));
             }
          }
       }
 
-      protected override MccDaqController CreateController() 
+      protected override GalsarenDaqController CreateController() 
       {
          AoDaqController controller;
          // Controller construction is serialized on the shared device-info instance, so two scans
@@ -75,28 +74,28 @@ namespace RentaZa.DAQami.Hal.UL.Scans
          return controller;
       }
 
-      private void AddChannels(MccDaqController controller)
+      private void AddChannels(GalsarenDaqController controller)
       {
          // Adds every channel from low to high, inactive ones included, so the controller's
          // channel order matches the value layout used by SingleIO and the buffer factory.
          for (int chanIndex = _lowChan; chanIndex <= _highChan; ++chanIndex)
          {
-            var channelInfo = CreateMccDaqChannelInfo((ULAnalogOutputChannel)ChannelGroup[chanIndex]);
+            var channelInfo = CreateMccDaqChannelInfo((ULAnalogOutputChannel)ChannelGroup[chanIndex], controller);
             controller.AddChannel(channelInfo);
-            CheckError(controller);
+            CheckError(controller, false);
          }
       }
 
-      private MccDaq.ChannelInfo CreateMccDaqChannelInfo(ULAnalogOutputChannel channel)
+      private GalsarenDaq.ChannelInfo CreateMccDaqChannelInfo(ULAnalogOutputChannel channel, GalsarenDaqController controller)
       {
-         var info = new MccDaq.ChannelInfo();
+         var info = new GalsarenDaq.ChannelInfo();
          info.Channel = channel.ChannelNumber;
          info.DeviceID = Device.BoardNum;
          info.GroupNumber = 0;
          info.Mask = 0;
          info.Scale = 0;
          info.Valid = true;
-         info.Type = MccDaq.ResourceType.AnalogOutput;
+         info.Type = GalsarenDaq.ResourceType.AnalogOutput;
          Range range = channel.SelectedRange;
          Units units = range.Units;
          info.ExtendedAioInfo.MeasurementType = GetMeasurementType(units);
@@ -104,7 +103,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
          // 0.02.
          info.ExtendedAioInfo.RequestedLowerLimit = Convert.ToSingle(ToBaseUnits(range.Min, units));
          info.ExtendedAioInfo.RequestedUpperLimit = Convert.ToSingle(ToBaseUnits(range.Max, units));
-         info.ControllerRef = Controller;
+         info.ControllerRef = controller;
          return info;
       }
 

@@ -9,9 +9,8 @@ using RentaZa.DAQami.Hal.UL.Scans.ScanTriggers;
 using ULx;
 using RentaZa.DAQami.Shared;
 
-using MccDaq = ULx.MccDaq;
+using MccDaq = ULx.GalsarenDaq;
 using RentaZa.DAQami.Hal.Enums;
-using RentaZa.DAQami.Hal.Channels.Config;
 using MelvaVik;
 
 namespace RentaZa.DAQami.Hal.UL.Scans
@@ -40,12 +39,12 @@ namespace RentaZa.DAQami.Hal.UL.Scans
        protected override bool SupportsPrebufferring
        {
          // Prebuffering is turned off when any active channel counts events.
-         get { return !ActiveChannels.Any(channel => ((ULCiChannel)channel).SelectedCounterMeasurementSubType == CounterMeasurementSubType.EventCountingMode); }
+         get { return !ActiveChannels.Any(channel => ((ULCiChannel)channel).SelectedCounterMeasurementSubType == CounterMeasurementSubType.Events); }
        }
 
-       protected override MccDaqController CreateController()
+       protected override GalsarenDaqController CreateController()
       {
-         MccDaqController controller;
+         GalsarenDaqController controller;
          // Controller creation is serialized on the shared device-info instance, in the same way
          // as the output scan.
          lock (DaqDevInfoApi.Instance) controller = new CiDaqController(Device.BoardNum);
@@ -72,7 +71,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                   info.ExtendedCiInfo.MinLimitReg = settings.RangeMinimum;
                }
 
-               CheckError(controller);
+               CheckError(controller, false);
             }
          }
 
@@ -102,7 +101,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
          return channelGroup.First(channel => { return channel.IsActive; }).ChannelNumber;
       }
 
-      protected override double[][] GetNextScanBlock(int countToGet, MccDaqController controller, out bool bufferOverrun)
+      protected override double[][] GetNextScanBlock(int countToGet, GalsarenDaqController controller, out bool bufferOverrun)
       {
          bufferOverrun = false;
          // One row per added channel, with countToGet samples in each; the rows are converted to
@@ -113,7 +112,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
          return ToJagged(values);
       }
 
-      protected override double[] GetSingleIO(MccDaqController controller)
+      protected override double[] GetSingleIO(GalsarenDaqController controller)
       {
          double[] values = new double[controller.ChannelInfoList.Count];
 
@@ -130,7 +129,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
          return values;
       }
 
-      private MccDaq.ChannelInfo CreateMccDaqChannelInfo(ULCiChannel channel, MccDaqController controller)
+      private MccDaq.ChannelInfo CreateMccDaqChannelInfo(ULCiChannel channel, GalsarenDaqController controller)
       {
          var info = new MccDaq.ChannelInfo();
          // If the group is not a ULCiChannelGroup this is null. Event counting then sets only the
@@ -145,38 +144,38 @@ namespace RentaZa.DAQami.Hal.UL.Scans
          info.ControllerRef = controller;
          info.Type = MccDaq.ResourceType.CounterInput;
          // The measurement type is always set; the mode-specific fields below only refine it.
-         info.ExtendedCiInfo.MeasurementType = channel.SelectedCounterMeasurementSubType.ConvertToULxMeasurementType();
+         info.ExtendedCiInfo.MeasurementType = ULTypeConverter.ConvertToULxMeasurementType(channel.SelectedCounterMeasurementSubType);
 
          switch (channel.SelectedCounterMeasurementSubType)
          {
-            case CounterMeasurementSubType.EventCountingMode:
+            case CounterMeasurementSubType.Events:
                var countSettings = channel.EventCounterMeasurementSettings;
-               info.ExtendedCiInfo.CountDirection = countSettings.CountDirection.ConvertToULxCountDirection();
-               info.ExtendedCiInfo.InitialCount = countSettings.InitialCount;
+               info.ExtendedCiInfo.CountDirection = ULTypeConverter.ConvertToULxCountDirection(countSettings.CountDirection);
+               info.ExtendedCiInfo.InitialCount = (long)countSettings.InitialCount;
 
                // Edge, gate, recycle and range-limit options are applied only on composite scan
                // counters. Otherwise they keep the ChannelInfo defaults.
                if ((ciChannel != null) && ciChannel.IsCompositeScanCounter)
                {
-                  info.ExtendedCiInfo.EdgeDetection = countSettings.StartingEdge.ConvertToULxCounterEdgeDetection();
+                  info.ExtendedCiInfo.EdgeDetection = ULTypeConverter.ConvertToULxCounterEdgeDetection(countSettings.StartingEdge);
                   info.ExtendedCiInfo.ClearOnRead = countSettings.ClearOnRead;
                   info.ExtendedCiInfo.Recycle = countSettings.Recycle;
-                  info.ExtendedCiInfo.GateFunction = countSettings.GateFunction.ConvertToULxCounterGateFunction<GateFunction>();
+                  info.ExtendedCiInfo.GateFunction = ULTypeConverter.ConvertToULxCounterGateFunction<GateFunction>(countSettings.GateFunction);
                   info.ExtendedCiInfo.InvertGate = countSettings.GateInvert;
                   info.ExtendedCiInfo.RangeLimitOn = countSettings.RangeLimit;
                }
                break;
-            case CounterMeasurementSubType.FrequencyCountingMode:
+            case CounterMeasurementSubType.Frequency:
                var frequencySettings = channel.FrequencyCounterMeasurementSettings;
                if ((ciChannel != null) && ciChannel.IsCompositeScanCounter)
                {
-                  info.ExtendedCiInfo.EdgeDetection = frequencySettings.StartingEdge.ConvertToULxCounterEdgeDetection();
+                  info.ExtendedCiInfo.EdgeDetection = ULTypeConverter.ConvertToULxCounterEdgeDetection(frequencySettings.StartingEdge);
                   // Ticks is mapped directly rather than through the unit converter.
                   if (frequencySettings.SelectedUnits == Units.Ticks)
                      info.ExtendedCiInfo.FrequencyUnits = FrequencyUnits.Ticks;
                   else
-                     info.ExtendedCiInfo.FrequencyUnits = frequencySettings.SelectedUnits.ConvertToULxFrequencyUnits();
-                  info.ExtendedCiInfo.FrequencyGateFunction = frequencySettings.GateFunction.ConvertToULxCounterGateFunction<FrequencyGateFunction>();
+                     info.ExtendedCiInfo.FrequencyUnits = ULTypeConverter.ConvertToULxFrequencyUnits(frequencySettings.SelectedUnits);
+                  info.ExtendedCiInfo.FrequencyGateFunction = ULTypeConverter.ConvertToULxCounterGateFunction<FrequencyGateFunction>(frequencySettings.GateFunction);
                   info.ExtendedCiInfo.InvertGate = frequencySettings.GateInvert;
                   info.ExtendedCiInfo.MeasurementTime = DEFAULT_MEASUREMENT_TIMEOUT;
                }
@@ -187,16 +186,16 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                   throw new InvalidOperationException("Measurement type not supported by this device");
                }
                break;
-            case CounterMeasurementSubType.PeriodCountingMode:
+            case CounterMeasurementSubType.Period:
                var periodSettings = channel.PeriodCounterMeasurementSettings;
                if ((ciChannel != null) && ciChannel.IsCompositeScanCounter)
                {
-                  info.ExtendedCiInfo.EdgeDetection = periodSettings.StartingEdge.ConvertToULxCounterEdgeDetection();
+                  info.ExtendedCiInfo.EdgeDetection = ULTypeConverter.ConvertToULxCounterEdgeDetection(periodSettings.StartingEdge);
                   if (periodSettings.SelectedUnits == Units.Ticks)
                      info.ExtendedCiInfo.PeriodUnits = PeriodUnits.Ticks;
                   else
-                     info.ExtendedCiInfo.PeriodUnits = periodSettings.SelectedUnits.ConvertToULxPeriodUnits();
-                  info.ExtendedCiInfo.PeriodGateFunction = periodSettings.GateFunction.ConvertToULxCounterGateFunction<PeriodGateFunction>();
+                     info.ExtendedCiInfo.PeriodUnits = ULTypeConverter.ConvertToULxPeriodUnits(periodSettings.SelectedUnits);
+                  info.ExtendedCiInfo.PeriodGateFunction = ULTypeConverter.ConvertToULxCounterGateFunction<PeriodGateFunction>(periodSettings.GateFunction);
                   info.ExtendedCiInfo.InvertGate = periodSettings.GateInvert;
                   info.ExtendedCiInfo.MeasurementTime = DEFAULT_MEASUREMENT_TIMEOUT;
                }
@@ -205,16 +204,16 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                   throw new InvalidOperationException("Measurement type not supported by this device");
                }
                break;
-            case CounterMeasurementSubType.PulseWidthMode:
+            case CounterMeasurementSubType.Pulse:
                var pulseSettings = channel.PulseCounterMeasurementSettings;
                if ((ciChannel != null) && ciChannel.IsCompositeScanCounter)
                {
-                  info.ExtendedCiInfo.EdgeDetection = pulseSettings.StartingEdge.ConvertToULxCounterEdgeDetection();
+                  info.ExtendedCiInfo.EdgeDetection = ULTypeConverter.ConvertToULxCounterEdgeDetection(pulseSettings.StartingEdge);
                   if (pulseSettings.SelectedUnits == Units.Ticks)
                      info.ExtendedCiInfo.PulseWidthUnits = PulseWidthUnits.Ticks;
                   else
-                     info.ExtendedCiInfo.PulseWidthUnits = pulseSettings.SelectedUnits.ConvertToULxPulseWidthUnits();
-                  info.ExtendedCiInfo.PulseWidthGateFunction = pulseSettings.GateFunction.ConvertToULxCounterGateFunction<PulseWidthGateFunction>();
+                     info.ExtendedCiInfo.PulseWidthUnits = ULTypeConverter.ConvertToULxPulseWidthUnits(pulseSettings.SelectedUnits);
+                  info.ExtendedCiInfo.PulseWidthGateFunction = ULTypeConverter.ConvertToULxCounterGateFunction<PulseWidthGateFunction>(pulseSettings.GateFunction);
                   info.ExtendedCiInfo.InvertGate = pulseSettings.GateInvert;
                   info.ExtendedCiInfo.MeasurementTime = DEFAULT_MEASUREMENT_TIMEOUT;
                }
@@ -223,15 +222,15 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                   throw new InvalidOperationException("Measurement type not supported by this device");
                }
                break;
-            case CounterMeasurementSubType.TimingMode:
+            case CounterMeasurementSubType.Timing:
                var timingSettings = channel.TimingCounterMeasurementSettings;
                if ((ciChannel != null) && ciChannel.IsCompositeScanCounter)
                {
-                  info.ExtendedCiInfo.EdgeDetection = timingSettings.StartingEdge.ConvertToULxCounterEdgeDetection();
+                  info.ExtendedCiInfo.EdgeDetection = ULTypeConverter.ConvertToULxCounterEdgeDetection(timingSettings.StartingEdge);
                   if (timingSettings.SelectedUnits == Units.Ticks)
                      info.ExtendedCiInfo.TimingModeUnits = TimingModeUnits.Ticks;
                   else
-                     info.ExtendedCiInfo.TimingModeUnits = timingSettings.SelectedUnits.ConvertToULxTimingModeUnits();
+                     info.ExtendedCiInfo.TimingModeUnits = ULTypeConverter.ConvertToULxTimingModeUnits(timingSettings.SelectedUnits);
                   // Timing mode sets no gate function, only the gate inversion.
                   info.ExtendedCiInfo.InvertGate = timingSettings.GateInvert;
                   info.ExtendedCiInfo.MeasurementTime = DEFAULT_MEASUREMENT_TIMEOUT;
@@ -250,12 +249,12 @@ namespace RentaZa.DAQami.Hal.UL.Scans
           get { return ChannelGroup as ULCiChannelGroup; }
       }
 
-      protected override void AddChannelsToController(MccDaqController controller, bool isSoftwarePaced)
+      protected override void AddChannelsToController(GalsarenDaqController controller, bool isSoftwarePaced)
       {
          // Channels must be processed and checked for errors before the scan counters are
          // configured.
          controller.ProcessChannels();
-         CheckError(controller);
+         CheckError(controller, false);
 
          // Scan counters are configured only when the pacer is overridden on a composite scan
          // counter group. CiChannelGroup is not null-checked here.

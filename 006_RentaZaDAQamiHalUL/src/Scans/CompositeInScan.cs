@@ -64,7 +64,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                 // AddChannelsToController and must stay matched with it.
                 activeChannels.AddRange(from port in channelGroup.DigitalChannelGroup.Ports
                                         where ((IHalChannel)port).IsActive == true &&
-                                        port.Any(channel => ((IHalInputOutputChannel)channel).Direction == IODirection.In)
+                                        port.Any(channel => ((IHalInputOutputChannel)channel).Direction == IODirection.Input)
                                         select port as IHalChannel);
             }
 
@@ -113,7 +113,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             }
         }
 
-        protected override void AddChannelsToController(ULx.MccDaqController controller, bool isSoftwarePaced)
+        protected override void AddChannelsToController(ULx.GalsarenDaqController controller, bool isSoftwarePaced)
         {
             //Add ANALOG INPUT Channels in the group
             if (CompositeInChannelGroup.AiChannelGroup != null)
@@ -135,7 +135,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                 {
                     if (channel.IsActive == true)
                     {
-                        ULx.MccDaq.ChannelInfo chanInfo = CreateMccDaqChannelInfo(channel, controller);
+                        ULx.GalsarenDaq.ChannelInfo chanInfo = CreateMccDaqChannelInfo(channel, controller);
                         controller.AddChannel(chanInfo);
                         Scan.CheckError(controller, false);
 
@@ -161,7 +161,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                     if (((IHalChannel)port).IsActive)
                     {
                         //Composite does not support port-based scanning. Only add Input channels
-                        if (port.Any(channel => ((IHalInputOutputChannel)channel).Direction == IODirection.In))
+                        if (port.Any(channel => ((IHalInputOutputChannel)channel).Direction == IODirection.Input))
                         {
                             controller.AddChannel(CreateMccDaqChannelInfo((ULDigitalPort)port, controller));
                             Scan.CheckError(controller, false);
@@ -176,21 +176,21 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             Scan.CheckError(controller, false);
         }
 
-        private ULx.MccDaq.ChannelInfo CreateMccDaqChannelInfo(ULInputChannel channel, ULx.MccDaqController controller)
+        private ULx.GalsarenDaq.ChannelInfo CreateMccDaqChannelInfo(ULInputChannel channel, ULx.GalsarenDaqController controller)
         {
-            ULx.MccDaq.ChannelInfo channelInfo = new ULx.MccDaq.ChannelInfo();
+            ULx.GalsarenDaq.ChannelInfo channelInfo = new ULx.GalsarenDaq.ChannelInfo();
             ULDevice device = Device;
 
-            channelInfo.Type = ULx.MccDaq.ResourceType.COMPOSITE;
+            channelInfo.Type = ULx.GalsarenDaq.ResourceType.COMPOSITE;
             channelInfo.Valid = true;
             channelInfo.ControllerRef = controller;
 
             //Set common measurement type properties
             switch (channel.SelectedMeasurementType)
             {
-                case MeasurementType.INPUT_VOLTAGE:
-                case MeasurementType.INPUT_TEMPERATURE:
-                case MeasurementType.COUNTER:
+                case MeasurementType.Voltage:
+                case MeasurementType.Temperature:
+                case MeasurementType.Counter:
                     channelInfo.Name = channel.InternalName;
                     channelInfo.Channel = channel.ChannelNumber;
                     channelInfo.DeviceID = device.BoardNum;
@@ -200,7 +200,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                     channelInfo.Mask = 0;   //Not used for analog or counter types
                     channelInfo.Scale = Convert.ToInt32(TIUnits.NOSCALE);
                     break;
-                case MeasurementType.INPUT_DIGITAL_IN:
+                case MeasurementType.Digital:
                     // Digital ports take name, code and bit mask from their input channel info
                     // rather than the channel number, and use scale 1.
                     ULDigitalPort port = (ULDigitalPort)channel;
@@ -218,12 +218,12 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             //Set specific requirements per measurement type
             switch (channel.SelectedMeasurementType)
             {
-                case MeasurementType.INPUT_TEMPERATURE:
-                    channelInfo.Type = ULx.MccDaq.ResourceType.SINGLE_CHANNEL_TC;
+                case MeasurementType.Temperature:
+                    channelInfo.Type = ULx.GalsarenDaq.ResourceType.SINGLE_CHANNEL_TC;
                     channelInfo.ExtendedAioInfo.MeasurementType = AnalogMeasurementType.Temperature;
                     break;
-                case MeasurementType.INPUT_VOLTAGE:
-                    channelInfo.Type = ULx.MccDaq.ResourceType.SINGLE_CHANNEL_AI;
+                case MeasurementType.Voltage:
+                    channelInfo.Type = ULx.GalsarenDaq.ResourceType.SINGLE_CHANNEL_AI;
                     IVoltageInChannel voltageInChannel = channel as IVoltageInChannel;
                     Range range = voltageInChannel.SelectedRange;
                     channelInfo.ExtendedAioInfo.RequestedLowerLimit = Convert.ToSingle(range.Min);
@@ -241,8 +241,8 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                     else
                         channelInfo.ExtendedAioInfo.MeasurementType = AnalogMeasurementType.Voltage;
                     break;
-                case MeasurementType.COUNTER:
-                    channelInfo.Type = ULx.MccDaq.ResourceType.SINGLE_CHANNEL_CI;
+                case MeasurementType.Counter:
+                    channelInfo.Type = ULx.GalsarenDaq.ResourceType.SINGLE_CHANNEL_CI;
                     ULCiChannel ciChannel = (ULCiChannel)channel;
                     ULCiChannelGroup ciChannelGroup = CompositeInChannelGroup.CiChannelGroup;
 
@@ -254,11 +254,11 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                     switch (ciChannel.SelectedCounterMeasurementSubType)
                     {
                         #region SPECIFIC TO EVENT COUNTING
-                        case CounterMeasurementSubType.EventCounting:
+                        case CounterMeasurementSubType.Events:
                             ULEventCounterMeasurementSettings eventSettings = ciChannel.EventCounterMeasurementSettings;
 
                             channelInfo.ExtendedCiInfo.CountDirection = ULTypeConverter.ConvertToULxCountDirection(eventSettings.CountDirection);
-                            channelInfo.ExtendedCiInfo.InitialCount = eventSettings.InitialCount;
+                            channelInfo.ExtendedCiInfo.InitialCount = (long)eventSettings.InitialCount;
 
                             // Edge, gate, recycle, clear-on-read and range-limit settings apply
                             // only when the counter group is a composite scan counter; otherwise
@@ -278,7 +278,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                             break;
                         #endregion
                         #region SPECIFIC TO FREQUENCY MEASUREMENT
-                        case CounterMeasurementSubType.FrequencyMeasurement:
+                        case CounterMeasurementSubType.Frequency:
                             ULFrequencyCounterMeasurementSettings frequencySettings = ciChannel.FrequencyCounterMeasurementSettings;
                             // Frequency, period, pulse width and timing counters are only allowed
                             // in a composite scan counter group; outside one they throw.
@@ -288,7 +288,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 
                                 // UNKNOWN units fall back to Hertz here; the period, pulse width
                                 // and timing cases fall back to counter ticks instead.
-                                if (frequencySettings.SelectedUnits == Enums.Units.UNKNOWN)
+                                if (frequencySettings.SelectedUnits == Hal.Enums.Units.None)
                                     channelInfo.ExtendedCiInfo.FrequencyUnits = FrequencyUnits.Hertz;
                                 else
                                     channelInfo.ExtendedCiInfo.FrequencyUnits = ULTypeConverter.ConvertToULxFrequencyUnits(frequencySettings.SelectedUnits);
@@ -302,13 +302,13 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                             break;
                         #endregion
                         #region SPECIFIC TO PERIOD MEASUREMENT
-                        case CounterMeasurementSubType.PeriodMeasurement:
+                        case CounterMeasurementSubType.Period:
                             ULPeriodCounterMeasurementSettings periodSettings = ciChannel.PeriodCounterMeasurementSettings;
                             if (ciChannelGroup != null && ciChannelGroup.IsCompositeScanCounter)    //Only set these properties if this CI channel is part of a Composite Scan
                             {
                                 channelInfo.ExtendedCiInfo.EdgeDetection = ULTypeConverter.ConvertToULxCounterEdgeDetection(periodSettings.StartingEdge);
 
-                                if (periodSettings.SelectedUnits == Enums.Units.UNKNOWN)
+                                if (periodSettings.SelectedUnits == Hal.Enums.Units.None)
                                     channelInfo.ExtendedCiInfo.PeriodUnits = PeriodUnits.CounterTicks;
                                 else
                                     channelInfo.ExtendedCiInfo.PeriodUnits = ULTypeConverter.ConvertToULxPeriodUnits(periodSettings.SelectedUnits);
@@ -322,13 +322,13 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                             break;
                         #endregion
                         #region SPECIFIC TO PULSE WIDTH MEASUREMENT
-                        case CounterMeasurementSubType.PulseWidthMeasurement:
+                        case CounterMeasurementSubType.Pulse:
                             ULPulseCounterMeasurementSettings pulseCounterSettings = ciChannel.PulseCounterMeasurementSettings;
                             if (ciChannelGroup != null && ciChannelGroup.IsCompositeScanCounter)    //Only set these properties if this CI channel is part of a Composite Scan
                             {
                                 channelInfo.ExtendedCiInfo.EdgeDetection = ULTypeConverter.ConvertToULxCounterEdgeDetection(pulseCounterSettings.StartingEdge);
 
-                                if (pulseCounterSettings.SelectedUnits == Enums.Units.UNKNOWN)
+                                if (pulseCounterSettings.SelectedUnits == Hal.Enums.Units.None)
                                     channelInfo.ExtendedCiInfo.PulseWidthUnits = PulseWidthUnits.CounterTicks;
                                 else
                                     channelInfo.ExtendedCiInfo.PulseWidthUnits = ULTypeConverter.ConvertToULxPulseWidthUnits(pulseCounterSettings.SelectedUnits);
@@ -342,13 +342,13 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                             break;
                         #endregion
                         #region SPECIFIC TO TIMING MODE
-                        case CounterMeasurementSubType.TimingMode:
+                        case CounterMeasurementSubType.Timing:
                             ULTimingCounterMeasurementSettings timingSettings = ciChannel.TimingCounterMeasurementSettings;
                             if (ciChannelGroup != null && ciChannelGroup.IsCompositeScanCounter)    //Only set these properties if this CI channel is part of a Composite Scan
                             {
                                 channelInfo.ExtendedCiInfo.EdgeDetection = ULTypeConverter.ConvertToULxCounterEdgeDetection(timingSettings.StartingEdge);
 
-                                if (timingSettings.SelectedUnits == Enums.Units.UNKNOWN)
+                                if (timingSettings.SelectedUnits == Hal.Enums.Units.None)
                                     channelInfo.ExtendedCiInfo.TimingModeUnits = TimingModeUnits.CounterTicks;
                                 else
                                     channelInfo.ExtendedCiInfo.TimingModeUnits = ULTypeConverter.ConvertToULxTimingModeUnits(timingSettings.SelectedUnits);
@@ -363,8 +363,8 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                     }
                     #endregion
                     break;
-                case MeasurementType.INPUT_DIGITAL_IN:
-                    channelInfo.Type = ULx.MccDaq.ResourceType.SINGLE_BIT_DIO;
+                case MeasurementType.Digital:
+                    channelInfo.Type = ULx.GalsarenDaq.ResourceType.SINGLE_BIT_DIO;
                     break;
                 default:
                     throw new InvalidOperationException("Unknown Measurement Type");
@@ -373,9 +373,9 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             return channelInfo;
         }
 
-        protected override MccDaqController CreateController()
+        protected override GalsarenDaqController CreateController()
         {
-            MccDaqController controller;
+            GalsarenDaqController controller;
             DaqDevInfoApi daqDevInfo = DaqDevInfoApi.Instance;
 
             // Controller creation is serialized on the shared device-info instance, so two scans
@@ -387,7 +387,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             return controller;
         }
 
-        protected override double[][] GetNextScanBlock(int countToGet, ULx.MccDaqController controller, out bool bufferOverrun)
+        protected override double[][] GetNextScanBlock(int countToGet, ULx.GalsarenDaqController controller, out bool bufferOverrun)
         {
             bufferOverrun = false;
             // The buffer is indexed [channel, sample], one row per entry in the controller's
@@ -399,7 +399,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             return ToJagged(data);
         }
 
-        protected override double[] GetSingleIO(ULx.MccDaqController controller)
+        protected override double[] GetSingleIO(ULx.GalsarenDaqController controller)
         {
             float[] singleData = new float[controller.ChannelInfoList.Count];
             bool timedOut;
@@ -424,7 +424,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             return scanData;
         }
 
-        protected override bool SetupHardwareStartTrigger(ScanTrigger startTrigger, MccDaqController controller)
+        protected override bool SetupHardwareStartTrigger(ScanTrigger startTrigger, GalsarenDaqController controller)
         {
             ULDevice device = Device;
             double minRate = device.Caps.Compi.MinHardwarePacedScanRate;
@@ -448,16 +448,16 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 
                 switch (digitalTrigger.SelectedMode)
                 {
-                    case DigitalTriggerMode.RisingEdge:
+                    case DigitalTriggerMode.PositiveEdge:
                         startSettings.ExtTTLTriggerSense = ExtTTLTriggerSense.RISING_EDGE;
                         break;
-                    case DigitalTriggerMode.FallingEdge:
+                    case DigitalTriggerMode.NegativeEdge:
                         startSettings.ExtTTLTriggerSense = ExtTTLTriggerSense.FALLING_EDGE;
                         break;
-                    case DigitalTriggerMode.AboveLevel:
+                    case DigitalTriggerMode.High:
                         startSettings.ExtTTLTriggerSense = ExtTTLTriggerSense.ABOVE_LEVEL;
                         break;
-                    case DigitalTriggerMode.BelowLevel:
+                    case DigitalTriggerMode.Low:
                         startSettings.ExtTTLTriggerSense = ExtTTLTriggerSense.BELOW_LEVEL;
                         break;
                     default:

@@ -18,8 +18,8 @@ using RentaZa.DAQami.Hal.Triggers;
 using RentaZa.DAQami.Shared;
 using ULx;
 using AnalogMeasurementType = ULx.AnalogMeasurementType;
-using ChannelInfo = ULx.MccDaq.ChannelInfo;
-using ResourceType = ULx.MccDaq.ResourceType;
+using ChannelInfo = ULx.GalsarenDaq.ChannelInfo;
+using ResourceType = ULx.GalsarenDaq.ResourceType;
 
 namespace RentaZa.DAQami.Hal.UL.Scans
 {
@@ -130,7 +130,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                     .Where(port =>
                         port.Any(channel =>
                             channel.IsActive &&
-                            channel.Direction == IODirection.Out)).ToArray();
+                            channel.Direction == IODirection.Output)).ToArray();
             foreach (IDigitalPort port in ports)
             {
                 if (port.IsActive)
@@ -149,7 +149,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         /// ports take their name, code and mask from the port's output channel info. Any other
         /// channel type throws.
         /// </summary>
-        private ChannelInfo CreateMccDaqChannelInfo(MccDaqController controller, IHalChannel rawChannel)
+        private ChannelInfo CreateMccDaqChannelInfo(GalsarenDaqController controller, IHalChannel rawChannel)
         {
             if (rawChannel is ULAnalogOutputChannel)
             {
@@ -199,14 +199,14 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         {
             switch (units)
             {
-                case Units.Millivolts:
-                case Units.Microvolts:
+                case Units.MilliVolts:
+                case Units.MicroVolts:
                 case Units.Volts:
                     return AnalogMeasurementType.BipolarVoltage;
 
-                case Units.Milliamperes:
-                case Units.Microamperes:
-                case Units.Amperes:
+                case Units.MilliAmps:
+                case Units.MicroAmps:
+                case Units.Amps:
                     return AnalogMeasurementType.Current;
 
                 default:
@@ -224,15 +224,15 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             {
                 case Units.Volts:
                     return value; // Base Unit
-                case Units.Millivolts:
+                case Units.MilliVolts:
                     return (value / 1000);
-                case Units.Microvolts:
+                case Units.MicroVolts:
                     return (value / 1000000);
-                case Units.Amperes:
+                case Units.Amps:
                     return value; // Base Unit
-                case Units.Milliamperes:
+                case Units.MilliAmps:
                     return (value / 1000);
-                case Units.Microamperes:
+                case Units.MicroAmps:
                     return (value / 1000000);
                 default:
                     throw new InvalidOperationException("Invalid units");
@@ -354,7 +354,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                 {
                     if (channel is IHalInputOutputChannel)
                     {
-                        if (((IHalInputOutputChannel)channel).Direction == IODirection.Out)
+                        if (((IHalInputOutputChannel)channel).Direction == IODirection.Output)
                         {
                             signals.Add(channel, ((IHalOutputChannel)channel).SelectedSignal);
                         }
@@ -369,7 +369,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             return signals;
         }
 
-        private void DoPacedOutput(MccDaqController controller, IDictionary<IHalChannel, IOutputSignal> signals)
+        private void DoPacedOutput(GalsarenDaqController controller, IDictionary<IHalChannel, IOutputSignal> signals)
         {
             bool timedOut, underRun;
             long samplesWritten;
@@ -616,7 +616,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         /// value is never written when this loop begins, because the first wait returns on the
         /// already set handles before anything is written.
         /// </summary>
-        private void DoNonPacedOutput(MccDaqController controller, IReadOnlyDictionary<IHalChannel, IOutputSignal> signals)
+        private void DoNonPacedOutput(GalsarenDaqController controller, IReadOnlyDictionary<IHalChannel, IOutputSignal> signals)
         {
             var activeChannelCount =
                 ChannelGroup.Count(channel => channel.IsActive);
@@ -719,7 +719,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             _timerWaitHandle.Set();
         }
 
-        private int GetMinPrimingBufferSize(MccDaqController controller)
+        private int GetMinPrimingBufferSize(GalsarenDaqController controller)
         {
             // The FIFO size is treated as at least 4096, so the minimum priming size is at least
             // 8192 samples.
@@ -727,7 +727,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             return fifoCount * 2;
         }
 
-        private double GetScanRate(MccDaqController controller, IEnumerable<IOutputSignal> signals)
+        private double GetScanRate(GalsarenDaqController controller, IEnumerable<IOutputSignal> signals)
         {
             var deviceMinScanRate = _device.Caps.Compo.MinHardwarePacedScanRate;
 
@@ -758,7 +758,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             return requestedMinScanRate.Clamp(deviceMinScanRate, ChannelGroup.MaxOutputScanRate);
         }
 
-        private OutputBufferFactory CreateBufferFactory(MccDaqController controller,
+        private OutputBufferFactory CreateBufferFactory(GalsarenDaqController controller,
             IDictionary<IHalChannel, IOutputSignal> signals,
             int capacity, float scanRate, int samplesPerChannel)
         {
@@ -783,7 +783,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             throw new InvalidOperationException("Unknown controller type");
         }
 
-        private void SetNextScanData(MccDaqController controller, object buffer, out bool timedOut, out bool underRun,
+        private void SetNextScanData(GalsarenDaqController controller, object buffer, out bool timedOut, out bool underRun,
             out long numberOfSamplesWritten)
         {
             if (controller is AoDaqController)
@@ -813,7 +813,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         /// channel from the lowest to the highest active channel fills one value. Inactive channels
         /// in that range stay at 0. Other controller types write nothing.
         /// </summary>
-        private void SingleIO(MccDaqController controller,
+        private void SingleIO(GalsarenDaqController controller,
             IReadOnlyDictionary<IHalChannel, IOutputSignal> signals)
         {
             if (controller is DoDaqController)
@@ -903,7 +903,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                 {
                     var channel = (IHalInputOutputChannel)rawChannel;
 
-                    if (rawChannel.IsActive && channel.Direction == IODirection.Out)
+                    if (rawChannel.IsActive && channel.Direction == IODirection.Output)
                     {
                         channel.SelectedSignalChanged += OnChannelSelectedSignalChanged;
                     }
@@ -1043,11 +1043,13 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             finally
             {
 
-                if (StopTrigger != null)
+                if (StopTrigger is SoftwareLinkedScanTrigger)
                 {
                     //clean up the stop handler
-                    StopTrigger.Fired -= OnSoftwareLinkedStopTriggerTriggered;
+                    ((SoftwareLinkedScanTrigger)StopTrigger).InternalTrigger.Fired -= OnSoftwareLinkedStopTriggerTriggered;
                 }
+                else if (StopTrigger != null)
+                    StopTrigger.Fired -= OnManualStopTriggerTriggered;
 
                 if (_scanTimer != null)
                 {
@@ -1067,7 +1069,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                     {
                         var channel = (IHalInputOutputChannel)rawChannel;
 
-                        if (rawChannel.IsActive && channel.Direction == IODirection.Out)
+                        if (rawChannel.IsActive && channel.Direction == IODirection.Output)
                         {
                             channel.SelectedSignalChanged -= OnChannelSelectedSignalChanged;
                         }

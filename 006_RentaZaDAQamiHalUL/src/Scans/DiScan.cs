@@ -6,7 +6,7 @@ using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL.ChannelGroups;
 using RentaZa.DAQami.Hal.UL.Channels;
 using ULx;
-using ULx.MccDaq;
+using static ULx.GalsarenDaq;
 
 namespace RentaZa.DAQami.Hal.UL.Scans
 {
@@ -30,7 +30,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             // A port is scanned only when it is active and has at least one channel set to input;
             // GetLowChan, GetHighChan and AddChannelsToController apply the same filter, so all
             // four must change together.
-            return channelGroup.Ports.Where(port => port.IsActive && port.Any(channel => channel.Direction == IODirection.In));
+            return channelGroup.Ports.Where(port => port.IsActive && port.Any(channel => channel.Direction == IODirection.Input));
         }
 
         #endregion
@@ -68,7 +68,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         /// <param name="controller">The MccDaqController</param>
         /// <param name="bufferOverrun">True indicates an overrun has occurred</param>
         /// <returns>Raw double array of data</returns>
-        protected override double[][] GetNextScanBlock(int countToGet, ULx.MccDaqController controller, out bool bufferOverrun)
+        protected override double[][] GetNextScanBlock(int countToGet, ULx.GalsarenDaqController controller, out bool bufferOverrun)
         {
             bufferOverrun = false;
 
@@ -115,7 +115,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         /// </summary>
         /// <param name="controller">The MccDaqController</param>
         /// <returns>The raw values from the buffer</returns>
-        protected override double[] GetSingleIO(MccDaqController controller)
+        protected override double[] GetSingleIO(GalsarenDaqController controller)
         {
             uint[] tmp = new uint[controller.ChannelInfoList.Count];
             // Get the data from the device.
@@ -145,9 +145,9 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         /// As well as options, such as PacerOverRide and SoftwarePacingMode
         /// </summary>
         /// <returns></returns>
-        protected override MccDaqController CreateController()
+        protected override GalsarenDaqController CreateController()
         {
-            ULx.MccDaqController controller;
+            ULx.GalsarenDaqController controller;
             // The controller is built inside a lock on the shared DaqDevInfoApi instance, so only
             // one thread can construct one at a time.
             lock (DaqDevInfoApi.Instance) //This lock is here because otherwise exception can occur
@@ -171,12 +171,12 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         {
             // First and Last throw when no port passes the filter, so this needs at least one
             // active port with an input channel.
-            return ((ULDigitalChannelGroup)channelGroup).Ports.First(port => port.IsActive && port.Any(channel => channel.Direction == IODirection.In)).ChannelNumber;
+            return ((ULDigitalChannelGroup)channelGroup).Ports.First(port => port.IsActive && port.Any(channel => channel.Direction == IODirection.Input)).ChannelNumber;
         }
 
         protected override int GetHighChan(HalChannelGroup channelGroup)
         {
-            return ((ULDigitalChannelGroup)channelGroup).Ports.Last(port => port.IsActive && port.Any(channel => channel.Direction == IODirection.In)).ChannelNumber;
+            return ((ULDigitalChannelGroup)channelGroup).Ports.Last(port => port.IsActive && port.Any(channel => channel.Direction == IODirection.Input)).ChannelNumber;
         }
 
         #endregion
@@ -202,11 +202,11 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         /// Channels are added in port order, so the rows returned by GetNextScanBlock and
         /// GetSingleIO follow that same order of active input ports.
         /// </summary>
-        protected override void AddChannelsToController(MccDaqController controller, bool isSoftwarePaced)
+        protected override void AddChannelsToController(GalsarenDaqController controller, bool isSoftwarePaced)
         {
             foreach (var ioPort in DiChannelGroup.Ports)
             {
-                if (ioPort.IsActive && ioPort.Any(channel => channel.Direction == IODirection.In))
+                if (ioPort.IsActive && ioPort.Any(channel => channel.Direction == IODirection.Input))
                 {
                     var daqPort = CreateMccDaqChannelInfo((ULDigitalPort)ioPort);
                     controller.AddChannel(daqPort);

@@ -11,7 +11,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 	using RentaZa.DAQami.Hal.UL.OutputSignals;
 	using RentaZa.DAQami.Hal.UL.Scans.Buffers;
 	using RentaZa.DAQami.Shared;
-	using ULx.MccDaq;
+	using static ULx.GalsarenDaq;
 	using DoDaqController = ULx.DoDaqController;
 	using DaqDevInfoApi = ULx.DaqDevInfoApi;
 
@@ -31,7 +31,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 			_device = channelGroup.Device;
 		}
 
-		protected override ULx.MccDaqController CreateController()
+		protected override ULx.GalsarenDaqController CreateController()
 		{
 			DoDaqController result;
 			// Controller construction queries device info, so it is serialized on the shared
@@ -44,9 +44,9 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 			// work from the registered channel list.
 			AddChannels(result);
 			result.ProcessChannels();
-			CheckError(result);
+			CheckError(result, false);
 			result.ResolveDIOMethod();
-			CheckError(result);
+			CheckError(result, false);
 			// When the group cannot pace output in hardware, the pacer override is set so the scan
 			// is driven without the hardware pacer.
 			if (DigitalChannelGroup.HardwarePacedOutputScanPossible == false)
@@ -61,7 +61,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 			get { return ChannelGroup as ULDigitalChannelGroup; }
 		}
 
-		private void AddChannels(ULx.MccDaqController controller)
+		private void AddChannels(ULx.GalsarenDaqController controller)
 		{
 			var digitalChannelGroup = DigitalChannelGroup;
 
@@ -77,8 +77,8 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 				// output bit, never both.
 				if (digitalChannelGroup.UsePortIO(activeDigitalPort))
 				{
-					controller.AddChannel(CreateMccDaqChannelInfo((ULDigitalPort)activeDigitalPort));
-					CheckError(controller);
+					controller.AddChannel(CreateMccDaqChannelInfo((ULDigitalPort)activeDigitalPort, controller));
+					CheckError(controller, false);
 				}
 				else
 				{
@@ -86,15 +86,15 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 					{
 						if (digitalChannel.IsActive && digitalChannel.Direction == IODirection.Output)
 						{
-							controller.AddChannel(CreateMccDaqChannelInfo((ULDigitalChannel)digitalChannel));
-							CheckError(controller);
+							controller.AddChannel(CreateMccDaqChannelInfo((ULDigitalChannel)digitalChannel, controller));
+							CheckError(controller, false);
 						}
 					}
 				}
 			}
 		}
 
-		private ChannelInfo CreateMccDaqChannelInfo(ULDigitalPort port)
+		private ChannelInfo CreateMccDaqChannelInfo(ULDigitalPort port, ULx.GalsarenDaqController controller)
 		{
 			var info = new ChannelInfo
 			{
@@ -106,12 +106,12 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 				Scale = 1,
 				Valid = true,
 				Type = ResourceType.Dout,
-				ControllerRef = Controller
+				ControllerRef = controller
 			};
 			return info;
 		}
 
-		private ChannelInfo CreateMccDaqChannelInfo(ULDigitalChannel channel)
+		private ChannelInfo CreateMccDaqChannelInfo(ULDigitalChannel channel, ULx.GalsarenDaqController controller)
 		{
 			var info = new ChannelInfo
 			{
@@ -123,7 +123,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 				Scale = 1,
 				Valid = true,
 				Type = ResourceType.DigitalBit,
-				ControllerRef = Controller
+				ControllerRef = controller
 			};
 			return info;
 		}

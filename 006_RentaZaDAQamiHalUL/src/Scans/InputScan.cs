@@ -84,7 +84,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 
 
 		/// <summary> For Universal Library scans, this is the Universal Library controller for the scan.</summary>
-		private ULx.MccDaqController _controller;
+		private ULx.GalsarenDaqController _controller;
 
 		/// <summary>
 		/// Elapsed time in seconds of the first published software sample, subtracted so published
@@ -198,7 +198,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 			}
 		}
 
-		protected ULx.MccDaqController Controller
+		protected ULx.GalsarenDaqController Controller
 		{
 			get
 			{
@@ -207,7 +207,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 		}
 
 		/// <summary> For Universal Library scanning, obtain the controller specific to the scan's requested parameters.</summary>
-		protected abstract ULx.MccDaqController CreateController();
+		protected abstract ULx.GalsarenDaqController CreateController();
 
 		/// <summary>
 		/// For anticipating data samples, prepare the optimum structure to hold data prior to a trigger starting the scan
@@ -1048,25 +1048,25 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 		/// <param name="countToGet">How many buffer-scans to retrieve</param>
 		/// <param name="controller">the Universal Library controller to use</param>
 		/// <param name="bufferOverrun">return if there was a buffer overflow</param>
-		protected abstract double[][] GetNextScanBlock(int countToGet, ULx.MccDaqController controller,
+		protected abstract double[][] GetNextScanBlock(int countToGet, ULx.GalsarenDaqController controller,
 													   out bool bufferOverrun);
 
 		/// <summary>Adds the scan's channels to the controller.</summary>
 		/// <param name="controller">the Universal Library controller to use</param>
 		/// <param name="isSoftwarePaced">is the scan to be software paced, not hardware triggered</param>
-		protected abstract void AddChannelsToController(ULx.MccDaqController controller, bool isSoftwarePaced);
+		protected abstract void AddChannelsToController(ULx.GalsarenDaqController controller, bool isSoftwarePaced);
 
 		/// <summary>if a device can only run scans from low to high with no holes, it returns true here</summary>
 		protected abstract bool RequiresContiguousChannels { get; }
 
 		/// <summary>Reads a single sample of each channel.</summary>
 		/// <param name="controller">the Universal Library controller to use</param>
-		protected abstract double[] GetSingleIO(ULx.MccDaqController controller);
+		protected abstract double[] GetSingleIO(ULx.GalsarenDaqController controller);
 
 		/// <summary>For optionally supporting a start trigger, defines the way to set it up</summary>
 		/// <param name="startTrigger">the <see cref="ScanTrigger"> specifying the start trigger</see></param>
 		/// <param name="controller">the Universal Library controller to use</param>
-		protected virtual bool SetupHardwareStartTrigger(ScanTrigger startTrigger, ULx.MccDaqController controller)
+		protected virtual bool SetupHardwareStartTrigger(ScanTrigger startTrigger, ULx.GalsarenDaqController controller)
 		{
 			var device = Device;
 			if (startTrigger.Trigger is AnalogTrigger)
@@ -1081,23 +1081,23 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 				controller.TriggerMode = ULx.TriggerMode.Normal;
 				switch (analogTrigger.SelectedMode)
 				{
-					case Enums.AnalogTriggerMode.RisingAnalogLevel:
+					case Hal.Enums.AnalogTriggerMode.TrigAbove:
 						controller.BasicTrigger.Type = ULx.BasicTriggerType.Analog;
 						controller.BasicTrigger.Slope = ULx.TriggerSlope.Positive;
 						controller.BasicTrigger.AnalogLevel = analogTrigger.Level1;
 						break;
-					case Enums.AnalogTriggerMode.FallingAnalogLevel:
+					case Hal.Enums.AnalogTriggerMode.TrigBelow:
 						controller.BasicTrigger.Type = ULx.BasicTriggerType.Analog;
 						controller.BasicTrigger.Slope = ULx.TriggerSlope.Negative;
 						controller.BasicTrigger.AnalogLevel = analogTrigger.Level1;
 						break;
-					case Enums.AnalogTriggerMode.AboveRange:
+					case Hal.Enums.AnalogTriggerMode.TrigRising:
 						controller.BasicTrigger.Type = ULx.BasicTriggerType.AnalogSlope;
 						controller.BasicTrigger.AnalogSlopeTriggerSlope = ULx.TriggerSlope.Positive;
 						controller.BasicTrigger.AnalogSlopeTriggerLowLevel = analogTrigger.Level1;
 						controller.BasicTrigger.AnalogSlopeTriggerHighLevel = analogTrigger.Level2;
 						break;
-					case Enums.AnalogTriggerMode.BelowRange:
+					case Hal.Enums.AnalogTriggerMode.TrigFalling:
 						controller.BasicTrigger.Type = ULx.BasicTriggerType.AnalogSlope;
 						controller.BasicTrigger.AnalogSlopeTriggerSlope = ULx.TriggerSlope.Negative;
 						controller.BasicTrigger.AnalogSlopeTriggerLowLevel = analogTrigger.Level1;
@@ -1120,19 +1120,19 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 				controller.TriggerMode = ULx.TriggerMode.Normal;
 				switch (digitalTrigger.SelectedMode)
 				{
-					case Enums.DigitalTriggerMode.DigitalInputRisingEdge:
+					case Hal.Enums.DigitalTriggerMode.PositiveEdge:
 						controller.BasicTrigger.Type = ULx.BasicTriggerType.Digital8;
 						controller.BasicTrigger.Edge = ULx.TriggerEdge.Rising;
 						break;
-					case Enums.DigitalTriggerMode.DigitalInputFallingEdge:
+					case Hal.Enums.DigitalTriggerMode.NegativeEdge:
 						controller.BasicTrigger.Type = ULx.BasicTriggerType.Digital8;
 						controller.BasicTrigger.Edge = ULx.TriggerEdge.Falling;
 						break;
-					case Enums.DigitalTriggerMode.DigitalInputBitOn:
+					case Hal.Enums.DigitalTriggerMode.High:
 						controller.BasicTrigger.Type = ULx.BasicTriggerType.Digital4Pattern;
 						controller.BasicTrigger.DigitalLevel = ULx.DigitalLevel.EqualTo;
 						break;
-					case Enums.DigitalTriggerMode.DigitalInputBitOff:
+					case Hal.Enums.DigitalTriggerMode.Low:
 						controller.BasicTrigger.Type = ULx.BasicTriggerType.Digital4Pattern;
 						controller.BasicTrigger.DigitalLevel = ULx.DigitalLevel.NotEqualTo;
 						break;
@@ -1145,7 +1145,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 		}
 
 		/// <summary>For optionally supporting a stop trigger, defines the way to set it up</summary>
-		protected virtual bool SetupHardwareStopTrigger(ScanTrigger stopTrigger, ULx.MccDaqController controller)
+		protected virtual bool SetupHardwareStopTrigger(ScanTrigger stopTrigger, ULx.GalsarenDaqController controller)
 		{
 			return false;
 		}

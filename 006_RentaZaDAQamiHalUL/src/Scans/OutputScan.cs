@@ -37,7 +37,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
     private readonly EventWaitHandle _restartLimiterWaitHandle;
     private IProgress<ScanProgress> _progress;
     private CancellationTokenSource _cancelSignal;
-    private MccDaqController _controller;
+    private GalsarenDaqController _controller;
 
     #endregion Fields...
 
@@ -164,7 +164,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         if (channel is IHalInputOutputChannel)
         {
           var io = (IHalInputOutputChannel) channel;
-          if (channel.IsActive && io.Direction == IODirection.Out)
+          if (channel.IsActive && io.Direction == IODirection.Output)
             ((IHalOutputChannel) io).SelectedSignalChanged += OnChannelSelectedSignalChanged;
         }
         else
@@ -213,8 +213,10 @@ namespace RentaZa.DAQami.Hal.UL.Scans
       }
       finally
       {
-        if (StopTrigger != null)
-          StopTrigger.Fired -= OnSoftwareLinkedStopTriggerTriggered;
+        if (StopTrigger is SoftwareLinkedScanTrigger)
+          ((SoftwareLinkedScanTrigger) StopTrigger).InternalTrigger.Fired -= OnSoftwareLinkedStopTriggerTriggered;
+        else if (StopTrigger != null)
+          StopTrigger.Fired -= OnManualStopTriggerTriggered;
 
         if (_scanTimer != null)
         {
@@ -232,7 +234,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
           if (channel is IHalInputOutputChannel)
           {
             var io = (IHalInputOutputChannel) channel;
-            if (channel.IsActive && io.Direction == IODirection.Out)
+            if (channel.IsActive && io.Direction == IODirection.Output)
               ((IHalOutputChannel) io).SelectedSignalChanged -= OnChannelSelectedSignalChanged;
           }
           else
@@ -268,7 +270,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
           if (channel is IHalInputOutputChannel)
           {
             var io = (IHalInputOutputChannel) channel;
-            if (io.Direction == IODirection.Out)
+            if (io.Direction == IODirection.Output)
               signals.Add(channel, ((IHalOutputChannel) channel).SelectedSignal);
           }
           else
@@ -490,10 +492,10 @@ namespace RentaZa.DAQami.Hal.UL.Scans
     protected abstract bool SetupHardwareStopTrigger(ScanTrigger stopTrigger);
     protected abstract void SetNextScanData(Object buffer, out bool timedOut, out bool underRun, out long numberOfSamplesWritten);
     protected abstract void SingleIO(IReadOnlyDictionary<IHalChannel, IOutputSignal> signals);
-    protected abstract MccDaqController CreateController();
+    protected abstract GalsarenDaqController CreateController();
     protected abstract double GetScanRate(IEnumerable<IOutputSignal> signals);
     protected abstract OutputBufferFactory CreateBufferFactory(IDictionary<IHalChannel, IOutputSignal> signals, int capacity, float scanRate, int samplesPerChannel);
-    protected MccDaqController Controller { get { return _controller; } }
+    protected GalsarenDaqController Controller { get { return _controller; } }
     protected abstract int PacketSize { get; }
 
     private void OnRestartLimitTimerElapsed(object sender, ElapsedEventArgs e)

@@ -46,7 +46,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
       return string.Concat(GetType().Name, " (", id, ") - ", ChannelGroup.Device);
     }
 
-    protected bool IsSoftwarePacedScan(MccDaqController controller, float scanRate)
+    protected bool IsSoftwarePacedScan(GalsarenDaqController controller, float scanRate)
     {
       // Software pacing is chosen when the device lacks a hardware pacer, pacing is overridden, or
       // the rate is below the hardware minimum.
@@ -83,7 +83,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
       return Task.FromResult(0); //Implemented by subclasses.
     }
 
-    protected async Task WaitForTrigger(ScanTrigger trigger, CancellationToken cancelToken)
+    protected async Task WaitForTrigger(IHalDigitalTrigger trigger, CancellationToken cancelToken)
     {
       var waitHandles = new[] { cancelToken.WaitHandle, trigger.WaitHandle };
       // Blocks a thread-pool thread until cancellation or the trigger fires; which one fired is
@@ -91,7 +91,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
       var index = await Task.Run(() => WaitHandle.WaitAny(waitHandles));
     }
     
-    protected static void CheckError(MccDaqController controller, bool stopController)
+    protected static void CheckError(GalsarenDaqController controller, bool stopController)
     {
       var errorCode = controller.ErrorCode;
       // The controller is stopped before throwing, only when requested, so the error code and

@@ -92,7 +92,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                 // Input and output scans are split before the trigger setup, because
                 // PrepStartTriggers and GetInputScan read these lists.
                 _inputScans = _scans.Where(scan => scan is InputScan).ToList();
-                _outputScans = _scans.Where(scan => scan is OutputScan).ToList();
+                _outputScans = _scans.Where(scan => scan is OutputScan || scan is CompositeOutScan).ToList();
 
                 foreach (Scan scan in _scans)
                     scan.UpdateHardwareSettings();
@@ -254,7 +254,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                 ULDigitalChannelGroup digitals = subsystems.Digital;
                 // Digital channels count as output only when they are active and set to Out. A
                 // single digital group can therefore give both a DiScan and a DoScan.
-                if (digitals.Any(d => d.IsActive && ((ULDigitalChannel)d).Direction == IODirection.Out))
+                if (digitals.Any(d => d.IsActive && ((ULDigitalChannel)d).Direction == IODirection.Output))
                     result.Add(new DoScan(digitals));
             }
         }
@@ -271,7 +271,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             if (subsystems.Digital != null)
             {
                 ULDigitalChannelGroup digitals = subsystems.Digital;
-                if (digitals.Any(d => d.IsActive && ((ULDigitalChannel)d).Direction == IODirection.In))
+                if (digitals.Any(d => d.IsActive && ((ULDigitalChannel)d).Direction == IODirection.Input))
                     scans.Add(new DiScan(digitals, _softwareTimer, this, false));
             }
 
@@ -289,7 +289,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             ULDigitalChannelGroup digitals = subsystems.CompositeOut.DigitalChannelGroup;
 
             bool aoActive = aos != null && aos.Any(channel => channel.IsActive);
-            bool digitalActive = digitals != null && digitals.Any(d => d.IsActive && ((ULInputOutputChannel)d).Direction == IODirection.Out);
+            bool digitalActive = digitals != null && digitals.Any(d => d.IsActive && ((ULInputOutputChannel)d).Direction == IODirection.Output);
 
             if (aoActive)
             {
@@ -317,7 +317,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             InputPacerType pacerType = composite.PacerType;
 
             bool aiActive = subsystems.AnalogIn != null && subsystems.AnalogIn.Any(channel => channel.IsActive);
-            bool diActive = subsystems.Digital != null && subsystems.Digital.Any(channel => channel.IsActive && ((ULDigitalChannel)channel).Direction == IODirection.In);
+            bool diActive = subsystems.Digital != null && subsystems.Digital.Any(channel => channel.IsActive && ((ULDigitalChannel)channel).Direction == IODirection.Input);
             bool ciActive = subsystems.CounterIn != null && subsystems.CounterIn.Any(channel => channel.IsActive);
 
             if (aiActive || diActive || ciActive)
@@ -542,7 +542,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                                 throw new InvalidTriggerSubsystemSelectedException();
                             break;
                         case ChannelGroupType.DigitalIn:
-                            if (!(subsystems.Digital != null && subsystems.Digital.Any(channel => channel.IsActive && ((ULDigitalChannel)channel).Direction == IODirection.In)))
+                            if (!(subsystems.Digital != null && subsystems.Digital.Any(channel => channel.IsActive && ((ULDigitalChannel)channel).Direction == IODirection.Input)))
                                 throw new InvalidTriggerSubsystemSelectedException();
                             break;
                         case ChannelGroupType.CounterIn:

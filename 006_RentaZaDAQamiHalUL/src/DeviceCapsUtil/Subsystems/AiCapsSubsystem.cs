@@ -5,9 +5,9 @@ using MelvaVik;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL.Enums;
 using RentaZa.DAQami.Hal.UL.Interop;
-using ULx.MccDaq;
+using static ULx.GalsarenDaq;
 using Units = RentaZa.DAQami.Hal.Enums.Units;
-using ResourceInfo = ULx.MccDaq.ResourceInfo;
+using ResourceInfo = ULx.GalsarenDaq.ResourceInfo;
 
 namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
 {

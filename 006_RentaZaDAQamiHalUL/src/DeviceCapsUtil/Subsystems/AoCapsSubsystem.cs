@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using MelvaVik;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL.Enums;
-using ULx.MccDaq;
+using static ULx.GalsarenDaq;
 
 namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using RentaZa.DAQami.Hal.Enums;
 using MelvaVik;
-using ULx.MccDaq;
+using static ULx.GalsarenDaq;
 
 namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
 {
@@ -158,7 +158,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
                 return Units.Volts;
             }
 
-            return Units.ThermocoupleVolts;
+            return Units.MilliAmps;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
 
         public CiCapsSubsystem(int boardNum, uint pid,
             IList<ULChannelInfo> channelInfo, IList<ULResourceInfo> rangeInfo, bool diChannelsExist)
-            : base(boardNum, pid, MccDaq.FunctionType.Ctr)
+            : base(boardNum, pid, GalsarenDaq.FunctionType.Ctr)
         {
             _channelInfo = channelInfo;
             _rangeInfo = rangeInfo;
@@ -241,12 +241,12 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
             // Continuous event counting is always present, so the list is never empty. Timing,
             // frequency and pulse width need a composite scan counter, and period is also left out
             // for 317 and 318.
-            List<CounterMeasurementSubType> modes = new List<CounterMeasurementSubType> { CounterMeasurementSubType.ContinuousEventCounting }; // Always CtrEvent
+            List<CounterMeasurementSubType> modes = new List<CounterMeasurementSubType> { CounterMeasurementSubType.Events }; // Always CtrEvent
             if (IsCompositeScanCounter)
             {
                 modes.Add(CounterMeasurementSubType.Timing);
                 modes.Add(CounterMeasurementSubType.Frequency);
-                modes.Add(CounterMeasurementSubType.PulseWidth);
+                modes.Add(CounterMeasurementSubType.Pulse);
 
                 if(ProductId != 317u && ProductId != 318u)
                     modes.Add(CounterMeasurementSubType.Period);

@@ -14,7 +14,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
         private readonly CounterOutputClockInfo _clockInfo;
 
         public CoCapsSubsystem(int boardNum, uint pid, IList<ULChannelInfo> channelInfo)
-            : base(boardNum, pid, MccDaq.FunctionType.Tmr)
+            : base(boardNum, pid, GalsarenDaq.FunctionType.Tmr)
         {
             _channelInfo = channelInfo;
             
@@ -22,7 +22,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
             // frequency getters below then throw.
             if (channelInfo != null)
             {
-                MccDaq.CounterOutputClockInfo ctrClockInfo = new MccDaq.CounterOutputClockInfo();
+                GalsarenDaq.CounterOutputClockInfo ctrClockInfo = new GalsarenDaq.CounterOutputClockInfo();
                 DaqDevInfoApi.Instance.GetCounterOutputClockInfo(boardNum, ref ctrClockInfo);
                 // The clock info is sized by the channel count, so it must be built after
                 // _channelInfo is set.

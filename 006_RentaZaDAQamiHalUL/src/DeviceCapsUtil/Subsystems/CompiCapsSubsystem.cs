@@ -14,10 +14,10 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
         private readonly IList<ULChannelInfo> _channelInfo;
 
         public CompiCapsSubsystem(int boardNum, uint pid, IList<ULChannelInfo> compiChannelInfo,
-                                    Dictionary<ChannelMode, IList<MccDaq.ResourceInfo>> rawAiResources,
+                                    Dictionary<ChannelMode, IList<GalsarenDaq.ResourceInfo>> rawAiResources,
                                     IList<ULChannelInfo> diPortInfo,
                                     IList<ULChannelInfo> ciChannelInfo)
-            : base(boardNum, pid, MccDaq.FunctionType.Compi)
+            : base(boardNum, pid, GalsarenDaq.FunctionType.Compi)
         {
             _channelInfo = compiChannelInfo;
 
@@ -65,7 +65,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
         /// false.
         /// </summary>
         private bool GetIsSupportedFromDevice(int compositeInputType,
-                                                 Dictionary<ChannelMode, IList<MccDaq.ResourceInfo>> rawAiResources,
+                                                 Dictionary<ChannelMode, IList<GalsarenDaq.ResourceInfo>> rawAiResources,
                                                  IList<ULChannelInfo> diPortInfo,
                                                  IList<ULChannelInfo> ciChannelInfo)
         {

@@ -12,7 +12,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
         private readonly IList<ULChannelInfo> _channelInfo;
 
         public CompoCapsSubsystem(int boardNum, uint pid, IList<ULChannelInfo> channelInfo, CompiCapsSubsystem compiCaps)
-            : base(boardNum, pid, MccDaq.FunctionType.Compo)
+            : base(boardNum, pid, GalsarenDaq.FunctionType.Compo)
         {
             _channelInfo = channelInfo;
             // Composite output support always mirrors composite input, so compiCaps must be built

@@ -4,10 +4,10 @@ using System.Linq;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL.Enums;
 using RentaZa.DAQami.Hal.UL.Interop;
-using RentaZa.DAQami.Hal.UL.Interop.UlApi;
+using static RentaZa.DAQami.Hal.UL.Interop.UlApi;
 using MelvaVik;
 using RentaZa.DAQami.Hal.UL.ChannelGroups;
-using ULx.MccDaq;
+using static ULx.GalsarenDaq;
 
 namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
 {
@@ -31,7 +31,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
         /// use only this snapshot.
         /// </summary>
         public DiCapsSubsystem(int boardNum, uint pid, IList<ULChannelInfo> portInfo, IList<ULChannelInfo> channelInfo, IList<ULResourceInfo> rangeInfo, bool ciChannelsExist, bool ciPacerSupported, bool aiPacerSupported)
-            : base(boardNum, pid, ULx.MccDaq.FunctionType.DiFunction)
+            : base(boardNum, pid, ULx.GalsarenDaq.FunctionType.DiFunction)
         {
 
             _portInfo = portInfo;

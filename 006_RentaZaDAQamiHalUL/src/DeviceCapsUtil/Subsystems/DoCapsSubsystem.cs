@@ -3,10 +3,10 @@ using System.Linq;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL.Enums;
 using RentaZa.DAQami.Hal.UL.Interop;
-using RentaZa.DAQami.Hal.UL.Interop.UlApi;
+using static RentaZa.DAQami.Hal.UL.Interop.UlApi;
 using MelvaVik;
 using RentaZa.DAQami.Hal.UL.ChannelGroups;
-using ULx.MccDaq;
+using static ULx.GalsarenDaq;
 
 namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
 {
@@ -24,7 +24,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
         /// lookups below return null.
         /// </summary>
         public DoCapsSubsystem(int boardNum, uint pid, IList<ULChannelInfo> portInfo, IList<ULChannelInfo> channelInfo, IList<ULResourceInfo> rangeInfo)
-            : base(boardNum, pid, ULx.MccDaq.FunctionType.DoFunction)
+            : base(boardNum, pid, ULx.GalsarenDaq.FunctionType.DoFunction)
         {
             if (pid == 0x2d)
             {

@@ -1,18 +1,10 @@
 using System;
 using ST = System.Threading.Tasks;
 using RentaZa.DAQami.Hal;
-using RentaZa.DAQami.Hal.Devices;
 using RentaZa.DAQami.Hal.Channels;
-using RentaZa.DAQami.Hal.CommonTypes;
 using RentaZa.DAQami.Hal.Enums;
-using RentaZa.DAQami.MccException;
 using MelvaVik;
-using ULx.DataTypes.Structs;
-using ULx.ULxMarshalers;
-using ULx.ULxWrapper;
 using System.Runtime.CompilerServices;
-using NationalInstruments.Analysis.SpectralMeasurements;
-using ULx.ULxArguments;
 
 namespace RentaZa.DAQami.Hal.UL.OutputSignals.Digital
 {

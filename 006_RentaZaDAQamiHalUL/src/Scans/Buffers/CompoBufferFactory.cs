@@ -2,8 +2,8 @@ namespace RentaZa.DAQami.Hal.UL.Scans.Buffers
 {
   using System.Collections.Generic;
   using System.Linq;
-  using Channels;
-  using Enums;
+  using Hal.Channels;
+  using Hal.Enums;
   using UL.ChannelGroups;
 
   internal class CompoBufferFactory : OutputBufferFactory
@@ -41,7 +41,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans.Buffers
 
       // A port counts as active when at least one of its channels is an active output; one port
       // becomes one DO row regardless of how many such channels it has.
-      _activeDoPorts = Enumerable.Where<IDigitalPort>(channelGroup.DigitalChannelGroup.Ports, port => port.Any(channel => (channel.Direction == IODirection.Out) && channel.IsActive));
+      _activeDoPorts = Enumerable.Where<IDigitalPort>(channelGroup.DigitalChannelGroup.Ports, port => port.Any(channel => (channel.Direction == IODirection.Output) && channel.IsActive));
 
       _doPortCount = _activeDoPorts.Count();
 

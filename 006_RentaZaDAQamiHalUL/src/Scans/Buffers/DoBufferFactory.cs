@@ -1,7 +1,7 @@
 namespace RentaZa.DAQami.Hal.UL.Scans.Buffers
 {
   using System.Collections.Generic;
-  using Channels;
+  using Hal.Channels;
 
   /// <summary>
   /// A factory to create and fill digital output buffers of <see cref="uint"/>s with a maximum capacity of \p capacity.

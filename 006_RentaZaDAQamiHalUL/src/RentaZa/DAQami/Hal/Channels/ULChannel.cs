@@ -90,15 +90,15 @@ namespace RentaZa.DAQami.Hal.Channels
                         switch (value)
                         {
                             case MeasurementType.Voltage:
-                                SelectedUnits = Units.Volt;
+                                SelectedUnits = Units.Volts;
                                 break;
 
-                            case MeasurementType.CurrentSensor:
-                                SelectedUnits = Units.Amp;
+                            case MeasurementType.Current:
+                                SelectedUnits = Units.Amps;
                                 break;
 
-                            case MeasurementType.TemperatureSensor:
-                                SelectedUnits = Units.Celsius;
+                            case MeasurementType.Temperature:
+                                SelectedUnits = Units.DegreesCelsius;
                                 break;
 
                             default:
