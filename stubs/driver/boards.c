@@ -6,10 +6,10 @@
  *   board 0: product id 45, the simulated device (8 AI, 2 AO, 2 digital ports, 2 counters,
  *            1 timer output);
  *   board 1: product id 0x7F01, the composite in/out board.
- * USB inventory: the composite board 0x7F01, the multifunction board 0x7F03 (AI, AO, digital,
- * counters, a timer output) and the thermocouple board 0x7F02. The network board 0x7F04 answers
- * cbGetNetDeviceDescriptor for localhost only. Product id 45 is never listed; it is created from
- * the descriptor the program makes for a simulated device.
+ * USB inventory: the composite board 0x7F01, the multifunction board 0x7F03 (AI, AO with a
+ * pacer, digital, counters, a timer output) and the thermocouple board 0x7F02. The network
+ * board 0x7F04 answers cbGetNetDeviceDescriptor for localhost only. Product id 45 is never
+ * listed; it is created from the descriptor the program makes for a simulated device.
  */
 #define _GNU_SOURCE
 #include <stdio.h>
@@ -63,7 +63,7 @@ static const board_model kModels[] = {
         .serial = "7F0300C3", .firmware = "1.10", .fpgaFirmware = "1.02",
         .numAi = 8, .numTc = 0, .aiBits = 16, .aiMaxRate = 100000, .aiMaxThroughput = 100000, .aiHasPacer = 1,
         .numAiTrigTypes = 4, .aiTrigTypes = kMultiTriggers,
-        .numAo = 2, .aoBits = 16, .aoMaxRate = 1000, .aoHasPacer = 0, .aoFifoSize = 0,
+        .numAo = 2, .aoBits = 16, .aoMaxRate = 1000, .aoHasPacer = 1, .aoFifoSize = 2048,
         .numPorts = 2, .bitsPerPort = 8, .digitalHasPacer = 0,
         .numCtr = 2, .ctrBits = 32, .ctrRate = { 1000, 2000 }, .ctrHasPacer = 0,
         .numTmr = 1, .tmrMinFreq = 0.01, .tmrMaxFreq = 1000000.0, .composite = 0,

@@ -129,6 +129,9 @@ namespace RentaZaDAQami.Tests
                 DeviceCaps staticCaps;
                 Assert.False(StaticDeviceCaps.TryGet(45, false, out staticCaps));
                 Assert.True(device.Caps.Ai.IsPacerSupported);
+                // A channel that measures voltage or temperature offers voltage units in voltage mode.
+                var shared = new ULVoltageTemperatureChannel(device.Caps.Ai.GetAiChannelInfo(ChannelMode.SingleEnded).First(), device, ChannelMode.SingleEnded);
+                Assert.Equal(new[] { Units.Volts, Units.MilliVolts, Units.MicroVolts, Units.Custom }, shared.SupportedUnits);
                 Assert.NotEmpty(device.DeviceInfo.FirmwareVersions);
                 Assert.Contains(typeof(ManualTrigger), device.SupportedStartTriggerTypes);
                 Assert.Contains(typeof(SampleCountStopTrigger), device.SupportedStopTriggerTypes);
@@ -271,6 +274,49 @@ namespace RentaZaDAQami.Tests
                     }
                 });
                 Assert.Equal(2, seen.Count);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        [Fact]
+        public void AoWaveform_OnABoardWithAnAoPacer_ReachesTheBoardAsASine()
+        {
+            var hal = NewHal();
+            var device = Configure(hal, 13, info => info.Name == "SIM-MULTI");
+            try
+            {
+                var ao0 = (ULAnalogOutputChannel)Group(device, ChannelGroupType.AnalogOut).First();
+                ao0.IsActive = true;
+                ao0.SelectedSignal = ao0.AvailableSignals.OfType<WaveformSignal>().Single();
+                var sine = (WaveformSignal)ao0.SelectedSignal;
+                sine.WaveformType = WaveformType.Sine;
+                sine.Frequency = 5;
+                sine.Amplitude = 4;
+
+                // AI0 reads back AO0 on the stand-in: one second of it.
+                var ai = Group(device, ChannelGroupType.AnalogIn);
+                ai.RequestedInputScanRate = 1000;
+                var ai0 = ai.Single(channel => channel.ChannelNumber == 0);
+                ai0.IsActive = true;
+                var volts = Record(ai0);
+                StopAfterSamples(hal, 1000, ChannelGroupType.AnalogIn);
+
+                Run(hal, TimeSpan.Zero);
+
+                Assert.InRange(volts.Max(), 3.8, 4.1);
+                Assert.InRange(volts.Min(), -4.1, -3.8);
+                // A 5 Hz sine crosses zero ten times a second (fewer if the output starts late).
+                int crossings = 0, sign = 0;
+                foreach (double value in volts.Where(value => Math.Abs(value) > 1))
+                {
+                    if (sign != 0 && Math.Sign(value) != sign)
+                        crossings++;
+                    sign = Math.Sign(value);
+                }
+                Assert.InRange(crossings, 6, 11);
             }
             finally
             {

@@ -27,7 +27,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 
         private readonly ULTemperatureChannel _internalTempChannel;
         private readonly ULVoltageInputChannel _internalVoltageChannel;
-        private static readonly Units[] _supportedUnitsVoltage = { Units.Amps, Units.MicroAmps, Units.MilliAmps, default(Units) };
+        private static readonly Units[] _supportedUnitsVoltage = { Units.Volts, Units.MilliVolts, Units.MicroVolts, default(Units) };
         private static Units[] _supportedUnitsTemperature = { Units.DegreesCelsius, Units.DegreesFahrenheit, Units.Kelvin, default(Units) };
 
         #endregion
