@@ -39,32 +39,32 @@ namespace RentaZa.DAQami
     /// </summary>
     private void BtnMccUrl_Click(object sender, RoutedEventArgs e)
     {
-      OpenWebsite(LocalizedResources.CompanyInfo.Website);
+      OpenWebsite(Shared.LocalizedResources.CompanyInfo.Website);
     }
 
     private void BtnContact_Click(object sender, RoutedEventArgs e)
     {
-      MailTo(LocalizedResources.CompanyInfo.SupportContact);
+      MailTo(Shared.LocalizedResources.CompanyInfo.SupportContact);
     }
 
     private void BtnUrlChina_Click(object sender, RoutedEventArgs e)
     {
-      OpenWebsite(LocalizedResources.CompanyInfo.ChinaWebsite);
+      OpenWebsite(Shared.LocalizedResources.CompanyInfo.ChinaWebsite);
     }
 
     private void BtnContactChina_Click(object sender, RoutedEventArgs e)
     {
-      MailTo(LocalizedResources.CompanyInfo.ChinaSupportContact);
+      MailTo(Shared.LocalizedResources.CompanyInfo.ChinaSupportContact);
     }
 
     private void BtnUrlGermany_Click(object sender, RoutedEventArgs e)
     {
-      OpenWebsite(LocalizedResources.CompanyInfo.GermanyWebsite);
+      OpenWebsite(Shared.LocalizedResources.CompanyInfo.GermanyWebsite);
     }
 
     private void BtnContactGermany_Click(object sender, RoutedEventArgs e)
     {
-      MailTo(LocalizedResources.CompanyInfo.GermanySupportContact);
+      MailTo(Shared.LocalizedResources.CompanyInfo.GermanySupportContact);
     }
 
     #endregion

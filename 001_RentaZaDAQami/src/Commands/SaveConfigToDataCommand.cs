@@ -9,7 +9,6 @@ using MelvaVik;
 
 using RentaZa.DAQami.Controls;
 using RentaZa.DAQami.DataFiles;
-using RentaZa.DAQami.Extensions;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.LocalizedResources;
 using RentaZa.DAQami.Service;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using RentaZa.DAQami.Helpers;
-using RentaZa.DAQami.Models;
 using RentaZa.DAQami.Views.Displays;
 using RentaZa.DAQami.Views;
 using System.Windows.Media.Effects;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Telerik.Windows.Data;
 
 namespace RentaZa.DAQami.Controls
 {

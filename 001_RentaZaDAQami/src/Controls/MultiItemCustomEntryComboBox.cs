@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using RentaZa.DAQami.Helpers;
-using Shared;
+using RentaZa.DAQami.Shared;
 
 namespace RentaZa.DAQami.Controls
 {

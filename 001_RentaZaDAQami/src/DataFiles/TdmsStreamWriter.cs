@@ -410,7 +410,7 @@ namespace RentaZa.DAQami.DataFiles {
 					if (halChannelGroup is ULDigitalChannelGroup) {
 						var digitalChannelGroup = (ULDigitalChannelGroup)halChannelGroup;
 						foreach (var digitalPort in digitalChannelGroup.Ports) {
-							if (digitalPort.Any(channel => channel.IsActive && channel.Direction == Hal.Enums.IODirection.In))
+							if (digitalPort.Any(channel => channel.IsActive && channel.Direction == Hal.Enums.IODirection.Input))
 								AddChannel(digitalPort);
 						}
 					}

@@ -1,7 +1,7 @@
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.ViewModels;
 using RentaZa.DAQami.ViewModels.ChannelModels;
-using RentaZa.DAQami.ViewModels.Displays.ScalarViewDisplayModel;
+using static RentaZa.DAQami.ViewModels.Displays.ScalarViewDisplayModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -85,7 +85,7 @@ namespace RentaZa.DAQami.DragDrop
             if (item.DataContext is ChannelModel)
                 channelModel = (ChannelModel)item.DataContext;
             else if (item.DataContext is ScalarChannelModel)
-                channelModel = ((ScalarChannelModel)item.DataContext).ChannelModel;
+                channelModel = (ChannelModel)((ScalarChannelModel)item.DataContext).ChannelModel;
             else
             {
                 e.Cancel = true;

@@ -42,7 +42,7 @@ namespace RentaZa.DAQami.Helpers
             return value.AddSeconds(0.001 - seconds).ToDateTime();
         }
 
-        public static PrecisionDateTime RoundUpMillisecondsP(PrecisionDateTime value)
+        public static PrecisionDateTime RoundUpMillisecondsP(this PrecisionDateTime value)
         {
             var seconds = value.FractionalSeconds % 0.001;
             if (seconds == 0)
@@ -75,7 +75,7 @@ namespace RentaZa.DAQami.Helpers
             return value.AddSeconds(-seconds).ToDateTime();
         }
 
-        public static PrecisionDateTime RoundDownMillisecondsP(PrecisionDateTime value)
+        public static PrecisionDateTime RoundDownMillisecondsP(this PrecisionDateTime value)
         {
             var seconds = value.FractionalSeconds % 0.001;
             if (seconds == 0)
@@ -97,7 +97,7 @@ namespace RentaZa.DAQami.Helpers
             return new PrecisionDateTime(new DateTime(value.Ticks - (value.Ticks % TimeSpan.TicksPerMillisecond), value.Kind));
         }
 
-        public static double RoundDownMilliseconds(double valueSeconds)
+        public static double RoundDownMilliseconds(this double valueSeconds)
         {
             // Floor also rounds negative values down, e.g. -1.2341 gives -1.235.
             return Math.Floor(valueSeconds * 1000) / 1000;

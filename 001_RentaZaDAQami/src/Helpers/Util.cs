@@ -1,4 +1,3 @@
-using RentaZa.DAQami.Exceptions;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Helpers.Extensions;
@@ -105,9 +104,9 @@ namespace RentaZa.DAQami.Helpers
         public static PrecisionTimeSpan GetTotalAcquisitionTime()
         {
             var previousActiveChannels = GetPreviouslyActiveChannels();
-            // Channels whose previous direction is Unknown are preferred; the null check only
+            // Channels whose previous direction is Input are preferred; the null check only
             // matters if PreviousDirection is nullable.
-            var channels = previousActiveChannels.Where(channel => channel.PreviousDirection == IODirection.Unknown && channel.PreviousDirection != null);
+            var channels = previousActiveChannels.Where(channel => channel.PreviousDirection == IODirection.Input && channel.PreviousDirection != null);
             PrecisionDateTime startTime;
             PrecisionDateTime endTime;
             if (channels.Any())

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using System.Windows.Media;
-using Telerik.Windows.Controls.Charting;
 using RentaZa.DAQami.Hal.Channels;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Enums;
@@ -178,7 +177,7 @@ namespace RentaZa.DAQami.LegacyCompatibility
             serviceSerializerObjects.Add(new HistoryDataServiceSerializerObject(conversionTable));
             serviceSerializerObjects.Add(hal);
 
-            var scanRate = device.ChannelGroups[ChannelGroupType.Ai].RequestedInputScanRate;
+            var scanRate = device.ChannelGroups[ChannelGroupType.AnalogIn].RequestedInputScanRate;
 
             //Create Displays
             DisplayTabsViewModel displayGroup = mwvm.DisplayTabs;
@@ -347,7 +346,7 @@ namespace RentaZa.DAQami.LegacyCompatibility
         {
             // UL Plugin
             var plugin = new ULPlugin();
-            var hal = new HalBase(plugin);
+            var hal = new HalBase(new HalPlugin[] { plugin });
 
             var hardwareResourcesElement = rootElement.Element(Keys.HardwareResources);
 
@@ -419,17 +418,17 @@ namespace RentaZa.DAQami.LegacyCompatibility
                 isLowRange = inputsElement.Elements().Count() == 64;
             }
 
-            DeviceCapsUtil.DeviceCaps caps;
+            Hal.UL.DeviceCapsUtil.DeviceCaps caps;
             // Device construction cannot go ahead without static caps, so an unknown product ID
             // (or ID/range pair) stops the whole load with an exception.
-            if (!DeviceCapsUtil.StaticDeviceCaps.TryGet(deviceInfo.ProductId, isLowRange, out caps))
+            if (!Hal.UL.DeviceCapsUtil.StaticDeviceCaps.TryGet(deviceInfo.ProductId, isLowRange, out caps))
             {
                 throw new InvalidOperationException("No static device caps found for PID " + deviceInfo.ProductId);
             }
 
             var ulDevice = new ULDevice(deviceInfo, caps, inputMode, isLowRange, plugin.ULDeviceManager);
 
-            var aiGroup = (ULAiChannelGroup) ulDevice.ChannelGroups[ChannelGroupType.Ai];
+            var aiGroup = (ULAiChannelGroup) ulDevice.ChannelGroups[ChannelGroupType.AnalogIn];
             SetAnalogChannelGroupSettings(aiGroup, acqElement, inputsElement, channelDictionary, caps.Ai.IsRangeConfiguredInInstaCal);
 
             return ulDevice;
@@ -552,7 +551,7 @@ namespace RentaZa.DAQami.LegacyCompatibility
             // load.
             if (!Enum.TryParse<UlApi.EnumADRanges>(rangeString, out ulRange))
             {
-                ulRange = UlApi.EnumADRanges.BIP10VOLTS;
+                ulRange = UlApi.EnumADRanges.BIP10V;
             }
             return ULTypeConverter.ConvertFromULRange(ulRange);
         }
@@ -570,10 +569,10 @@ namespace RentaZa.DAQami.LegacyCompatibility
                 switch (mode)
                 {
                     case Keys.DigitalLineRising:
-                        digitalTriggerMode = DigitalTriggerMode.RisingEdge;
+                        digitalTriggerMode = DigitalTriggerMode.PositiveEdge;
                         break;
                     case Keys.DigitalLineFalling:
-                        digitalTriggerMode = DigitalTriggerMode.FallingEdge;
+                        digitalTriggerMode = DigitalTriggerMode.NegativeEdge;
                         break;
                     case Keys.DigitalLineHigh:
                         digitalTriggerMode = DigitalTriggerMode.High;
@@ -622,7 +621,7 @@ namespace RentaZa.DAQami.LegacyCompatibility
 
             var serialNumber = deviceInfoElement.Attribute(Keys.SerialNumber).Value;
             var firmware = deviceInfoElement.Attribute(Keys.FirmwareVersion).Value;
-            var fwVersionInfo = new FirmwareVersionInfo[] { new FirmwareVersionInfo(firmware, FirmwareType.MainFirmware) };
+            var fwVersionInfo = new FirmwareVersionInfo[] { new FirmwareVersionInfo(firmware, FirmwareType.Main) };
             var deviceInfo = new ULPhysicalDeviceInfo(name, fwVersionInfo, pid, serialNumber);
             deviceInfo.UseProductName = true;
             deviceInfo.ProductName = deviceType;
@@ -638,11 +637,11 @@ namespace RentaZa.DAQami.LegacyCompatibility
 
             string serialNumber = deviceInfoElement.Attribute(Keys.SerialNumber).Value;
             string firmware = deviceInfoElement.Attribute(Keys.FirmwareVersion).Value;
-            var fwVersionInfo = new FirmwareVersionInfo[] { new FirmwareVersionInfo(firmware, FirmwareType.MainFirmware) };
+            var fwVersionInfo = new FirmwareVersionInfo[] { new FirmwareVersionInfo(firmware, FirmwareType.Main) };
 
             string macAddress = deviceInfoElement.Attribute(Keys.MACAddress).Value;
 
-            var detectionType = EnetDeviceDetectionType.AutoDetect;
+            var detectionType = EnetDeviceDetectionType.Auto;
             // Auto-detect uses an empty host and port 54211. Host and port are read from the file
             // only in Manual mode.
             string networkHost = string.Empty;
@@ -651,7 +650,7 @@ namespace RentaZa.DAQami.LegacyCompatibility
             var detectionTypeString = deviceElement.Attribute(Keys.NetworkDetectionType).Value;
             if (detectionTypeString == Keys.Manual)
             {
-                detectionType = EnetDeviceDetectionType.ManualAddress;
+                detectionType = EnetDeviceDetectionType.Manual;
                 networkHost = deviceElement.Attribute(Keys.NetworkHost).Value;
                 port = (int) deviceElement.Attribute(Keys.NetworkPortNumber);
             }
@@ -688,17 +687,17 @@ namespace RentaZa.DAQami.LegacyCompatibility
                 case "V":
                     return Units.Volts;
                 case "mV":
-                    return Units.Millivolts;
+                    return Units.MilliVolts;
                 case "uV":
-                    return Units.Microvolts;
+                    return Units.MicroVolts;
                 case "DEGREES_CELSIUS":
-                    return Units.Celsius;
+                    return Units.DegreesCelsius;
                 case "KELVIN":
                     return Units.Kelvin;
                 case "Custom":
                     return Units.Custom;
                 case "DEGREES_FAHRENHEIT":
-                    return Units.Fahrenheit;
+                    return Units.DegreesFahrenheit;
                 default:
                     return defaultValue;
             }

@@ -72,7 +72,7 @@ namespace RentaZa.DAQami.LegacyCompatibility
             _readError = null;
 
             // This will post progress updates during read to the sync context we're being called on (the GUI thread will be our sync context)
-            var progress = new Progress<IList<DataAvailableEventArgs>>(HandleDataUpdateProgress);
+            IProgress<IList<DataAvailableEventArgs>> progress = new Progress<IList<DataAvailableEventArgs>>(HandleDataUpdateProgress);
 
             try
             {

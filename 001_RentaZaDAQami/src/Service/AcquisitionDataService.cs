@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Threading;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.Hal;
+using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.Exceptions;
 using RentaZa.DAQami.Hal.Scan;
 using RentaZa.DAQami.Hal.UL.DeviceCapsUtil;
@@ -404,7 +405,7 @@ namespace RentaZa.DAQami.Service
                 CompositeChannelGroupViewModel composite = groups.Composite;
                 // With an external composite pacer the composite's requested rate is used alone;
                 // otherwise each subsystem counts only when it has active input channels.
-                if (composite != null && composite.PacerType == InputPacerType.External)
+                if (composite != null && composite.PacerType == InputPacerType.Composite)
                 {
                     maxRate = Math.Max(maxRate, composite.RequestedScanRate);
                 }
@@ -426,7 +427,7 @@ namespace RentaZa.DAQami.Service
                         bool hasInputChans = device.ActiveChannels.Any(
                             channel => channel is DigitalPortModel &&
                                        ((DigitalPortModel)channel).Channels.Any(
-                                           diChan => diChan.IsActive && diChan.Direction == IODirection.In));
+                                           diChan => diChan.IsActive && diChan.Direction == IODirection.Input));
                         if (hasInputChans)
                             dioRate = groups.Digital.RequestedScanRate;
                     }
@@ -540,12 +541,12 @@ namespace RentaZa.DAQami.Service
             {
                 // only post-windows server 2008 systems support the EnetProbe class.
                 var networkDevice = (ULNetworkDeviceInfo)errorDevice.HalDevice.DeviceInfo;
-                if (networkDevice.DetectionType == EnetDeviceDetectionType.EnetProbe)
+                if (networkDevice.DetectionType == EnetDeviceDetectionType.Auto)
                 {
                     // Device enumeration for network devices is run on the UI thread at Send
                     // priority.
                     IList<IHalDeviceInfo> availableInterfaces = Util.InvokeOnUIThread(
-                        () => _hal.DeviceManager.GetAvailableDevices(InterfaceType.Enet), DispatcherPriority.Send);
+                        () => _hal.DeviceManager.GetAvailableDevices(InterfaceType.Ethernet), DispatcherPriority.Send);
 
                     var possibleReplacements = new List<DeviceInfoModel>();
                     foreach (var device in availableInterfaces)

@@ -181,7 +181,7 @@ namespace RentaZa.DAQami.Service
             ReadOnlyObservableCollection<ChannelModel> activeChannels = deviceModel.ActiveChannels;
             // A digital port counts as an input here only if the port's own Direction is INPUT.
             // Inside the port, only channels that are both active and INPUT get traces.
-            bool anyInputs = activeChannels.Any(channel => channel.Direction == IODirection.INPUT);
+            bool anyInputs = activeChannels.Any(channel => channel.Direction == IODirection.Input);
             if (anyInputs)
             {
                 displayModel = new StripChartDisplayModel();
@@ -194,7 +194,7 @@ namespace RentaZa.DAQami.Service
                             var port = (DigitalPortModel)chan;
                             foreach (var digChan in port.Channels)
                             {
-                                if (digChan.IsActive && digChan.Direction == IODirection.INPUT)
+                                if (digChan.IsActive && digChan.Direction == IODirection.Input)
                                 {
                                     displayModel.AddTrace(digChan);
                                 }
@@ -202,7 +202,7 @@ namespace RentaZa.DAQami.Service
                         }
                         else
                         {
-                            if (chan.Direction == IODirection.INPUT)
+                            if (chan.Direction == IODirection.Input)
                             {
                                 displayModel.AddTrace(chan);
                             }
@@ -222,7 +222,7 @@ namespace RentaZa.DAQami.Service
                             DigitalPortModel port = (DigitalPortModel)chan;
                             foreach (var digChan in port.Channels)
                             {
-                                if (digChan.IsActive && digChan.Direction == IODirection.OUTPUT)
+                                if (digChan.IsActive && digChan.Direction == IODirection.Output)
                                 {
                                     displayModel.AddTrace(digChan);
                                 }
@@ -230,7 +230,7 @@ namespace RentaZa.DAQami.Service
                         }
                         else
                         {
-                            if (chan.Direction == IODirection.OUTPUT)
+                            if (chan.Direction == IODirection.Output)
                             {
                                 displayModel.AddTrace(chan);
                             }
@@ -314,7 +314,7 @@ namespace RentaZa.DAQami.Service
         /// </summary>
         public async Task<bool> OpenConfigAsync(string configFilePath)
         {
-            if (App.Services.AcquisitionDataService.State != AcquisitionState.Stopped)
+            if (App.Services.AcquisitionDataService.State != ScanStatus.Idle)
             {
                 var res = DAQamiMessageBox.Show(LocalizedDialogs.MessageStopCurrentAcquisitionForOpenFile,
                     LocalizedDialogs.TitleStopCurrentAcquisitionForOpenFile,

@@ -127,7 +127,7 @@ namespace RentaZa.DAQami.Service
 			// unchanged and only the refreshing flag is toggled.
 			if (Win81RegUpdater.DoWork())
 			{
-				var availableDevices = _hal.DeviceManager.GetAvailableDevices(InterfaceType.Supported);
+				var availableDevices = _hal.DeviceManager.GetAvailableDevices(InterfaceType.Any);
 
 				IList<IHalDeviceInfo> toAdd = null;
 				IList<DeviceInfoModel> toRemove = null;
@@ -179,8 +179,8 @@ namespace RentaZa.DAQami.Service
 				// placeholder; falls back to the first I/O device. Null if neither exists, in
 				// which case nothing is configured.
 				chosenDeviceInfo =
-					DetectedDevices.FirstOrDefault(device => device.Type != DeviceType.IoDevice && !(device is NetworkDeviceInfoModel)) ??
-					DetectedDevices.FirstOrDefault(device => device.Type == DeviceType.IoDevice);
+					DetectedDevices.FirstOrDefault(device => device.Type != DeviceType.Simulated && !(device is NetworkDeviceInfoModel)) ??
+					DetectedDevices.FirstOrDefault(device => device.Type == DeviceType.Simulated);
 
 			}, System.Windows.Threading.DispatcherPriority.Send);
 

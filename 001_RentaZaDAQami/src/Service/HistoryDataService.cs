@@ -18,7 +18,7 @@ using RentaZa.DAQami.ViewModels.DeviceModels;
 using RentaZa.DAQami.ViewModels.OpenDataFile;
 using RentaZa.DAQami.Views.OpenDataFile;
 using MelvaVik.Exceptions;
-using Shared;
+using RentaZa.DAQami.Shared;
 using MathUtils = RentaZa.DAQami.Shared.MathUtils;
 using RentaZa.DAQami.Hal.Channels;
 using RentaZa.DAQami.Hal.Enums;
@@ -94,7 +94,7 @@ namespace RentaZa.DAQami.Service
         {
             // The stop prompt appears only when an acquisition is running. If the user answers No,
             // the state is still not idle, so the call falls through and returns false.
-            if ((App.Services.AcquisitionDataService.State != AcquisitionState.Idle) &&
+            if ((App.Services.AcquisitionDataService.State != ScanStatus.Idle) &&
                 (MessageBoxResult.Yes == DAQamiMessageBox.Show(LocalizedDialogs.MessageStopCurrentAcquisitionForOpenFile,
                                                      LocalizedDialogs.TitleStopCurrentAcquisitionForOpenFile,
                                                      MessageBoxButton.YesNo, MessageBoxImage.Question)))
@@ -102,7 +102,7 @@ namespace RentaZa.DAQami.Service
                 // The open is deferred until the acquisition service has reached idle.
                 return await App.Services.AcquisitionDataService.StopAcquisitionDoAfterIdle(OpenDataFileInternal(path, skipChecks));
             }
-            if (App.Services.AcquisitionDataService.State == AcquisitionState.Idle)
+            if (App.Services.AcquisitionDataService.State == ScanStatus.Idle)
             {
                 return await OpenDataFileInternal(path, skipChecks);
             }
@@ -376,7 +376,7 @@ namespace RentaZa.DAQami.Service
                 // A burst-of-N-scans composite group paces all subsystems together, so its single
                 // requested rate stands for the whole device and the per-subsystem rates are not
                 // consulted.
-                if (compositeGroupVm != null && compositeGroupVm.PacerType == InputPacerType.BurstOfNScans)
+                if (compositeGroupVm != null && compositeGroupVm.PacerType == InputPacerType.Composite)
                 {
                     maxRate = Math.Max(maxRate, compositeGroupVm.RequestedScanRate);
                 }
@@ -418,7 +418,7 @@ namespace RentaZa.DAQami.Service
                                     return ((DigitalPortModel) channel).Channels.Any(diChan =>
                                                                                         diChan.IsActive &&
                                                                                         diChan.Direction ==
-                                                                                        IODirection.In);
+                                                                                        IODirection.Input);
                                 }
                                 return false;
                             });

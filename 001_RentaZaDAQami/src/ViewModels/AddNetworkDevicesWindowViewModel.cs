@@ -12,7 +12,6 @@ using RentaZa.DAQami.Hal.UL.Enums;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.LocalizedResources;
 using RentaZa.DAQami.ViewModels.DeviceInfoModels;
-using RentaZa.DAQami.Interfaces;
 using RentaZa.DAQami.ViewModels.DeviceModels;
 using Telerik.Windows.Controls;
 
@@ -29,7 +28,7 @@ namespace RentaZa.DAQami.ViewModels
 
         private readonly BusyOperationQueue _busyQueue = new BusyOperationQueue();
 
-        private static readonly IList<EnetDeviceDetectionType> _availableDetectionTypes = new[] { EnetDeviceDetectionType.Automatic, EnetDeviceDetectionType.Manual };
+        private static readonly IList<EnetDeviceDetectionType> _availableDetectionTypes = new[] { EnetDeviceDetectionType.Auto, EnetDeviceDetectionType.Manual };
 
         private NetworkDeviceInfoModel _manualDeviceInfo;
 
@@ -49,7 +48,7 @@ namespace RentaZa.DAQami.ViewModels
             _hal = hal;
             // Written to the field directly, so no change notification is raised before the view
             // binds.
-            _selectedDetectionType = EnetDeviceDetectionType.Automatic;
+            _selectedDetectionType = EnetDeviceDetectionType.Auto;
 
             // The manual entry starts from an empty device info that the user fills in; its Host
             // is checked before use.
@@ -107,7 +106,7 @@ namespace RentaZa.DAQami.ViewModels
         async void DoAcceptChanges()
         {
             NetworkDeviceInfoModel deviceInfo;
-            if (SelectedDetectionType == EnetDeviceDetectionType.Automatic)
+            if (SelectedDetectionType == EnetDeviceDetectionType.Auto)
             {
                 if (SelectedAutoDevice == null)
                 {

@@ -4,14 +4,10 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using RentaZa.DAQami.Helpers;
-using RentaZa.DAQami.Hal.Devices.EventArgs;
 using RentaZa.DAQami.Hal.UL;
 using RentaZa.DAQami.Service;
-using RentaZa.DAQami.Service.DAQamiHal;
-using RentaZa.DAQami.Service.TelerikExport;
-using RentaZa.DAQami.Util.FileSystem;
+using RentaZa.DAQami.Views;
 using Telerik.Windows.Controls;
-using RentaZa.DAQami.Service.DialogService;
 using System.Windows.Threading;
 
 namespace RentaZa.DAQami.ViewModels
@@ -36,6 +32,14 @@ namespace RentaZa.DAQami.ViewModels
     {
       // Send is the highest dispatcher priority, so the action runs ahead of other queued work.
       Helpers.Util.InvokeOnUIThread(action, DispatcherPriority.Send);
+    }
+
+    /// <summary>
+    /// The application's event aggregator; every view model gets the same events from it.
+    /// </summary>
+    protected CompositeEventAggregator CompositeEventAggregator
+    {
+      get { return CompositeEventAggregator.Instance; }
     }
 
     public static bool IsZennovik

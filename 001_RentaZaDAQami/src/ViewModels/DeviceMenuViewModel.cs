@@ -1,5 +1,4 @@
 using RentaZa.DAQami.Helpers;
-using RentaZa.DAQami.IO;
 using RentaZa.DAQami.LocalizedResources;
 using RentaZa.DAQami.Views;
 using System;

@@ -1,4 +1,3 @@
-using RentaZa.DAQami.Extensions;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.LocalizedResources;
 using System;

@@ -8,7 +8,7 @@ namespace RentaZa.DAQami.ViewModels
     /// </summary>
     public class FirmwareVersionInfoViewModel
     {
-        public FirmwareVersionInfoViewModel(DeviceInfo.FirmwareVersionInfo info)
+        public FirmwareVersionInfoViewModel(Hal.UL.DeviceInfo.FirmwareVersionInfo info)
         {
             _version = info.Version;
             _firmwareType = info.FirmwareType;

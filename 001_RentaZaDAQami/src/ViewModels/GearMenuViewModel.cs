@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using RentaZa.DAQami.Commands;
-using RentaZa.DAQami.Domain;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.LocalizedResources;

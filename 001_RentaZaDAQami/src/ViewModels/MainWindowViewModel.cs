@@ -13,11 +13,9 @@ using RentaZa.DAQami.Controls;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.LocalizedResources;
-using RentaZa.DAQami.PreferenceObjects;
 using RentaZa.DAQami.Service;
 using RentaZa.DAQami.ViewModels.ConfigPanel;
 using RentaZa.DAQami.ViewModels.Displays;
-using RentaZa.DAQami.ViewModels.Events;
 using RentaZa.DAQami.Views;
 using RentaZa.DAQami.Views.Licensing;
 
@@ -375,7 +373,7 @@ namespace RentaZa.DAQami.ViewModels
                 return false;
             }
 
-            if (App.Services.AcquisitionDataService.State != AcquisitionState.Idle)
+            if (App.Services.AcquisitionDataService.State != ScanStatus.Idle)
             {
                 var result = DAQamiMessageBox.Show(LocalizedLabels.AcquisitionInProgress,
                     LocalizedLabels.ConfirmExit,

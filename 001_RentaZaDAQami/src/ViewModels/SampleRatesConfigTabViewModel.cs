@@ -8,7 +8,6 @@ using RentaZa.DAQami.ViewModels.DeviceModels;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL.Enums;
 using System.Linq.Expressions;
-using RentaZa.DAQami.ViewModels.ChannelLists;
 
 namespace RentaZa.DAQami.ViewModels
 {
@@ -223,11 +222,11 @@ namespace RentaZa.DAQami.ViewModels
                     if (channel is DigitalPortModel)
                     {
                         return ((DigitalPortModel)channel).Channels.Any(
-                            digChannel => (digChannel.IsActive) && (digChannel.Direction == IODirection.In));
+                            digChannel => (digChannel.IsActive) && (digChannel.Direction == IODirection.Input));
                     }
                     if (channel is DigitalChannelModel)
                     {
-                        return (channel.IsActive && (channel.Direction == IODirection.In));
+                        return (channel.IsActive && (channel.Direction == IODirection.Input));
                     }
                     return false;
                 });
@@ -241,15 +240,15 @@ namespace RentaZa.DAQami.ViewModels
                     CompositeChannelGroupViewModel compositeDevice = SelectedDevice.ChannelGroups.Composite;
                     switch (compositeDevice.PacerType)
                     {
-                        case InputPacerType.Analog:
+                        case InputPacerType.AnalogHardware:
                             CompositeInputEnabled = false;
                             HardwarePacedSubsystem = HardwarePacedSubsystem.Analog;
                             break;
-                        case InputPacerType.Digital:
+                        case InputPacerType.DigitalHardware:
                             CompositeInputEnabled = false;
                             HardwarePacedSubsystem = HardwarePacedSubsystem.Digital;
                             break;
-                        case InputPacerType.Counter:
+                        case InputPacerType.CounterHardware:
                             CompositeInputEnabled = false;
                             HardwarePacedSubsystem = HardwarePacedSubsystem.Counter;
                             break;
@@ -271,7 +270,7 @@ namespace RentaZa.DAQami.ViewModels
                                 HardwarePacedSubsystem = HardwarePacedSubsystem.Digital;
                             }
                             break;
-                        case InputPacerType.None:
+                        case InputPacerType.Software:
                             CompositeInputEnabled = false;
                             HardwarePacedSubsystem = HardwarePacedSubsystem.None;
                             break;
@@ -330,11 +329,11 @@ namespace RentaZa.DAQami.ViewModels
                         if (channel is DigitalPortModel)
                         {
                             return ((DigitalPortModel)channel).Channels.Any(
-                                digChannel => (digChannel.IsActive) && (digChannel.Direction == IODirection.In));
+                                digChannel => (digChannel.IsActive) && (digChannel.Direction == IODirection.Input));
                         }
                         if (channel is DigitalChannelModel)
                         {
-                            return (channel.IsActive && (channel.Direction == IODirection.In));
+                            return (channel.IsActive && (channel.Direction == IODirection.Input));
                         }
                         return false;
                     });
@@ -401,16 +400,16 @@ namespace RentaZa.DAQami.ViewModels
                 switch (value)
                 {
                     case HardwarePacedSubsystem.Analog:
-                        compositeDevice.PacerType = InputPacerType.Analog;
+                        compositeDevice.PacerType = InputPacerType.AnalogHardware;
                         break;
                     case HardwarePacedSubsystem.Digital:
-                        compositeDevice.PacerType = InputPacerType.Digital;
+                        compositeDevice.PacerType = InputPacerType.DigitalHardware;
                         break;
                     case HardwarePacedSubsystem.Counter:
-                        compositeDevice.PacerType = InputPacerType.Counter;
+                        compositeDevice.PacerType = InputPacerType.CounterHardware;
                         break;
                     case HardwarePacedSubsystem.None:
-                        compositeDevice.PacerType = InputPacerType.None;
+                        compositeDevice.PacerType = InputPacerType.Software;
                         break;
                 }
             }

@@ -2,15 +2,8 @@ using System.ComponentModel;
 using System.Windows;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.Hal;
-using RentaZa.DAQami.Hal.Devices;
 using RentaZa.DAQami.Service;
-using RentaZa.DAQami.Service.DeviceManager;
-using RentaZa.DAQami.Service.Noise;
 using RentaZa.DAQami.ViewModels.DeviceModels;
-using RentaZa.DAQami.ViewModels.History;
-using RentaZa.DAQami.ViewModels.Improve;
-using RentaZa.DAQami.ViewModels.StatusPanel;
-using RentaZa.DAQami.Util.FileSystem;
 using System.Runtime.CompilerServices;
 
 namespace RentaZa.DAQami.ViewModels

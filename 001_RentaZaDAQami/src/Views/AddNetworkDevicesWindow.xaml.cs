@@ -1,4 +1,3 @@
-using MCCSharedLib;
 using System.Windows;
 
 namespace RentaZa.DAQami.Views

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using RentaZa.DAQami.ViewModels;
 using Microsoft.Win32;
-using RentaZa.DAQami.Services;
-using RentaZa.DAQami.Controls.Behaviors;
 using RentaZa.DAQami.Controls;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.ViewModels.DataExport;

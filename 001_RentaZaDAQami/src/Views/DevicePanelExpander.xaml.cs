@@ -19,6 +19,7 @@ namespace RentaZa.DAQami.Views
         /// Starts true to match the initial arrow angle of -90 set in the XAML.
         /// </summary>
         private Boolean _expanded = true;
+        private CompositeEventAggregator CompositeEventAggregator { get { return CompositeEventAggregator.Instance; } }
 
         public DevicePanelExpander()
         {

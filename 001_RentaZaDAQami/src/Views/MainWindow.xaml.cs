@@ -7,8 +7,6 @@ namespace RentaZa.DAQami.Views
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media.Animation;
-    using RentaZa.DAQami.NetMarketing;
-    using RentaZa.DAQami.Services;
     using RentaZa.DAQami.ViewModels;
     using Microsoft.Practices.Prism.Events;
     using Telerik.Windows.Controls;
@@ -32,6 +30,8 @@ namespace RentaZa.DAQami.Views
             this.CompositeEventAggregator.GetEvent<CloseDevicePanelEvent>().Subscribe(this.OnCloseDevicePanel, ThreadOption.UIThread);
             this._fileDropTarget = new FileDropTarget(this);
         }
+
+        private CompositeEventAggregator CompositeEventAggregator { get { return CompositeEventAggregator.Instance; } }
 
         MainWindowViewModel ViewModel
         {

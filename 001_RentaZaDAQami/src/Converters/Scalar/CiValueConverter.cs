@@ -44,7 +44,7 @@ namespace RentaZa.DAQami.Converters.Scalar
                 }
 
                 string formatString;
-                if (units == Units.Events || units == Units.Period)
+                if (units == Units.Ticks || units == Units.None)
                 {
                     // This reads values[2] with no length check, so a two-element array throws
                     // IndexOutOfRangeException here. That exception is not one of the types caught

@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using RentaZa.DAQami.ViewModels.Displays.ScalarViewDisplayModel.ScalarDigitalPortModel;
+using static RentaZa.DAQami.ViewModels.Displays.ScalarViewDisplayModel.ScalarDigitalPortModel;
 
 namespace RentaZa.DAQami.Converters.Scalar
 {

@@ -1,5 +1,5 @@
 using System;
-using RentaZa.DAQami.ViewModels.Displays.ScalarViewDisplayModel.ScalarDigitalPortModel;
+using static RentaZa.DAQami.ViewModels.Displays.ScalarViewDisplayModel.ScalarDigitalPortModel;
 
 namespace RentaZa.DAQami.Converters.Scalar
 {

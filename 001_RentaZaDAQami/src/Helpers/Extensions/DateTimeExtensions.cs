@@ -1,4 +1,5 @@
 using System;
+using NationalInstruments;
 
 namespace RentaZa.DAQami.Helpers.Extensions
 {
@@ -11,6 +12,15 @@ namespace RentaZa.DAQami.Helpers.Extensions
 		{
 			return ( dateTime == DateTime.MinValue )
 				|| ( dateTime == DateTime.MaxValue );
+		}
+
+		/// <summary>
+		/// True for either sentinel value, PrecisionDateTime.MinValue or PrecisionDateTime.MaxValue.
+		/// </summary>
+		public static bool IsMinOrMax( this PrecisionDateTime dateTime )
+		{
+			return ( dateTime == PrecisionDateTime.MinValue )
+				|| ( dateTime == PrecisionDateTime.MaxValue );
 		}
 	}
 }

@@ -7,6 +7,11 @@ namespace RentaZa.DAQami.Helpers.ValueFormatters
     /// </summary>
     public class ValueFormatter<T> : ValueFormatterBase
     {
+        public ValueFormatter(Func<T, String> formatter)
+        {
+            SetFormatter(formatter);
+        }
+
         public void SetFormatter(Func<T, String> value)
         {
             // The cast throws InvalidCastException if the value passed in is not a T.

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Xml.Linq;
 using RentaZa.DAQami.Helpers;
-using RentaZa.DAQami.Service.Logging;
 
 namespace RentaZa.DAQami.Service.Preferences
 {

@@ -29,30 +29,30 @@ namespace RentaZa.DAQami.ViewModels.ChannelGroups
         public ChannelGroupCollectionViewModel(IDictionary<ChannelGroupType, HalChannelGroup> channelGroups, DeviceModel deviceModel) {
             this._deviceModel = deviceModel;
 
-            if (channelGroups[ChannelGroupType.Analog] != null)
+            if (channelGroups[ChannelGroupType.AnalogIn] != null)
             {
-                this._analogChannelGroup = new ChannelGroupViewModel(channelGroups[ChannelGroupType.Analog]);
+                this._analogChannelGroup = new ChannelGroupViewModel(channelGroups[ChannelGroupType.AnalogIn]);
                 // A weak handler, so the view model does not keep the channel group alive.
                 PropertyChangedEventManager.AddHandler(this._analogChannelGroup, this.OnChannelGroupRequestedRateChanged, "RequestedScanRate");
             }
 
-            if (channelGroups[ChannelGroupType.Digital] != null)
+            if (channelGroups[ChannelGroupType.DigitalIn] != null)
             {
-                this._digitalChannelGroup = new ChannelGroupViewModel(channelGroups[ChannelGroupType.Digital]);
+                this._digitalChannelGroup = new ChannelGroupViewModel(channelGroups[ChannelGroupType.DigitalIn]);
                 PropertyChangedEventManager.AddHandler(this._digitalChannelGroup, this.OnChannelGroupRequestedRateChanged, "RequestedScanRate");
             }
 
-            if (channelGroups[ChannelGroupType.Counter] != null)
+            if (channelGroups[ChannelGroupType.CounterIn] != null)
             {
                 // The counter and composite entries must be these concrete HAL types, or the cast
                 // throws.
-                this._counterChannelGroup = new CiChannelGroupViewModel((ULCiChannelGroup)channelGroups[ChannelGroupType.Counter]);
+                this._counterChannelGroup = new CiChannelGroupViewModel((ULCiChannelGroup)channelGroups[ChannelGroupType.CounterIn]);
                 PropertyChangedEventManager.AddHandler(this._counterChannelGroup, this.OnChannelGroupRequestedRateChanged, "RequestedScanRate");
             }
 
-            if (channelGroups[ChannelGroupType.Composite] != null)
+            if (channelGroups[ChannelGroupType.CompositeIn] != null)
             {
-                this._compositeChannelGroup = new CompositeChannelGroupViewModel((CompositeInChannelGroup)channelGroups[ChannelGroupType.Composite]);
+                this._compositeChannelGroup = new CompositeChannelGroupViewModel((CompositeInChannelGroup)channelGroups[ChannelGroupType.CompositeIn]);
                 PropertyChangedEventManager.AddHandler(this._compositeChannelGroup, this.OnChannelGroupRequestedRateChanged, "RequestedScanRate");
             }
         }

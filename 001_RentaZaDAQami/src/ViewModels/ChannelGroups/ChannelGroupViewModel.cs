@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using RentaZa.DAQami.Hal;
-using RentaZa.DAQami.Hal.Devices.EventArgs;
 using RentaZa.DAQami.Service;
 
 namespace RentaZa.DAQami.ViewModels.ChannelGroups
@@ -10,7 +9,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelGroups
   /// <summary>
   /// Base view model for any channel group type
   /// </summary>
-  public class ChannelGroupViewModel : ViewModel
+  public class ChannelGroupViewModel : ViewModel, IScannableChannelGroup
   {
     private HalChannelGroup _channelGroup;
     private double _requestedScanRate;

@@ -8,7 +8,7 @@ using RentaZa.DAQami.Hal.UL.Enums;
 
 namespace RentaZa.DAQami.ViewModels.ChannelGroups
 {
-  public class CompositeChannelGroupViewModel : ChannelGroupViewModel
+  public class CompositeChannelGroupViewModel : ChannelGroupViewModel, ISharedClockGroup
   {
     private CompositeInChannelGroup _compositeChannelGroup;
     private InputPacerType _pacerType;
@@ -75,22 +75,22 @@ namespace RentaZa.DAQami.ViewModels.ChannelGroups
       // Create a read-only collection so that it exposes the available pacer types as a read-only collection
       _availablePacerTypesAsReadOnly = new ReadOnlyObservableCollection<InputPacerType>(_availablePacerTypes);
 
-      _availablePacerTypes.Add(InputPacerType.External);
+      _availablePacerTypes.Add(InputPacerType.Composite);
 
       if (_compositeChannelGroup.AiChannelGroup != null)
       {
-        _availablePacerTypes.Add(InputPacerType.Analog);
+        _availablePacerTypes.Add(InputPacerType.AnalogHardware);
       }
       if (_compositeChannelGroup.DigitalChannelGroup != null && !_compositeChannelGroup.EmulatedAiSinglePoint)
       {
-        _availablePacerTypes.Add(InputPacerType.Digital);
+        _availablePacerTypes.Add(InputPacerType.DigitalHardware);
       }
       if (_compositeChannelGroup.CiChannelGroup != null && !_compositeChannelGroup.EmulatedAiSinglePoint )
       {
-        _availablePacerTypes.Add(InputPacerType.Counter);
+        _availablePacerTypes.Add(InputPacerType.CounterHardware);
       }
 
-      _availablePacerTypes.Add(InputPacerType.Gate);
+      _availablePacerTypes.Add(InputPacerType.Software);
     }
 
     /// <summary>
@@ -102,20 +102,20 @@ namespace RentaZa.DAQami.ViewModels.ChannelGroups
     {
       if (_compositeChannelGroup.AiChannelGroup != null)
       {
-        MinAnalogRate = PacerType == InputPacerType.Analog ? _compositeChannelGroup.AiChannelGroup.MinHWPacedInputScanRate : _compositeChannelGroup.AiChannelGroup.MinSWPacedInputScanRate;
-        MaxAnalogRate = PacerType == InputPacerType.Analog ? _compositeChannelGroup.AiChannelGroup.MaxHWPacedInputScanRate : _compositeChannelGroup.AiChannelGroup.MaxSWPacedInputScanRate;
+        MinAnalogRate = PacerType == InputPacerType.AnalogHardware ? _compositeChannelGroup.AiChannelGroup.MinHWPacedInputScanRate : _compositeChannelGroup.AiChannelGroup.MinSWPacedInputScanRate;
+        MaxAnalogRate = PacerType == InputPacerType.AnalogHardware ? _compositeChannelGroup.AiChannelGroup.MaxHWPacedInputScanRate : _compositeChannelGroup.AiChannelGroup.MaxSWPacedInputScanRate;
       }
 
       if (_compositeChannelGroup.DigitalChannelGroup != null)
       {
-        MinDigitalRate = PacerType == InputPacerType.Digital ? _compositeChannelGroup.DigitalChannelGroup.MinHWPacedInputScanRate : _compositeChannelGroup.DigitalChannelGroup.MinSWPacedInputScanRate;
-        MaxDigitalRate = PacerType == InputPacerType.Digital ? _compositeChannelGroup.DigitalChannelGroup.MaxHWPacedInputScanRate : _compositeChannelGroup.DigitalChannelGroup.MaxSWPacedInputScanRate;
+        MinDigitalRate = PacerType == InputPacerType.DigitalHardware ? _compositeChannelGroup.DigitalChannelGroup.MinHWPacedInputScanRate : _compositeChannelGroup.DigitalChannelGroup.MinSWPacedInputScanRate;
+        MaxDigitalRate = PacerType == InputPacerType.DigitalHardware ? _compositeChannelGroup.DigitalChannelGroup.MaxHWPacedInputScanRate : _compositeChannelGroup.DigitalChannelGroup.MaxSWPacedInputScanRate;
       }
 
       if (_compositeChannelGroup.CiChannelGroup != null)
       {
-        MinCounterRate = PacerType == InputPacerType.Counter ? _compositeChannelGroup.CiChannelGroup.MinHWPacedInputScanRate : _compositeChannelGroup.CiChannelGroup.MinSWPacedInputScanRate;
-        MaxCounterRate = PacerType == InputPacerType.Counter ? _compositeChannelGroup.CiChannelGroup.MaxHWPacedInputScanRate : _compositeChannelGroup.CiChannelGroup.MaxSWPacedInputScanRate;
+        MinCounterRate = PacerType == InputPacerType.CounterHardware ? _compositeChannelGroup.CiChannelGroup.MinHWPacedInputScanRate : _compositeChannelGroup.CiChannelGroup.MinSWPacedInputScanRate;
+        MaxCounterRate = PacerType == InputPacerType.CounterHardware ? _compositeChannelGroup.CiChannelGroup.MaxHWPacedInputScanRate : _compositeChannelGroup.CiChannelGroup.MaxSWPacedInputScanRate;
       }
     }
 

@@ -14,7 +14,6 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
     using ViewModels.DeviceModels;
     using System.Windows.Media;
     using Hal.Channels;
-    using Measurements;
     using System.Linq.Expressions;
 
     /// <summary>
@@ -403,7 +402,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
             {
                 if (!(_halChannel is ITemperatureChannel))
                 {
-                    return ThermocoupleType.None;
+                    return default(ThermocoupleType);
                 }
 
                 return ((ITemperatureChannel) _halChannel).SelectedTCType;

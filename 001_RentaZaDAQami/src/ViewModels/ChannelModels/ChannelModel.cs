@@ -481,7 +481,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
 	/// </summary>
 	public abstract class OutputChannelModel : ChannelModel, IOutputChannelModel
 	{
-		private static readonly IList<IODirection> SUPPORTED_DIRECTIONS = new IODirection[] { IODirection.Out };
+		private static readonly IList<IODirection> SUPPORTED_DIRECTIONS = new IODirection[] { IODirection.Output };
 
 		private ObservableCollection<OutputSignals.OutputSignalViewModel> _availableSignals;
 		private ReadOnlyObservableCollection<OutputSignals.OutputSignalViewModel> _availableSignalsAsReadOnly;
@@ -657,12 +657,12 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
 		{
 			get
 			{
-				return IODirection.Out;
+				return IODirection.Output;
 			}
 			// Setting Out is accepted and does nothing; any other direction throws.
 			set
 			{
-				if (value != IODirection.Out)
+				if (value != IODirection.Output)
 				{
 					throw new InvalidOperationException("Only output supported on this channel type");
 				}

@@ -8,14 +8,12 @@ using RentaZa.DAQami.Hal.UL;
 using RentaZa.DAQami.Hal.UL.ChannelGroups;
 using RentaZa.DAQami.Hal.UL.Channels;
 using RentaZa.DAQami.LocalizedResources;
-using RentaZa.DAQami.Serializer;
 using RentaZa.DAQami.Service;
 using RentaZa.DAQami.ViewModels.ChannelModels;
 using RentaZa.DAQami.ViewModels.ChannelModels.CounterModeViewModels;
 using RentaZa.DAQami.ViewModels.ChannelModels.Data;
 using RentaZa.DAQami.ViewModels.DeviceInfoModels;
 using RentaZa.DAQami.ViewModels.DeviceModels;
-using RentaZa.DAQami.ViewModels.SerializationModels;
 using Telerik.Windows.Controls;
 
 namespace RentaZa.DAQami.ViewModels.ChannelModels
@@ -141,7 +139,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
                         _counterModeMap.Add(type, new PeriodModeVm(
                             (ULPeriodCounterMeasurementSettings)halChannel.GetSettings(type)));
                         break;
-                    case CounterMeasurementSubType.PulseWidth:
+                    case CounterMeasurementSubType.Pulse:
                         _counterModeMap.Add(type, new PulseWidthModeVm(
                             (ULPulseCounterMeasurementSettings)halChannel.GetSettings(type)));
                         break;

@@ -1,5 +1,4 @@
 using MelvaVik;
-using RentaZa.DAQami.Hal.DeviceModels;
 using RentaZa.DAQami.ViewModels.DeviceModels;
 using RentaZa.DAQami.Hal.Channels;
 using System.Windows.Media;

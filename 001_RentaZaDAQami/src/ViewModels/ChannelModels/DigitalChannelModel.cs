@@ -6,7 +6,6 @@ using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.Hal.Channels;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL.ChannelGroups;
-using RentaZa.DAQami.Hal.UL.ChannelInputs;
 using System.Windows;
 using System.Windows.Media;
 using RentaZa.DAQami.ViewModels.ChannelModels.Data;
@@ -50,7 +49,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
             // bit position and the port's shared data.
             _port = port;
             PortIndex = port.GetIndex(channel);
-            _data = new DigitalChannelData(PortIndex, port.Data);
+            _data = new DigitalChannelData(PortIndex, (ChannelData)port.Data);
 
             Init();
         }
@@ -164,7 +163,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
             _port = port;
             PortIndex = port.GetIndex(DigitalChannel);
 
-            ChannelData portData = port.Data;
+            ChannelData portData = (ChannelData)port.Data;
             ((DigitalChannelData) _data).SetPortInfo(PortIndex, portData);
         }
 

@@ -6,13 +6,16 @@ using System.Windows.Threading;
 using MelvaVik;
 using System;
 using System.Collections.Generic;
+using System.Windows.Media;
 using RentaZa.DAQami.Hal.Channels;
 using RentaZa.DAQami.Hal.Enums;
+using RentaZa.DAQami.Hal.UL.ChannelGroups;
 using RentaZa.DAQami.Hal.UL.Channels;
 using RentaZa.DAQami.Hal.UL.Enums;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.ViewModels.ChannelModels.Data;
 using RentaZa.DAQami.ViewModels.ChannelModels.OutputSignals;
+using RentaZa.DAQami.ViewModels.DeviceModels;
 
 namespace RentaZa.DAQami.ViewModels.ChannelModels
 {
@@ -44,13 +47,40 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
 
         public int GetIndex(IInputChannelModel channel)
         {
-            return HalPort.IndexOf(channel.HalChannel);
+            return HalPort.IndexOf((IHalInputChannel)channel.HalChannel);
         }
         public int GetIndex(IHalInputChannel channel)
         {
             return HalPort.IndexOf(channel);
         }
 
+
+        /// <summary>
+        /// The port takes a colour for itself and one for each of its bits, so it gets the colour
+        /// method rather than a colour.
+        /// </summary>
+        public DigitalPortModel(DeviceModel parentDevice, ULDigitalPort port, ULDigitalChannelGroup channelGroup, Func<SolidColorBrush> getNextColor)
+            : base(parentDevice, port, channelGroup, getNextColor())
+        {
+            Util.InvokeOnUIThread(() =>
+            {
+                _activeChannels = new ObservableCollection<ChannelModel>();
+                _activeChannelsAsReadOnly = new ReadOnlyObservableCollection<ChannelModel>(_activeChannels);
+
+                _data = new ChannelData();
+                var channels = new List<DigitalChannelModel>();
+                foreach (IDigitalChannel bit in port)
+                {
+                    var channel = new DigitalChannelModel(parentDevice, bit, this, channelGroup, getNextColor());
+                    channels.Add(channel);
+                    if (channel.IsActive)
+                        _activeChannels.Add(channel);
+
+                    PropertyChangedEventManager.AddHandler(channel, OnChannelActiveStateChanged, "IsActive");
+                }
+                _channels = channels;
+            }, DispatcherPriority.Send);
+        }
 
         public DigitalPortModel(DeserializationResult properties)
             : base(properties)
@@ -123,7 +153,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
         }
 
         public bool SupportsMixedInOut { get { return IsBitwiseConfigurable || IsInOutPort; } }
-        public bool IsInOutPort { get { return HalPort.ConfigType == PortConfigType.InOut; } }
+        public bool IsInOutPort { get { return HalPort.ConfigType == PortConfigType.InOutNonConfig; } }
         public bool IsBitwiseConfigurable { get { return HalPort.BitwiseConfigurable; } }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RentaZa.DAQami.Hal.Channels;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL.ChannelGroups;
-using RentaZa.DAQami.ServiceModel;
 using RentaZa.DAQami.ViewModels.DeviceModels;
 using RentaZa.DAQami.ViewModels.ChannelModels.OutputSignals;
 using RentaZa.DAQami.Service;

@@ -12,14 +12,14 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
         /// <summary>
         /// Shared instance for user-defined units. Its Name also sets LongName.
         /// </summary>
-        public static readonly UnitsItem Custom = new UnitsItem(Units.Undefined);
+        public static readonly UnitsItem Custom = new UnitsItem(Units.Custom);
 
         private double _intercept;
         private double _slope;
         private string _name;
         private Units _unitsType;
         private string _longName;
-        private static readonly UnitsItem _noUnitsItem = new UnitsItem(Units.NoUnits);
+        private static readonly UnitsItem _noUnitsItem = new UnitsItem(Units.None);
         private int _hashCode = 0;
 
         public UnitsItem(Units unitsType)
@@ -38,17 +38,17 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
         {
             switch (unitsType)
             {
-                case Units.V:
-                case Units.Deg_C:
+                case Units.Volts:
+                case Units.DegreesCelsius:
                     // Default scale factors by unit type. For example, mV gives 0.001 and uV gives
                     // 0.000001. Unlisted types use 1.
                     return 1000;
-                case Units.Deg_F:
-                case Units.Deg_K:
+                case Units.DegreesFahrenheit:
+                case Units.Kelvin:
                     return 1000000;
-                case Units.uV:
+                case Units.MicroVolts:
                     return 0.000001;
-                case Units.mV:
+                case Units.MilliVolts:
                     return 0.001;
                 default:
                     return 1;
@@ -96,7 +96,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
                     OnPropertyChanged(() => Name);
                     // For custom units the long name follows the short one, because there is no
                     // localized long name to use.
-                    if (UnitsType == Units.Undefined)
+                    if (UnitsType == Units.Custom)
                         LongName = value;
                 }
             }

@@ -1,7 +1,6 @@
 using RentaZa.DAQami.DataExporters;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.LocalizedResources;
-using RentaZa.DAQami.Recorder;
 using RentaZa.DAQami.Shared;
 using System;
 using System.Collections.Generic;

@@ -221,7 +221,7 @@ namespace RentaZa.DAQami.ViewModels.DeviceModels
         private void RebuildAnalogInputChannelsCollection()
         {
 
-            if (_halDevice == null || _halDevice.ChannelGroups[ChannelGroupType.AI] == null)
+            if (_halDevice == null || _halDevice.ChannelGroups[ChannelGroupType.AnalogIn] == null)
             {
                 Util.InvokeOnUIThread(() =>
                 {
@@ -241,7 +241,7 @@ namespace RentaZa.DAQami.ViewModels.DeviceModels
 
                 // Add all of the new AI channels to a list so we can add them back...
                 List<ChannelModel> addedChannels = new List<ChannelModel>();
-                var aiGroup = _halDevice.ChannelGroups[ChannelGroupType.AI];
+                var aiGroup = _halDevice.ChannelGroups[ChannelGroupType.AnalogIn];
                 foreach (IHalChannel channel in aiGroup)
                 {
                     // A channel number that was already present keeps its old colour, so changing
@@ -473,7 +473,7 @@ namespace RentaZa.DAQami.ViewModels.DeviceModels
         {
             // The device can only be removed while acquisition is idle; any other state disables
             // the button.
-            if (args.NewState == AcquisitionState.Idle)
+            if (args.NewState == ScanStatus.Idle)
                 IsRemoveDeviceButtonEnabled = true;
             else
                 IsRemoveDeviceButtonEnabled = false;
@@ -503,7 +503,7 @@ namespace RentaZa.DAQami.ViewModels.DeviceModels
         {
             // A swap is only allowed within the same base product and interface, so the channel
             // set built for this device still fits.
-            if (DeviceCapsUtil.StaticDeviceCaps.GetBaseMappedPid(newInfo.ProductId) != DeviceCapsUtil.StaticDeviceCaps.GetBaseMappedPid(HalDevice.DeviceInfo.ProductId) ||
+            if (Hal.UL.DeviceCapsUtil.StaticDeviceCaps.GetBaseMappedPid(newInfo.ProductId) != Hal.UL.DeviceCapsUtil.StaticDeviceCaps.GetBaseMappedPid(HalDevice.DeviceInfo.ProductId) ||
                  newInfo.InterfaceType != HalDevice.DeviceInfo.InterfaceType)
             {
                 throw new ArgumentException("SwapDeviceInfo may only be used for devices with the same ProductId and InterfaceType", "newInfo");

@@ -3,17 +3,12 @@ using RentaZa.DAQami.ViewModels.ChannelModels;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL;
-using RentaZa.DAQami.Hal.UL.AcquisitionSettings;
 using RentaZa.DAQami.Hal.UL.ChannelGroups;
-using RentaZa.DAQami.Hal.UL.ChannelInputs;
 using RentaZa.DAQami.Hal.UL.DeviceInfo;
-using RentaZa.DAQami.ViewModels.DeviceModels.Settings;
 using RentaZa.DAQami.Helpers;
-using RentaZa.DAQami.Hal.UL.ChannelOutputs;
 using System.Diagnostics;
 using RentaZa.DAQami.Hal.UL.Enums;
 using MelvaVik;
-using MelvaVik.Converters;
 
 namespace RentaZa.DAQami.ViewModels.DeviceModels
 {
@@ -28,8 +23,8 @@ namespace RentaZa.DAQami.ViewModels.DeviceModels
         /// </summary>
         private static readonly IList<EnetDeviceDetectionType> _availableDetectionTypes = new[]
         {
-            EnetDeviceDetectionType.UdpBroadcast,
-            EnetDeviceDetectionType.UdpUnicast,
+            EnetDeviceDetectionType.Auto,
+            EnetDeviceDetectionType.Manual,
         };
         
         private EnetDeviceDetectionType _selectedDetectionType;

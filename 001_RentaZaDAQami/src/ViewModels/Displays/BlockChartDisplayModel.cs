@@ -108,7 +108,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
         protected override void OnAcquisitionStateChanged(object sender, AcquisitionStateChangedEventArgs args)
         {
             base.OnAcquisitionStateChanged(sender, args);
-            if (args.NewState == AcquisitionService.AcquisitionState.NotRunning)
+            if (args.NewState == ScanStatus.Idle)
             {
                 // Once acquisition stops, the display range switches from block steps to whole
                 // window steps, so the view has to be redrawn.
@@ -344,7 +344,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
                 // window exceeds data show last complete windowWidth
                 double currentX = 0;
                 // With no data, currentX stays 0 and the range is minus windowWidth to 0.
-                if (App.Services.AcquisitionDataService.State == AcquisitionService.AcquisitionState.NotRunning)
+                if (App.Services.AcquisitionDataService.State == ScanStatus.Idle)
                 {
                     while (currentX < dataRangeMax)
                     {
@@ -426,7 +426,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
             // If the data is shorter than one window, the loops never run and the maximum stays 0.
             double scrollMax = 0;
 
-            if (App.Services.AcquisitionDataService.State == AcquisitionService.AcquisitionState.NotRunning)
+            if (App.Services.AcquisitionDataService.State == ScanStatus.Idle)
             {
                 // when acquisition is not running, clamp scroll max on factor of window size
                 if (zoomLevel > 1.0)

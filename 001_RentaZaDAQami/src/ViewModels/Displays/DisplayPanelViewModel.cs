@@ -8,7 +8,6 @@ using MelvaVik;
 using RentaZa.DAQami.Controls;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.LocalizedResources;
-using RentaZa.DAQami.Properties;
 using RentaZa.DAQami.Service;
 using Telerik.Windows.Controls;
 

@@ -15,9 +15,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
     using Commands;
     using Helpers;
     using System.Timers;
-    using Data;
     using Service;
-    using Properties;
     using ViewModels.Displays.Settings;
     using Views.Displays.Settings;
     using Zoom;

@@ -80,7 +80,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
                 }
 
                 // Can't add output channel to input display
-                if (channels.Any(channel => !(channel is DigitalPortModel) && channel.Direction != IODirection.In))
+                if (channels.Any(channel => !(channel is DigitalPortModel) && channel.Direction != IODirection.Input))
                 {
                     errorTextInternal = LocalizedErrorMessages.Error_CannotAddOutputChannelsToInputDisplay;
                     return false;
@@ -91,7 +91,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
                 if (ports.Any(channel =>
                     {
                         var port = (DigitalPortModel)channel;
-                        return !port.Channels.Any(bit => bit.IsActive && bit.Direction == IODirection.In);
+                        return !port.Channels.Any(bit => bit.IsActive && bit.Direction == IODirection.Input);
                     }))
                 {
                     errorTextInternal = LocalizedErrorMessages.Error_CannotAddOutputChannelsToInputDisplay;
@@ -140,13 +140,13 @@ namespace RentaZa.DAQami.ViewModels.Displays
                 {
                     // Can't add digital port to input display if the port contains no active input bit
                     var port = (DigitalPortModel)channel;
-                    if (!port.Channels.Any(bit => bit.IsActive && bit.Direction == IODirection.In))
+                    if (!port.Channels.Any(bit => bit.IsActive && bit.Direction == IODirection.Input))
                     {
                         errorTextInternal = LocalizedErrorMessages.Error_CannotAddOutputChannelsToInputDisplay;
                         return false;
                     }
                 }
-                else if (channel.Direction != IODirection.In)
+                else if (channel.Direction != IODirection.Input)
                 {
                     errorTextInternal = LocalizedErrorMessages.Error_CannotAddOutputChannelsToInputDisplay;
                     return false;
@@ -225,7 +225,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
         private void OnChannelIODirectionChanged(object sender, PropertyChangedEventArgs e)
         {
             ChannelModel cm = (ChannelModel)sender;
-            if (cm.Direction != IODirection.In)
+            if (cm.Direction != IODirection.Input)
             {
                 RemoveTrace(cm);
             }

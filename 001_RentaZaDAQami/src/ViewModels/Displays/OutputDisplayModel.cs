@@ -9,11 +9,9 @@ using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.LocalizedResources;
 using RentaZa.DAQami.ViewModels.ChannelModels;
-using RentaZa.DAQami.ViewModels.DataProcessorModels;
 using RentaZa.DAQami.ViewModels.Displays.Settings;
 using RentaZa.DAQami.ViewModels.Displays.Zoom;
 using RentaZa.DAQami.ViewModels.MenuItems;
-using RentaZa.DAQami.Views.Common;
 using RentaZa.DAQami.Views.Displays.Settings;
 using Telerik.Windows.Controls;
 
@@ -131,7 +129,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
       var result = Util.InvokeOnUIThread(() =>
       {
         //if DAQ is running
-        if (App.Services.AcquisitionDataService.State != AcquisitionDataService.RunState.Stopped)
+        if (App.Services.AcquisitionDataService.State != Service.ScanStatus.Idle)
         {
           errorTextInternal = LocalizedErrorMessages.Error_CannotAddOrMoveChannelsDuringAcquisition;
           return false;
@@ -145,7 +143,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
         }
         // A digital port is rejected by the check above before its direction is tested, so it gets
         // the digital-port message rather than the input-channel one.
-        if (channels.Any(channel => channel.Direction != IODirection.Out))
+        if (channels.Any(channel => channel.Direction != IODirection.Output))
         {
           errorTextInternal = LocalizedErrorMessages.Error_CannotAddInputChannelsToOutputDisplay;
           return false;
@@ -186,7 +184,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
       var result = Util.InvokeOnUIThread(() =>
       {
         //if DAQ is running
-        if (App.Services.AcquisitionDataService.State != AcquisitionDataService.RunState.Stopped)
+        if (App.Services.AcquisitionDataService.State != Service.ScanStatus.Idle)
         {
           errorTextInternal = LocalizedErrorMessages.Error_CannotAddOrMoveChannelsDuringAcquisition;
           return false;
@@ -198,7 +196,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
           errorTextInternal = LocalizedErrorMessages.Error_CannotAddDigitalPortsToOutputDisplay;
           return false;
         }
-        if (channel.Direction != IODirection.Out)
+        if (channel.Direction != IODirection.Output)
         {
           errorTextInternal = LocalizedErrorMessages.Error_CannotAddInputChannelsToOutputDisplay;
           return false;
@@ -229,7 +227,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
     {
       // Only Out channels are passed on, so a batch that bypassed CanAddTraces still never adds an
       // input channel.
-      base.InsertTraces(index, traces.Where(channel => channel.Direction == IODirection.Out));
+      base.InsertTraces(index, traces.Where(channel => channel.Direction == IODirection.Output));
     }
 
     public override void InsertTrace(int index, ChannelModel cm)
@@ -263,7 +261,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
       var cm = (ChannelModel)sender;
       // Any direction other than Out removes the trace, keeping the display to output channels
       // only.
-      if (cm.Direction != IODirection.Out)
+      if (cm.Direction != IODirection.Output)
       {
         RemoveTrace(cm);
       }

@@ -398,7 +398,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
                     // While the user drags, range updates are held back so the thumb does not move
                     // under the cursor. When scrolling ends during an acquisition, the range is
                     // caught up.
-                    if (!value && App.Services.AcquisitionDataService.State != AcquisitionState.Idle)
+                    if (!value && App.Services.AcquisitionDataService.State != ScanStatus.Idle)
                     {
                         UpdateScrollBarMinMax();
                     }
@@ -679,7 +679,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
             // it. When acquisition stops, a locked view jumps to the end of the final range.
             bool scroll = ScrollBarLocked;
             base.OnAcquisitionStateChanged(sender, args);
-            if (args.NewState == AcquisitionState.Idle)
+            if (args.NewState == ScanStatus.Idle)
             {
                 UpdateScrollBarMinMax();
                 if (scroll)
@@ -892,7 +892,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
             private void OnChannelModelUnitsTypeChanged(Object sender, EventArgs e)
             {
                 // Reset hex view if units are changed and not in Hex Units
-                if (CiChannelModel.CurrentDataChannelModeUnits != null && CiChannelModel.CurrentDataChannelModeUnits.UnitsType != Units.Hex)
+                if (CiChannelModel.CurrentDataChannelModeUnits != null && CiChannelModel.CurrentDataChannelModeUnits.UnitsType != Units.Ticks)
                 {
                     IsHexDisplay = false;
                 }
@@ -1039,7 +1039,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
 
                 List<DigitalChannelModel> activeInputChannels = PortModel.Channels.Where(channel =>
                 {
-                    return channel.IsActive && channel.Direction == IODirection.In;
+                    return channel.IsActive && channel.Direction == IODirection.Input;
                 }).ToList();
 
                 int channelCount = activeInputChannels.Count;

@@ -14,7 +14,6 @@ using System.Windows;
 using System.Windows.Threading;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.Shared;
-using RentaZa.DAQami.ViewModels.Cursors;
 using Telerik.Windows.Controls;
 
 namespace RentaZa.DAQami.ViewModels.Displays
@@ -161,7 +160,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
 
         private void OnLockAutoScaleYMenuItemIsCheckedChanged(object sender, PropertyChangedEventArgs e)
         {
-            YAxis.ScaleMode = _lockAutoScaleYMenuItem.IsChecked ? YAxisScaleEnum.Auto : YAxisScaleEnum.FixedRange;
+            YAxis.ScaleMode = _lockAutoScaleYMenuItem.IsChecked ? YAxisScaleEnum.Auto : YAxisScaleEnum.Fixed;
         }
 
         private void OnYAxisScaleModeChanged(object sender, PropertyChangedEventArgs e)

@@ -173,7 +173,7 @@ namespace RentaZa.DAQami.ViewModels.StatusBar
 
                 // When the composite group uses a simultaneous clock, one shared rate line
                 // replaces the per-group lines for that device.
-                if (channelGroups.Composite is ISharedClockGroup && channelGroups.Composite.PacerType == InputPacerType.SimulClock)
+                if (channelGroups.Composite is ISharedClockGroup && channelGroups.Composite.PacerType == InputPacerType.Composite)
                 {
                     double? rate = channelGroups.Composite.ActualScanRate;
 
@@ -326,8 +326,8 @@ namespace RentaZa.DAQami.ViewModels.StatusBar
                     StatusText = LocalizedAcquisitionStatus.Acquisition_Running;
                     break;
 
-                case ScanStatus.Aborting:
-                case ScanStatus.Complete:
+                case ScanStatus.StopRequested:
+                case ScanStatus.StartRequested:
                 default:
                     StatusText = string.Empty;
                     break;

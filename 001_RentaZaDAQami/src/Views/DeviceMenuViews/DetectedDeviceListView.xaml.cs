@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using RentaZa.DAQami.ViewModels.DeviceMenuViewModels;
 using Microsoft.Practices.Prism.Events;
-using HAL;
 
 namespace RentaZa.DAQami.Views.DeviceMenuViews
 {

@@ -7,11 +7,8 @@ using Telerik.Windows.DragDrop.Behaviors;
 using Telerik.Windows.DragDrop;
 using RentaZa.DAQami.ViewModels;
 using Telerik.Windows.Controls;
-using RentaZa.DAQami.Services;
 using RentaZa.DAQami.Controls;
-using RentaZa.DAQami.ViewModels.DevicePanels;
 using RentaZa.DAQami.Helpers;
-using Telerik.Windows.Controls.TreeView;
 using RentaZa.DAQami.ViewModels.DeviceInfoModels;
 
 namespace RentaZa.DAQami.Views.DevicePanel2Views

@@ -7,15 +7,11 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.TreeView;
 using RentaZa.DAQami.ViewModels.ChannelModels;
 using Telerik.Windows.DragDrop;
 using RentaZa.DAQami.ViewModels;
 using System.Windows.Threading;
-using RentaZa.DAQami.Services;
 using RentaZa.DAQami.Controls;
-using RentaZa.DAQami.ViewModels.DevicePanels;
-using RentaZa.DAQami.ViewModels.Interfaces;
 
 namespace RentaZa.DAQami.Views.DevicePanel2Views
 {

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.Shared;
 using RentaZa.DAQami.ViewModels.Displays;
-using Microsoft.Practices.Prism.Commands;
 
 namespace RentaZa.DAQami.Views.Displays
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using RentaZa.DAQami.Interfaces;
 using RentaZa.DAQami.ViewModels.Displays;
 
 namespace RentaZa.DAQami.Views.Displays

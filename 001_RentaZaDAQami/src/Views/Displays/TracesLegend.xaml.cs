@@ -1,7 +1,6 @@
 using RentaZa.DAQami.Controls;
 using RentaZa.DAQami.DragDrop;
 using RentaZa.DAQami.Helpers;
-using RentaZa.DAQami.Properties;
 using RentaZa.DAQami.ViewModels;
 using RentaZa.DAQami.ViewModels.ChannelModels;
 using RentaZa.DAQami.ViewModels.Displays;

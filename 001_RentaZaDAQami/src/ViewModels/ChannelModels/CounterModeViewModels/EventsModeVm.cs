@@ -5,7 +5,6 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.CounterModeViewModels
     using Hal.Enums;
     using Helpers;
     using Hal;
-    using Hal.InstaCal;
 
     using RentaZa.DAQami.LocalizedResources;
 

@@ -87,7 +87,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
 					foreach (var item in dataItems)
 						UpdateMinMax(item.Data);
 
-                    RaiseAvailableDataRangeChanged();
+                    RaiseAvailableDataRangeChanged(false);
                     dataItems.Clear();
 				}
             }
@@ -192,7 +192,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
 							skipCount += item.TimeStamps.Count;
 						else
 						{
-							skipCount += item.TimeStamps.BinarySearch(firstTime, preferHigherValue: true);
+							skipCount += item.TimeStamps.BinarySearch(firstTime, roundUp: true);
 							break;
 						}
 					}
@@ -206,7 +206,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
 				{
 					// Get the smallest count possible which is beyond the max
 					skipCount = 0;
-					countToRemove = _timeStamps.BinarySearch(lastAddTime - MaxAvailableRelativeTime, preferHigherValue: true);
+					countToRemove = _timeStamps.BinarySearch(lastAddTime - MaxAvailableRelativeTime, roundUp: true);
 					// Lower bound forces enough removal to fit capacity and upper bound keeps it
 					// within what is held. A negative lower bound, when there is room, lets the
 					// time search decide.
@@ -327,8 +327,8 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
 				}
 
 				// Calculate the startIndex and endIndex, clamping to ensure they are within the correct range
-				int startIndex = (int)(UnsafeIndexFromAbsoluteTime(startTime).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1) - UnsafeStartIndexOffset);
-				int endIndex = (int)(UnsafeIndexFromAbsoluteTime(endTime, preferHigherValue: true).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1) - UnsafeStartIndexOffset);
+				int startIndex = (int)(UnsafeIndexFromAbsoluteTime(startTime, false).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1) - UnsafeStartIndexOffset);
+				int endIndex = (int)(UnsafeIndexFromAbsoluteTime(endTime, roundUp: true).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1) - UnsafeStartIndexOffset);
 
 				int count = endIndex - startIndex + 1;
 				if (count <= 0)
@@ -557,7 +557,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
 			lock (TimeInfoLock)
 				StartTime = PrecisionDateTime.MinValue;
 
-			RaiseAvailableDataRangeChanged(triggerAutoScale: true);
+			RaiseAvailableDataRangeChanged(cleared: true);
 		}
 
 		/// <summary>

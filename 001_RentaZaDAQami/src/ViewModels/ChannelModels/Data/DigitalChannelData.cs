@@ -284,7 +284,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
                     return;
                 }
 
-                long startIndex = UnsafeIndexFromAbsoluteTime(startTime).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1);
+                long startIndex = UnsafeIndexFromAbsoluteTime(startTime, false).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1);
 
                 long endIndex = UnsafeIndexFromAbsoluteTime(endTime, true).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1);
                 // The decimator works on the whole port buffer and the relative times in seconds.
@@ -338,7 +338,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
 
                 // The clamped absolute index is turned back into a position within the port
                 // buffer.
-                int startIndex = (int)(UnsafeIndexFromAbsoluteTime(startTime).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1) - UnsafeStartIndexOffset);
+                int startIndex = (int)(UnsafeIndexFromAbsoluteTime(startTime, false).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1) - UnsafeStartIndexOffset);
 
                 int endIndex =
                     (int)(UnsafeIndexFromAbsoluteTime(endTime, true).Clamp(UnsafeStartIndexOffset, UnsafeCount - 1) - UnsafeStartIndexOffset);

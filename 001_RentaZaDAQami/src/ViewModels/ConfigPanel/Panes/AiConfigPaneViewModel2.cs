@@ -9,7 +9,6 @@ using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.ViewModels.ChannelModels;
 using RentaZa.DAQami.ViewModels.DeviceModels;
-using RentaZa.DAQami.ViewModels.UI;
 using RentaZa.DAQami.Hal.Enums;
 
 namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
@@ -167,7 +166,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
 
             if (unitsItem == null)
             {
-                unitsItem = new UnitsItem(Hal.Enums.Units.DeviceUnits);
+                unitsItem = new UnitsItem(Hal.Enums.Units.Custom);
                 unitsItem.Name = value;
             }
 

@@ -74,7 +74,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
             _channelGridViewModel.AddColumnProperty<AoChannelModel>("SelectedRange", (obj, value) =>
             {
                 AoChannelModel model = (AoChannelModel)obj;
-                return ((model.IsActive) && (model.SelectedMeasurementType != MeasurementType.Alarm) && model.SupportedRanges.Contains(value));
+                return ((model.IsActive) && model.SupportedRanges.Contains(value));
             });
         }
 

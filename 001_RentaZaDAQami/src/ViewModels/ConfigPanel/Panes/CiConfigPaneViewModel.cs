@@ -152,7 +152,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
                 HalChannelGroup channelGroup;
 
                 channelGroups = selectedDevice.HalDevice.ChannelGroups;
-                channelGroup = channelGroups[ChannelGroupType.Ci];
+                channelGroup = channelGroups[ChannelGroupType.CounterIn];
                 if (channelGroup != null)
                 {
                     ULCiChannelGroup ciUlCG;

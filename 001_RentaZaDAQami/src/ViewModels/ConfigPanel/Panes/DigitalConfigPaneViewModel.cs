@@ -49,12 +49,12 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
             if (_selectedDevice != null)
             {
                 IDictionary<ChannelGroupType, HalChannelGroup> channelGroups = _selectedDevice.HalDevice.ChannelGroups;
-                if (channelGroups[ChannelGroupType.Projected] != null)
+                if (channelGroups[ChannelGroupType.DigitalIn] != null)
                 {
                     // The Projected group is cast to ULDigitalChannelGroup without a type check; a
                     // group of another type throws here.
                     WeakEventManager<ULDigitalChannelGroup, EventArgs>.
-                        AddHandler((ULDigitalChannelGroup)(channelGroups[ChannelGroupType.Projected]), 
+                        AddHandler((ULDigitalChannelGroup)(channelGroups[ChannelGroupType.DigitalIn]), 
                             "HardwarePacedOutputScanPossibleChanged", OnHardwarePacedOutputScanPossibleChanged);
                 }
             }
@@ -83,10 +83,10 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
             if (_selectedDevice != null)
             {
                 IDictionary<ChannelGroupType, HalChannelGroup> channelGroups = _selectedDevice.HalDevice.ChannelGroups;
-                if (channelGroups[ChannelGroupType.Projected] != null)
+                if (channelGroups[ChannelGroupType.DigitalIn] != null)
                 {
                     WeakEventManager<ULDigitalChannelGroup, EventArgs>.
-                        RemoveHandler((ULDigitalChannelGroup)(channelGroups[ChannelGroupType.Projected]),
+                        RemoveHandler((ULDigitalChannelGroup)(channelGroups[ChannelGroupType.DigitalIn]),
                             "HardwarePacedOutputScanPossibleChanged", OnHardwarePacedOutputScanPossibleChanged);
                 }
             }
@@ -96,10 +96,10 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
             if (_selectedDevice != null)
             {
                 IDictionary<ChannelGroupType, HalChannelGroup> channelGroups = _selectedDevice.HalDevice.ChannelGroups;
-                if (channelGroups[ChannelGroupType.Projected] != null)
+                if (channelGroups[ChannelGroupType.DigitalIn] != null)
                 {
                     WeakEventManager<ULDigitalChannelGroup, EventArgs>.
-                        AddHandler((ULDigitalChannelGroup)(channelGroups[ChannelGroupType.Projected]),
+                        AddHandler((ULDigitalChannelGroup)(channelGroups[ChannelGroupType.DigitalIn]),
                             "HardwarePacedOutputScanPossibleChanged", OnHardwarePacedOutputScanPossibleChanged);
                 }
             }
@@ -189,7 +189,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
                 if (device.Caps.Do.IsPacerSupported)
                 {
                     ULDigitalChannelGroup digitalOutputChannelGroup = 
-                        (ULDigitalChannelGroup)_selectedDevice.HalDevice.ChannelGroups[ChannelGroupType.Projected];
+                        (ULDigitalChannelGroup)_selectedDevice.HalDevice.ChannelGroups[ChannelGroupType.DigitalIn];
                     if (digitalOutputChannelGroup != null)
                     {
                         ShowCanRunFasterText = !digitalOutputChannelGroup.HardwarePacedOutputScanPossible;

@@ -1,5 +1,5 @@
 using RentaZa.DAQami.Helpers;
-using RentaZa.DAQami.ViewModels.Annotations;
+using JetBrains.Annotations;
 using RentaZa.DAQami.ViewModels.ConfigPanel.Panes;
 
 namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs

@@ -4,7 +4,6 @@ using RentaZa.DAQami.Helpers.Extensions;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.Triggers;
-using RentaZa.DAQami.Hal.UL.Ai;
 using RentaZa.DAQami.Hal.UL.Enums;
 using RentaZa.DAQami.LocalizedResources;
 using RentaZa.DAQami.Shared;
@@ -204,12 +203,12 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                 // With a composite pacer every subsystem runs at the composite rate, so that rate
                 // is used whichever subsystem the trigger counts on; the subsystem still has to
                 // exist and have an active channel of its kind.
-                if ((composite != null) && (composite.PacerType == InputPacerType.CompositePacer))
+                if ((composite != null) && (composite.PacerType == InputPacerType.Composite))
                 {
                     maxScanRate = composite.RequestedScanRate;
                     switch (st.Subsystem)
                     {
-                        case ChannelGroupType.Analog:
+                        case ChannelGroupType.AnalogIn:
                             if (analog != null)
                             {
                                 showInvalidSubsystemText = false;
@@ -220,7 +219,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                                 }
                             }
                             break;
-                        case ChannelGroupType.Digital:
+                        case ChannelGroupType.DigitalIn:
                             if (digital != null)
                             {
                                 showInvalidSubsystemText = false;
@@ -232,7 +231,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                                 }
                             }
                             break;
-                        case ChannelGroupType.Counter:
+                        case ChannelGroupType.CounterIn:
                             if (counter != null)
                             {
                                 showInvalidSubsystemText = false;
@@ -249,7 +248,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                 {
                     switch (st.Subsystem)
                     {
-                        case ChannelGroupType.Analog:
+                        case ChannelGroupType.AnalogIn:
                             if (analog != null)
                             {
                                 maxScanRate = analog.RequestedScanRate;
@@ -261,7 +260,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                                 }
                             }
                             break;
-                        case ChannelGroupType.Digital:
+                        case ChannelGroupType.DigitalIn:
                             if (digital != null)
                             {
                                 maxScanRate = digital.RequestedScanRate;
@@ -274,7 +273,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                                 }
                             }
                             break;
-                        case ChannelGroupType.Counter:
+                        case ChannelGroupType.CounterIn:
                             if (counter != null)
                             {
                                 maxScanRate = counter.RequestedScanRate;
@@ -354,7 +353,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                 double runningScanRate;
 
                 CompositeChannelGroupViewModel composite = triggerDevice.ChannelGroups.Composite;
-                if ((composite != null) && (composite.PacerType == InputPacerType.CompositePacer))
+                if ((composite != null) && (composite.PacerType == InputPacerType.Composite))
                 {
                     runningScanRate = composite.RequestedScanRate;
                 }
@@ -372,7 +371,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                     double runningDigitalScanRate = double.NegativeInfinity;
                     // A digital port counts only when at least one of its bits is active and set
                     // as input; output-only ports do not feed the display.
-                    if (activeChannels.Any(channel => channel is DigitalPortModel && ((DigitalPortModel)channel).Channels.Any(digChan => digChan.IsActive && digChan.Direction == IODirection.In)))
+                    if (activeChannels.Any(channel => channel is DigitalPortModel && ((DigitalPortModel)channel).Channels.Any(digChan => digChan.IsActive && digChan.Direction == IODirection.Input)))
                     {
                         runningDigitalScanRate = activeChannelGroups.Digital.RequestedScanRate;
                     }
@@ -423,7 +422,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                     double runningScanRateForDevice;
 
                     CompositeChannelGroupViewModel composite = device.ChannelGroups.Composite;
-                    if ((composite != null) && (composite.PacerType == InputPacerType.CompositePacer))
+                    if ((composite != null) && (composite.PacerType == InputPacerType.Composite))
                     {
                         runningScanRateForDevice = composite.RequestedScanRate;
                     }
@@ -436,7 +435,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                         }
 
                         double runningDigitalScanRateForDevice = double.NegativeInfinity;
-                        if (activeChannels.Any(channel => channel is DigitalPortModel && ((DigitalPortModel)channel).Channels.Any(digChan => digChan.IsActive && digChan.Direction == IODirection.In)))
+                        if (activeChannels.Any(channel => channel is DigitalPortModel && ((DigitalPortModel)channel).Channels.Any(digChan => digChan.IsActive && digChan.Direction == IODirection.Input)))
                         {
                             runningDigitalScanRateForDevice = activeChannelGroups.Digital.RequestedScanRate;
                         }
@@ -814,7 +813,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                 {
                     if (_isStartTrigger)
                     {
-                        foreach (Trigger halTrigger in _hal.DeviceManager.AvailableStartTriggers)
+                        foreach (Hal.Triggers.Trigger halTrigger in _hal.DeviceManager.AvailableStartTriggers)
                         {
                             if (_availableTriggers.Any(trigger => trigger.HalTrigger == halTrigger) == false)
                             {
@@ -831,7 +830,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Tabs
                     }
                     else
                     {
-                        foreach (Trigger halTrigger in _hal.DeviceManager.AvailableStopTriggers)
+                        foreach (Hal.Triggers.Trigger halTrigger in _hal.DeviceManager.AvailableStopTriggers)
                         {
                             if (_availableTriggers.Any(trigger => trigger.HalTrigger == halTrigger) == false)
                             {

@@ -292,15 +292,14 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Triggers
         {
             switch (mode)
             {
-                case AnalogTriggerMode.AboveLevel:
-                case AnalogTriggerMode.BelowLevel:
-                case AnalogTriggerMode.InsideRegion:
-                case AnalogTriggerMode.OutsideRegion:
+                case AnalogTriggerMode.TrigAbove:
+                case AnalogTriggerMode.TrigBelow:
+                case AnalogTriggerMode.GateInWindow:
+                case AnalogTriggerMode.GateOutWindow:
                     return true;
 
-                case AnalogTriggerMode.Disabled:
-                case AnalogTriggerMode.AboveLevelWithHysteresis:
-                case AnalogTriggerMode.BelowLevelWithHysteresis:
+                case AnalogTriggerMode.GatePosHys:
+                case AnalogTriggerMode.GateNegHys:
                 default:
                     return false;
             }

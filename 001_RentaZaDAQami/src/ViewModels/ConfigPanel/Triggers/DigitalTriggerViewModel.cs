@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RentaZa.DAQami.Helpers.Behaviors;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.Triggers;
 using RentaZa.DAQami.LocalizedResources;
@@ -84,14 +83,14 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Triggers
         {
             switch(mode)
             {
-                case DigitalTriggerMode.ActiveHigh:
-                case DigitalTriggerMode.ActiveLow:
-                case DigitalTriggerMode.EdgeRising:
-                case DigitalTriggerMode.EdgeFalling:
+                case DigitalTriggerMode.High:
+                case DigitalTriggerMode.Low:
+                case DigitalTriggerMode.PositiveEdge:
+                case DigitalTriggerMode.NegativeEdge:
                     return true;
 
-                case DigitalTriggerMode.LevelHigh:
-                case DigitalTriggerMode.LevelLow:
+                case DigitalTriggerMode.GateHigh:
+                case DigitalTriggerMode.GateLow:
                 default:
                     return false;
             }

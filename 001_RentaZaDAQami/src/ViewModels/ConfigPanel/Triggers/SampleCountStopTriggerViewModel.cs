@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.Helpers.Extensions;
 using RentaZa.DAQami.Hal.Enums;
-using RentaZa.DAQami.Hal.Tasks;
 using RentaZa.DAQami.Hal.Triggers;
 using RentaZa.DAQami.LocalizedResources;
 using RentaZa.DAQami.ViewModels.ChannelModels;
@@ -140,47 +139,47 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Triggers
                 if (!hasAnalog && channels.Any(channel => (channel is AiChannelModel))) { hasAnalog = true; }
 
                 // digital (don't show digital if it only has digital out)
-                if (!hasDigital && channels.Any(channel => channel is DigitalPortModel && ((DigitalPortModel)channel).Channels.Any(digChan => digChan.SupportedDirections.Contains(IODirection.IN)))) { hasDigital = true; }
+                if (!hasDigital && channels.Any(channel => channel is DigitalPortModel && ((DigitalPortModel)channel).Channels.Any(digChan => digChan.SupportedDirections.Contains(IODirection.Input)))) { hasDigital = true; }
 
                 // counter
                 if (!hasCounter && channels.Any(channel => (channel is CiChannelModel))) { hasCounter = true; }
 
                 if (hasAnalog)
                 {
-                    if (!_availableSubsystems.Contains(ChannelGroupType.Ai))
+                    if (!_availableSubsystems.Contains(ChannelGroupType.AnalogIn))
                     {
                         // AddSorted keeps the order Ai, Di, Ci from the comparer whatever order
                         // they are added in.
-                        _availableSubsystems.AddSorted(ChannelGroupType.Ai, _channelGroupTypeComparer);
+                        _availableSubsystems.AddSorted(ChannelGroupType.AnalogIn, _channelGroupTypeComparer);
                     }
                 }
                 else
                 {
-                    _availableSubsystems.Remove(ChannelGroupType.Ai);
+                    _availableSubsystems.Remove(ChannelGroupType.AnalogIn);
                 }
 
                 if (hasDigital)
                 {
-                    if (!_availableSubsystems.Contains(ChannelGroupType.Di))
+                    if (!_availableSubsystems.Contains(ChannelGroupType.DigitalIn))
                     {
-                        _availableSubsystems.AddSorted(ChannelGroupType.Di, _channelGroupTypeComparer);
+                        _availableSubsystems.AddSorted(ChannelGroupType.DigitalIn, _channelGroupTypeComparer);
                     }
                 }
                 else
                 {
-                    _availableSubsystems.Remove(ChannelGroupType.Di);
+                    _availableSubsystems.Remove(ChannelGroupType.DigitalIn);
                 }
 
                 if (hasCounter)
                 {
-                    if (!_availableSubsystems.Contains(ChannelGroupType.Ci))
+                    if (!_availableSubsystems.Contains(ChannelGroupType.CounterIn))
                     {
-                        _availableSubsystems.AddSorted(ChannelGroupType.Ci, _channelGroupTypeComparer);
+                        _availableSubsystems.AddSorted(ChannelGroupType.CounterIn, _channelGroupTypeComparer);
                     }
                 }
                 else
                 {
-                    _availableSubsystems.Remove(ChannelGroupType.Ci);
+                    _availableSubsystems.Remove(ChannelGroupType.CounterIn);
                 }
             }
         }
@@ -244,11 +243,10 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Triggers
             {
                 switch(type)
                 {
-                    case ChannelGroupType.Ai:  return 0;
-                    case ChannelGroupType.Ao:  return 1;
-                    case ChannelGroupType.Di:  return 2;
-                    case ChannelGroupType.Ci:  return 3;
-                    case ChannelGroupType.Do:  return 4;
+                    case ChannelGroupType.AnalogIn:  return 0;
+                    case ChannelGroupType.AnalogOut:  return 1;
+                    case ChannelGroupType.DigitalIn:  return 2;
+                    case ChannelGroupType.CounterIn:  return 3;
                     // Any other group type sorts last.
                     default: return 5;
                 }

@@ -79,7 +79,7 @@ namespace RentaZa.DAQami.ViewModels.Displays.GraphHelpers
                 }
 
                 // Counts of events or steps are integral, so decimals are not shown.
-                if (unit.UnitsType == Hal.Enums.Units.Events || unit.UnitsType == Hal.Enums.Units.Steps)
+                if (unit.UnitsType == Hal.Enums.Units.Ticks || unit.UnitsType == Hal.Enums.Units.None)
                 {
                     return Value.ToString("0");
                 }

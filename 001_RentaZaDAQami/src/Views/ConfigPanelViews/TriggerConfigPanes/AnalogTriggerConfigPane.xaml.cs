@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using RentaZa.DAQami.ViewModels;
-using RentaZa.DAQami.ViewModels.TriggerViewModels;
 
 namespace RentaZa.DAQami.Views.ConfigPanelViews.TriggerConfigPanes
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using RentaZa.DAQami.ViewModels.TriggerViewModels;
 using RentaZa.DAQami.ViewModels;
 
 namespace RentaZa.DAQami.Views.ConfigPanelViews.TriggerConfigPanes

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using RentaZa.DAQami.ViewModels.TriggerViewModels;
 
 namespace RentaZa.DAQami.Views.TriggerConfigPanes.AnalogTriggerModePanes
 {

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using RentaZa.DAQami.ViewModels.ConfigPanel.Panes.AiModePanes;
-using RentaZa.DAQami.Models.ConfigPanel;
 
 namespace RentaZa.DAQami.Views.ConfigPanelViews.Panes.AiModePanes
 {
