@@ -51,7 +51,7 @@ namespace RentaZaDAQami.Tests.App
             // A board of the driver stand-in, with two analog inputs active at 100 S/s.
             var hal = new HalBase(new HalPlugin[] { new ULPlugin() });
             IHalDeviceInfo info = hal.DeviceManager.GetAvailableDevices(InterfaceType.Any).First();
-            IHalDevice device = hal.DeviceManager.ConfigureDevice(0, info);
+            IHalDevice device = hal.DeviceManager.ConfigureDevice(20, info);
             HalChannelGroup aiGroup = device.ChannelGroups[ChannelGroupType.AnalogIn];
             var channels = aiGroup.Take(2).Cast<IHalInputChannel>().ToList();
             foreach (var channel in channels)
