@@ -210,10 +210,10 @@ namespace RentaZaDAQami.Tests
       [Fact]
       public void Controller_ForAnUnknownBoard_ReportsAnInvalidBoard()
       {
-         var ai = new AiDaqController(9);
+         var ai = new AiDaqController(77);
          Assert.Equal(GalsarenDaq.ErrorInfo.ErrorCode.BoardNumberInvalid, ai.ErrorCode);
          Assert.Equal(GalsarenDaq.Status.Error, ai.Status);
-         Assert.False(GalsarenDaq.DeviceDetected(9, false));
+         Assert.False(GalsarenDaq.DeviceDetected(77, false));
       }
 
       [Fact]
