@@ -3,6 +3,7 @@ using System.Windows;
 using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Service;
+using static RentaZa.DAQami.Service.DeviceManager;
 using RentaZa.DAQami.ViewModels.DeviceModels;
 using System.Runtime.CompilerServices;
 

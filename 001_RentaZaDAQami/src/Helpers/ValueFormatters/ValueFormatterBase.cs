@@ -22,10 +22,17 @@ namespace RentaZa.DAQami.Helpers.ValueFormatters
         }
 
         /// <summary>
-        /// Raises Changed, which makes the graph format its values again.
+        /// Raises Changed, which makes the graph format its values again. Time information changes
+        /// arrive on acquisition threads, so the change is raised on the formatter's own thread.
         /// </summary>
         public void Invalidate()
         {
+            if (!CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(Invalidate));
+                return;
+            }
+
             WritePreamble();
             WritePostscript();
         }
