@@ -150,53 +150,53 @@ namespace ULx
       private static class Native64
       {
          private const string Dll = "cbw64.dll";
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbGetConfig(int infoType, int boardNum, int devNum, int configItem, ref int configVal);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)] internal static extern int cbGetErrMsg(int errCode, StringBuilder errMsg);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbGetIOStatus(int boardNum, ref int status, ref int curCount, ref int curIndex, int functionType);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbStopIOBackground(int boardNum, int functionType);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbAInScan(int boardNum, int lowChan, int highChan, int count, ref int rate, int range, IntPtr memHandle, int options);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbVIn(int boardNum, int chan, int range, ref float dataValue, int options);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbVOut(int boardNum, int chan, int range, float dataValue, int options);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbDConfigPort(int boardNum, int portType, int direction);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbDIn(int boardNum, int portType, ref ushort dataValue);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbDOut(int boardNum, int portType, ushort dataValue);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCIn32(int boardNum, int counterNum, ref uint count);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCIn64(int boardNum, int counterNum, ref ulong count);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCLoad32(int boardNum, int regNum, uint loadValue);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCClear(int boardNum, int counterNum);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCConfigScan(int boardNum, int counterNum, int mode, int debounceTime, int debounceMode, int edgeDetection, int tickSize, int mapCounter);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbC8254Config(int boardNum, int counterNum, int config);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbC9513Config(int boardNum, int counterNum, int gateControl, int counterEdge, int countSource, int specialGate, int reload, int recycleMode, int bcdMode, int countDirection, int outputControl);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbC7266Config(int boardNum, int counterNum, int quadrature, int countingMode, int dataEncoding, int indexMode, int invertIndex, int flagPins, int gateEnable);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCStatus(int boardNum, int counterNum, ref uint statusBits);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbSetTrigger(int boardNum, int trigType, int lowThreshold, int highThreshold);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCInScan(int boardNum, int firstCtr, int lastCtr, int count, ref int rate, IntPtr memHandle, int options);
+         [DllImport(Dll)] internal static extern int cbGetConfig(int infoType, int boardNum, int devNum, int configItem, ref int configVal);
+         [DllImport(Dll, CharSet = CharSet.Ansi)] internal static extern int cbGetErrMsg(int errCode, StringBuilder errMsg);
+         [DllImport(Dll)] internal static extern int cbGetIOStatus(int boardNum, ref int status, ref int curCount, ref int curIndex, int functionType);
+         [DllImport(Dll)] internal static extern int cbStopIOBackground(int boardNum, int functionType);
+         [DllImport(Dll)] internal static extern int cbAInScan(int boardNum, int lowChan, int highChan, int count, ref int rate, int range, IntPtr memHandle, int options);
+         [DllImport(Dll)] internal static extern int cbVIn(int boardNum, int chan, int range, ref float dataValue, int options);
+         [DllImport(Dll)] internal static extern int cbVOut(int boardNum, int chan, int range, float dataValue, int options);
+         [DllImport(Dll)] internal static extern int cbDConfigPort(int boardNum, int portType, int direction);
+         [DllImport(Dll)] internal static extern int cbDIn(int boardNum, int portType, ref ushort dataValue);
+         [DllImport(Dll)] internal static extern int cbDOut(int boardNum, int portType, ushort dataValue);
+         [DllImport(Dll)] internal static extern int cbCIn32(int boardNum, int counterNum, ref uint count);
+         [DllImport(Dll)] internal static extern int cbCIn64(int boardNum, int counterNum, ref ulong count);
+         [DllImport(Dll)] internal static extern int cbCLoad32(int boardNum, int regNum, uint loadValue);
+         [DllImport(Dll)] internal static extern int cbCClear(int boardNum, int counterNum);
+         [DllImport(Dll)] internal static extern int cbCConfigScan(int boardNum, int counterNum, int mode, int debounceTime, int debounceMode, int edgeDetection, int tickSize, int mapCounter);
+         [DllImport(Dll)] internal static extern int cbC8254Config(int boardNum, int counterNum, int config);
+         [DllImport(Dll)] internal static extern int cbC9513Config(int boardNum, int counterNum, int gateControl, int counterEdge, int countSource, int specialGate, int reload, int recycleMode, int bcdMode, int countDirection, int outputControl);
+         [DllImport(Dll)] internal static extern int cbC7266Config(int boardNum, int counterNum, int quadrature, int countingMode, int dataEncoding, int indexMode, int invertIndex, int flagPins, int gateEnable);
+         [DllImport(Dll)] internal static extern int cbCStatus(int boardNum, int counterNum, ref uint statusBits);
+         [DllImport(Dll)] internal static extern int cbSetTrigger(int boardNum, int trigType, int lowThreshold, int highThreshold);
+         [DllImport(Dll)] internal static extern int cbCInScan(int boardNum, int firstCtr, int lastCtr, int count, ref int rate, IntPtr memHandle, int options);
       }
 
       private static class Native32
       {
          private const string Dll = "cbw32.dll";
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbGetConfig(int infoType, int boardNum, int devNum, int configItem, ref int configVal);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)] internal static extern int cbGetErrMsg(int errCode, StringBuilder errMsg);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbGetIOStatus(int boardNum, ref int status, ref int curCount, ref int curIndex, int functionType);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbStopIOBackground(int boardNum, int functionType);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbAInScan(int boardNum, int lowChan, int highChan, int count, ref int rate, int range, IntPtr memHandle, int options);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbVIn(int boardNum, int chan, int range, ref float dataValue, int options);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbVOut(int boardNum, int chan, int range, float dataValue, int options);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbDConfigPort(int boardNum, int portType, int direction);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbDIn(int boardNum, int portType, ref ushort dataValue);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbDOut(int boardNum, int portType, ushort dataValue);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCIn32(int boardNum, int counterNum, ref uint count);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCIn64(int boardNum, int counterNum, ref ulong count);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCLoad32(int boardNum, int regNum, uint loadValue);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCClear(int boardNum, int counterNum);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCConfigScan(int boardNum, int counterNum, int mode, int debounceTime, int debounceMode, int edgeDetection, int tickSize, int mapCounter);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbC8254Config(int boardNum, int counterNum, int config);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbC9513Config(int boardNum, int counterNum, int gateControl, int counterEdge, int countSource, int specialGate, int reload, int recycleMode, int bcdMode, int countDirection, int outputControl);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbC7266Config(int boardNum, int counterNum, int quadrature, int countingMode, int dataEncoding, int indexMode, int invertIndex, int flagPins, int gateEnable);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCStatus(int boardNum, int counterNum, ref uint statusBits);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbSetTrigger(int boardNum, int trigType, int lowThreshold, int highThreshold);
-         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)] internal static extern int cbCInScan(int boardNum, int firstCtr, int lastCtr, int count, ref int rate, IntPtr memHandle, int options);
+         [DllImport(Dll)] internal static extern int cbGetConfig(int infoType, int boardNum, int devNum, int configItem, ref int configVal);
+         [DllImport(Dll, CharSet = CharSet.Ansi)] internal static extern int cbGetErrMsg(int errCode, StringBuilder errMsg);
+         [DllImport(Dll)] internal static extern int cbGetIOStatus(int boardNum, ref int status, ref int curCount, ref int curIndex, int functionType);
+         [DllImport(Dll)] internal static extern int cbStopIOBackground(int boardNum, int functionType);
+         [DllImport(Dll)] internal static extern int cbAInScan(int boardNum, int lowChan, int highChan, int count, ref int rate, int range, IntPtr memHandle, int options);
+         [DllImport(Dll)] internal static extern int cbVIn(int boardNum, int chan, int range, ref float dataValue, int options);
+         [DllImport(Dll)] internal static extern int cbVOut(int boardNum, int chan, int range, float dataValue, int options);
+         [DllImport(Dll)] internal static extern int cbDConfigPort(int boardNum, int portType, int direction);
+         [DllImport(Dll)] internal static extern int cbDIn(int boardNum, int portType, ref ushort dataValue);
+         [DllImport(Dll)] internal static extern int cbDOut(int boardNum, int portType, ushort dataValue);
+         [DllImport(Dll)] internal static extern int cbCIn32(int boardNum, int counterNum, ref uint count);
+         [DllImport(Dll)] internal static extern int cbCIn64(int boardNum, int counterNum, ref ulong count);
+         [DllImport(Dll)] internal static extern int cbCLoad32(int boardNum, int regNum, uint loadValue);
+         [DllImport(Dll)] internal static extern int cbCClear(int boardNum, int counterNum);
+         [DllImport(Dll)] internal static extern int cbCConfigScan(int boardNum, int counterNum, int mode, int debounceTime, int debounceMode, int edgeDetection, int tickSize, int mapCounter);
+         [DllImport(Dll)] internal static extern int cbC8254Config(int boardNum, int counterNum, int config);
+         [DllImport(Dll)] internal static extern int cbC9513Config(int boardNum, int counterNum, int gateControl, int counterEdge, int countSource, int specialGate, int reload, int recycleMode, int bcdMode, int countDirection, int outputControl);
+         [DllImport(Dll)] internal static extern int cbC7266Config(int boardNum, int counterNum, int quadrature, int countingMode, int dataEncoding, int indexMode, int invertIndex, int flagPins, int gateEnable);
+         [DllImport(Dll)] internal static extern int cbCStatus(int boardNum, int counterNum, ref uint statusBits);
+         [DllImport(Dll)] internal static extern int cbSetTrigger(int boardNum, int trigType, int lowThreshold, int highThreshold);
+         [DllImport(Dll)] internal static extern int cbCInScan(int boardNum, int firstCtr, int lastCtr, int count, ref int rate, IntPtr memHandle, int options);
       }
    }
 }
