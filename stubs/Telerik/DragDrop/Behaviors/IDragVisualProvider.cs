@@ -1,5 +1,5 @@
 // Stand-in for Telerik.Windows.DragDrop.Behaviors.IDragVisualProvider (Telerik UI for WPF): makes
-// the drag visual for a list drag started through ListBoxDragDrop.
+// the drag visual for a list drag.
 using System.Windows;
 
 namespace Telerik.Windows.DragDrop.Behaviors

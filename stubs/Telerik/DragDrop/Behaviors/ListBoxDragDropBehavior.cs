@@ -1,6 +1,6 @@
 // Stand-in for Telerik.Windows.DragDrop.Behaviors.ListBoxDragDropBehavior (Telerik UI for WPF):
-// the behavior of a list made a drag source with ListBoxDragDrop.Behavior. After a moving drop it
-// takes the dragged items out of the source list; a subclass can override that step.
+// the drag-source behavior of a list. After a moving drop it takes the dragged items out of the
+// source list; a subclass can override that step.
 using System.Collections;
 using System.Windows;
 
