@@ -120,6 +120,8 @@ namespace RentaZa.DAQami.Hal
         /// <param name="e"><see cref="DeviceConfigChangedEventArgs"/></param>
         private void OnPluginDeviceConfigured(object sender, DeviceConfigChangedEventArgs e)
         {
+            // A device a plug-in adds by itself (an old configuration file) brings its triggers too.
+            UpdateAvailableTriggers();
             DeviceConfigured(this, e);
         }
 

@@ -218,10 +218,10 @@ namespace RentaZa.DAQami.DataExporters
                 // Never start before StartIndexOffset, so samples before the data's own start
                 // offset are not exported even when the requested start time is earlier.
                 startingSampleIndex = Math.Max(data.StartIndexOffset, relativeStartIndex);
-                // The end index is a count from the range start, so when LimitRange is on the
-                // sample count is capped both by the samples left after the start and by the end
-                // index plus one. Example: Count 1000, start 100, end index 49 gives count 50.
-                count = MathUtils.Min(data.Count - startingSampleIndex, relativeEndIndex + 1);
+                // Both indices count from the acquisition start, so when LimitRange is on the
+                // sample count runs from the start index to the end index, capped by the samples
+                // left after the start. Example: Count 1000, start 100, end index 149 gives 50.
+                count = MathUtils.Min(data.Count - startingSampleIndex, relativeEndIndex - startingSampleIndex + 1);
             }
             else
             {

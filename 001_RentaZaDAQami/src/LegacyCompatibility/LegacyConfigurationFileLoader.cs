@@ -159,11 +159,9 @@ namespace RentaZa.DAQami.LegacyCompatibility
                         channelModel.Color = ColorSwatches.GetColorFromSwatch(channelColors[channelId]);
                     }, DispatcherPriority.Send);
 
-                    // Conversion-table keys are consecutive from 0, in the order of
-                    // deviceModel.Channels among the matched AI channels. They are not the
-                    // hardware channel numbers, which are kept separately in
-                    // channelIdsToChannelNumberDict.
-                    conversionTable.Add(counter, (IHalInputChannel)channelModel.HalChannel);
+                    // Conversion-table keys are the hardware channel numbers, the numbers the
+                    // legacy data reader reports (from channelIdsToChannelNumberDict).
+                    conversionTable.Add(channelModel.ChannelNumber, (IHalInputChannel)channelModel.HalChannel);
                     counter++;
 
                     channelIdsToChannelModelsDict.Add(channelId, channelModel);

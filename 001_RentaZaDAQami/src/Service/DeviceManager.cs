@@ -127,7 +127,7 @@ namespace RentaZa.DAQami.Service
 			// unchanged and only the refreshing flag is toggled.
 			if (Win81RegUpdater.DoWork())
 			{
-				var availableDevices = _hal.DeviceManager.GetAvailableDevices(InterfaceType.Any);
+				var availableDevices = _hal.DeviceManager.GetAvailableDevices(InterfaceType.Software);
 
 				IList<IHalDeviceInfo> toAdd = null;
 				IList<DeviceInfoModel> toRemove = null;
@@ -357,7 +357,7 @@ namespace RentaZa.DAQami.Service
 			DeviceModel result;
 
 			//if the user has selected an already configured device, return it
-			if ((result = configuredDevices.FirstOrDefault(otherDevice => otherDevice.IsSamePhysicalDevice(deviceInfo))) != null)
+			if (deviceInfo != null && (result = configuredDevices.FirstOrDefault(otherDevice => otherDevice.IsSamePhysicalDevice(deviceInfo))) != null)
 			{
 				return result;
 			}
@@ -367,7 +367,7 @@ namespace RentaZa.DAQami.Service
 			try
 			{
 				// ConfigureDevice must be run in here, to defeat threading switch
-				IHalDevice halDevice = Util.InvokeOnUIThread(() => _hal.DeviceManager.ConfigureDevice(ConfiguredDevices.Count, deviceInfo.HalDeviceInfo), System.Windows.Threading.DispatcherPriority.Send);
+				IHalDevice halDevice = deviceInfo == null ? null : Util.InvokeOnUIThread(() => _hal.DeviceManager.ConfigureDevice(ConfiguredDevices.Count, deviceInfo.HalDeviceInfo), System.Windows.Threading.DispatcherPriority.Send);
 
 				if (deviceInfo is NetworkDeviceInfoModel)
 					result = new NetworkDeviceModel((ULDevice)halDevice, _hal);

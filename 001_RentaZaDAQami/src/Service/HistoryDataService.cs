@@ -100,7 +100,7 @@ namespace RentaZa.DAQami.Service
                                                      MessageBoxButton.YesNo, MessageBoxImage.Question)))
             {
                 // The open is deferred until the acquisition service has reached idle.
-                return await App.Services.AcquisitionDataService.StopAcquisitionDoAfterIdle(OpenDataFileInternal(path, skipChecks));
+                return await await App.Services.AcquisitionDataService.StopAcquisitionDoAfterIdle(() => OpenDataFileInternal(path, skipChecks));
             }
             if (App.Services.AcquisitionDataService.State == ScanStatus.Idle)
             {

@@ -40,7 +40,7 @@ namespace RentaZa.DAQami.ViewModels
             tabVm.AddDisplayToNewRow(tabVm.DisplayRows.Count, displayModel);
         }
 
-        private string CreateInstanceName(string baseName, IList<DisplayRowViewModel> displayRows)
+        internal static string CreateInstanceName(string baseName, IList<DisplayRowViewModel> displayRows)
         {
             string name = baseName;
 
@@ -56,7 +56,7 @@ namespace RentaZa.DAQami.ViewModels
             return evaluatedName;
         }
 
-        private bool IsNameUnique(string name, IList<DisplayRowViewModel> displayRows)
+        private static bool IsNameUnique(string name, IList<DisplayRowViewModel> displayRows)
         {
             // evaluate the display names...
             foreach (DisplayRowViewModel displayRow in displayRows)            

@@ -174,6 +174,9 @@ namespace RentaZa.DAQami.ViewModels.Displays
             Helpers.WeakEventHandlers.AddWeakFileLoadCompleteHandler(App.Services.HistoryDataService, OnFileLoadComplete);
             _cursorAArrowCommand = new DelegateCommand(DoCursorAArrowCommand);
             _cursorBArrowCommand = new DelegateCommand(DoCursorBArrowCommand);
+            // The title-bar cursor buttons switch the cursors on and off.
+            EnableCursorACommand = new DelegateCommand(obj => CursorA.Checked = !CursorA.Checked);
+            EnableCursorBCommand = new DelegateCommand(obj => CursorB.Checked = !CursorB.Checked);
 
             // The Elapsed handler is attached through a weak event manager, so the timer does not
             // keep this model alive.

@@ -305,8 +305,8 @@ namespace RentaZa.DAQami.ViewModels.StatusBar
         }
 
         /// <summary>
-        /// Aborting, Complete and any unknown state clear the status text instead of keeping the
-        /// last message.
+        /// StartRequested, StopRequested and any unknown state clear the status text instead of
+        /// keeping the last message.
         /// </summary>
         private void UpdateStatusText()
         {

@@ -23,7 +23,7 @@ namespace RentaZa.DAQami.Views.Displays.Settings
                 //  This selection is triggered by either the horizontal or vertical trace settings, so track which one triggered the event...
                 DataGrid senderDataGrid = (DataGrid)e.OriginalSource;
 
-                GraphDisplaySettingsViewModel vm = ViewModel;
+                SettingsViewModel vm = ViewModel;
                 if (vm != null)
                 {
                     // The grid's DataContext tells the view model which trace list the changed
@@ -43,11 +43,11 @@ namespace RentaZa.DAQami.Views.Displays.Settings
             this.Close();
         }
 
-        private GraphDisplaySettingsViewModel ViewModel
+        private SettingsViewModel ViewModel
         {
             get
             {
-                return DataContext as GraphDisplaySettingsViewModel;
+                return DataContext as SettingsViewModel;
             }
         }
     }

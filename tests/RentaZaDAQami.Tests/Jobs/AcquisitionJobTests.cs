@@ -1,0 +1,486 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using RentaZa.DAQami.Hal;
+using RentaZa.DAQami.Hal.Channels;
+using RentaZa.DAQami.Hal.Enums;
+using RentaZa.DAQami.Hal.Scan;
+using RentaZa.DAQami.Hal.Triggers;
+using RentaZa.DAQami.Hal.UL;
+using RentaZa.DAQami.Hal.UL.ChannelGroups;
+using RentaZa.DAQami.Hal.UL.Channels;
+using RentaZa.DAQami.Hal.UL.DeviceInfo;
+using RentaZa.DAQami.Hal.UL.Enums;
+using RentaZa.DAQami.Hal.UL.Exceptions;
+using RentaZa.DAQami.Hal.UL.OutputSignals.Analog;
+using RentaZa.DAQami.Hal.UL.OutputSignals.Counter;
+using RentaZa.DAQami.Hal.UL.OutputSignals.Digital;
+using ULx;
+using Xunit;
+
+namespace RentaZaDAQami.Tests.Jobs
+{
+    /// <summary>
+    /// The acquisition jobs of the program (channels tab, channel set-up, rates, triggers,
+    /// start/stop, status bar, outputs while running) at the deepest layer Mono reaches: the HAL
+    /// that App builds (HalBase with ULPlugin) on the driver stand-in, driven with the values the
+    /// channel, trigger and toolbar view models write into it. Boards 40 to 49.
+    /// </summary>
+    public class AcquisitionJobTests
+    {
+        private static HalBase NewHal()
+        {
+            return new HalBase(new HalPlugin[] { new ULPlugin() });
+        }
+
+        private static ULDevice Configure(HalBase hal, int boardNum, Func<IHalDeviceInfo, bool> which)
+        {
+            var info = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software).First(which);
+            return (ULDevice)hal.DeviceManager.ConfigureDevice(boardNum, info);
+        }
+
+        private static ULDevice ConfigureSimulated(HalBase hal, int boardNum)
+        {
+            return Configure(hal, boardNum, info => info is ULSimulatedDeviceInfo);
+        }
+
+        private static ConcurrentQueue<double> Record(IHalChannel channel)
+        {
+            var values = new ConcurrentQueue<double>();
+            ((IHalInputChannel)channel).NewDataAvailable += (sender, e) =>
+            {
+                foreach (double value in e.NewData)
+                    values.Enqueue(value);
+            };
+            return values;
+        }
+
+        private static void StopAfterSamples(HalBase hal, int count, ChannelGroupType subsystem)
+        {
+            var stop = (SampleCountStopTrigger)hal.DeviceManager.AvailableStopTriggers.First(trigger => trigger is SampleCountStopTrigger);
+            stop.SampleCount = count;
+            stop.Subsystem = subsystem;
+            hal.DeviceManager.StopTrigger = stop;
+        }
+
+        /// <summary>
+        /// Prep and start as AcquisitionDataService.StartAllAcquisitions does; with a manual stop
+        /// trigger the cancel (the toolbar's Stop) comes after runFor. A cancelled end is a normal end.
+        /// </summary>
+        private static void Run(HalBase hal, TimeSpan runFor, Action whileRunning = null)
+        {
+            var cancel = new CancellationTokenSource();
+            hal.PrepAcquisition(new Progress<ScanProgress>(), cancel).Wait(TimeSpan.FromSeconds(20));
+            Task run = hal.StartAcquisition();
+            if (whileRunning != null)
+                whileRunning();
+            if (hal.DeviceManager.StopTrigger is ManualTrigger)
+            {
+                Thread.Sleep(runFor);
+                cancel.Cancel();
+            }
+            try { run.Wait(TimeSpan.FromSeconds(20)); }
+            catch (AggregateException e) when (e.InnerExceptions.All(inner => inner is OperationCanceledException)) { }
+            Assert.True(run.IsCompleted, "the acquisition did not stop");
+        }
+
+        private static void Unconfigure(HalBase hal)
+        {
+            foreach (IHalDevice device in hal.DeviceManager.GetConfiguredDevices())
+                hal.DeviceManager.UnconfigureDevice(device);
+        }
+
+        private static void UseManualStop(HalBase hal)
+        {
+            hal.DeviceManager.StopTrigger = hal.DeviceManager.AvailableStopTriggers.First(trigger => trigger is ManualTrigger);
+        }
+
+        /// <summary>What the start command's Progress sees (ScanRunning moves the state to Armed/Running).</summary>
+        private class ProgressLog : IProgress<ScanProgress>
+        {
+            public readonly ConcurrentQueue<ScanProgress> Reports = new ConcurrentQueue<ScanProgress>();
+
+            public void Report(ScanProgress value)
+            {
+                Reports.Enqueue(value);
+            }
+        }
+
+        // Job 9: the Active check box of a port row (or of one bit) sets IsActive on the HAL
+        // channel; the channel models follow the HAL's IsActiveChanged.
+        [Fact]
+        public void ChannelsTab_EnablingAPortEnablesItsBits_AndThePortStaysOnWhileABitIsOn()
+        {
+            var hal = NewHal();
+            var device = ConfigureSimulated(hal, 40);
+            try
+            {
+                var port = ((ULDigitalChannelGroup)device.ChannelGroups[ChannelGroupType.DigitalIn]).Ports.First();
+                var raised = new List<bool>();
+                foreach (IDigitalChannel bit in port)
+                    bit.IsActiveChanged += (sender, e) => raised.Add(e.NewValue);
+
+                port.IsActive = true;
+                Assert.True(port.All(bit => bit.IsActive));
+                Assert.Equal(port.Count, raised.Count(value => value));
+
+                for (int i = 0; i < port.Count - 1; i++)
+                    port[i].IsActive = false;
+                Assert.True(port.IsActive);
+                port[port.Count - 1].IsActive = false;
+                Assert.False(port.IsActive);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        // Job 10: units, custom units (slope, intercept) and the temperature settings of the AI pane
+        // are written to the HAL channel, which scales the samples.
+        [Fact]
+        public void AnalogInput_CustomUnitsAndFahrenheitScaleTheSamples()
+        {
+            var hal = NewHal();
+            var device = ConfigureSimulated(hal, 41);
+            try
+            {
+                var ai = device.ChannelGroups[ChannelGroupType.AnalogIn];
+                ai.RequestedInputScanRate = 1000;
+                var ai3 = ai.Single(channel => channel.ChannelNumber == 3);     // 1.5 V on the stand-in
+                ai3.IsActive = true;
+                ai3.SelectedUnits = Units.Custom;
+                ai3.CustomSlope = 2;
+                ai3.CustomIntercept = 1;
+                ai3.CustomUnitsLabel = "bar";
+                var values = Record(ai3);
+                StopAfterSamples(hal, 100, ChannelGroupType.AnalogIn);
+
+                Run(hal, TimeSpan.Zero);
+
+                Assert.Equal(100, values.Count);
+                Assert.All(values, value => Assert.InRange(value, 3.99, 4.01));
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+
+            hal = NewHal();
+            device = Configure(hal, 41, info => info.Name == "SIM-TEMP");
+            try
+            {
+                var tc2 = (ITemperatureChannel)device.ChannelGroups[ChannelGroupType.AnalogIn].Single(channel => channel.ChannelNumber == 2);
+                tc2.SelectedTCType = ThermocoupleType.K;
+                tc2.SelectedUnits = Units.DegreesFahrenheit;
+                tc2.IsActive = true;
+                var values = Record(tc2);
+                UseManualStop(hal);
+
+                Run(hal, TimeSpan.FromMilliseconds(500));
+
+                // 23 °C (±0.2) on channel 2.
+                Assert.NotEmpty(values);
+                Assert.All(values, value => Assert.InRange(value, 73.0, 73.8));
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        // Job 11: a bit set to output (the Direction column) leaves the port's input mask, so the
+        // port row shows only its input bits while the output bit drives the line.
+        [Fact]
+        public void Digital_AnOutputBitIsMaskedOutOfThePortReading_AndDrivesTheLine()
+        {
+            var hal = NewHal();
+            var device = Configure(hal, 42, info => info.Name == "SIM-MULTI");
+            try
+            {
+                var port = ((ULDigitalChannelGroup)device.ChannelGroups[ChannelGroupType.DigitalIn]).Ports.Last();
+                port.IsActive = true;
+                var bit0 = (ULDigitalChannel)port[0];
+                Assert.Contains(IODirection.Output, bit0.SupportedDirections);
+                bit0.Direction = IODirection.Output;
+                bit0.SelectedSignal = bit0.AvailableSignals.OfType<BooleanSignal>().Single();
+                ((BooleanSignal)bit0.SelectedSignal).Value = true;
+                var portValues = Record(port);
+                var bit1Values = Record(port[1]);
+                UseManualStop(hal);
+
+                Run(hal, TimeSpan.FromMilliseconds(500));
+
+                Assert.NotEmpty(portValues);
+                Assert.All(portValues, value => Assert.Equal(0.0, value));
+                Assert.NotEmpty(bit1Values);
+                Assert.Equal(1u, ReadPort(42, ((ULDigitalPort)port).Code) & 1);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        private static uint ReadPort(int boardNum, int portCode)
+        {
+            var controller = new DiDaqController(boardNum);
+            controller.AddChannel(new GalsarenDaq.ChannelInfo { Name = "Port" + portCode, Channel = portCode, DeviceID = boardNum, Mask = 0xFF, Scale = 1, Valid = true, Type = GalsarenDaq.ResourceType.DI_PORT });
+            controller.ProcessChannels();
+            var value = new uint[1];
+            bool timedOut;
+            controller.SingleIO(value, 5000, out timedOut);
+            return value[0];
+        }
+
+        // Job 12: the counter pane offers the counter's measurement modes and writes the selected
+        // mode's settings (here custom units) into the HAL channel.
+        [Fact]
+        public void CounterInput_APlainCounterOffersEventsOnly_AndItsCustomUnitsScaleTheCounts()
+        {
+            var hal = NewHal();
+            var device = ConfigureSimulated(hal, 43);
+            try
+            {
+                var ci = device.ChannelGroups[ChannelGroupType.CounterIn];
+                ci.RequestedInputScanRate = 100;
+                var counter0 = (ULCiChannel)ci.First();
+                Assert.Equal(new[] { CounterMeasurementSubType.Events }, counter0.SupportedCounterMeasurementSubTypes);
+                counter0.SelectedCounterMeasurementSubType = CounterMeasurementSubType.Events;
+                var settings = counter0.EventCounterMeasurementSettings;
+                Assert.Same(settings, counter0.SelectedCounterMeasurementSettings);
+                settings.SelectedUnits = Units.Custom;
+                settings.CustomSlope = 0.001;   // counts (1 kHz on counter 0) to seconds
+                settings.CustomIntercept = 0;
+                counter0.IsActive = true;
+                var values = Record(counter0);
+                UseManualStop(hal);
+
+                Run(hal, TimeSpan.FromMilliseconds(600));
+
+                var list = values.ToList();
+                Assert.True(list.Count > 5);
+                double perSample = (list.Last() - list.First()) / (list.Count - 1);
+                // 10 ms a sample: 10 counts raw, 0.01 scaled.
+                Assert.InRange(perSample, 0.002, 0.05);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        // Job 13: the signal types the AO, DO and CO panes offer come from the HAL channel's
+        // AvailableSignals; a waveform needs an AO pacer.
+        [Fact]
+        public void OutputSetUp_SignalChoicesFollowTheBoard_WaveformOnlyWithAnAoPacer()
+        {
+            var hal = NewHal();
+            var device = ConfigureSimulated(hal, 44);
+            try
+            {
+                var ao0 = (IHalOutputChannel)device.ChannelGroups[ChannelGroupType.AnalogOut].First();
+                Assert.Equal(new[] { typeof(DCSignal) }, ao0.AvailableSignals.Select(signal => signal.GetType()));
+                var co0 = (IHalOutputChannel)device.ChannelGroups[ChannelGroupType.CounterOut].Single();
+                Assert.IsType<TimerSignal>(co0.SelectedSignal);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+
+            hal = NewHal();
+            device = Configure(hal, 44, info => info.Name == "SIM-MULTI");
+            try
+            {
+                var ao0 = (IHalOutputChannel)device.ChannelGroups[ChannelGroupType.AnalogOut].First();
+                Assert.Contains(ao0.AvailableSignals, signal => signal is WaveformSignal);
+                Assert.IsType<DCSignal>(ao0.SelectedSignal);
+                var bit = (ULDigitalChannel)((ULDigitalChannelGroup)device.ChannelGroups[ChannelGroupType.DigitalIn]).Ports.Last()[0];
+                Assert.Contains(IODirection.Output, bit.SupportedDirections);
+                bit.Direction = IODirection.Output;
+                Assert.Equal(new[] { typeof(BooleanSignal), typeof(SquareWaveSignal) },
+                    bit.AvailableSignals.Select(signal => signal.GetType()).OrderBy(type => type.Name));
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        // Job 14: the pacing choice of the sample-rates tab is the composite group's PacerType; a
+        // hardware pacer whose subsystem has no active channel is refused at start, software
+        // pacing runs the same channels.
+        [Fact]
+        public void Pacing_AHardwarePacerWithoutItsChannelsIsRefused_SoftwarePacingRuns()
+        {
+            var hal = NewHal();
+            var combo = Configure(hal, 45, info => info.Name == "SIM-COMBO");
+            try
+            {
+                var composite = (CompositeInChannelGroup)combo.ChannelGroups[ChannelGroupType.CompositeIn];
+                var counter = composite.CiChannelGroup.First();
+                counter.IsActive = true;
+                composite.PacerType = InputPacerType.AnalogHardware;
+
+                var error = Assert.Throws<AggregateException>(() =>
+                    hal.PrepAcquisition(new Progress<ScanProgress>(), new CancellationTokenSource()).Wait(TimeSpan.FromSeconds(20)));
+                Assert.IsType<InvalidPacerTypeException>(error.InnerException);
+                Assert.Equal(45, ((InvalidPacerTypeException)error.InnerException).BoardNum);
+
+                composite.PacerType = InputPacerType.Software;
+                var counts = Record(counter);
+                UseManualStop(hal);
+                Run(hal, TimeSpan.FromMilliseconds(500));
+                Assert.True(counts.Count > 2);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        // Job 15: the start-trigger list holds the triggers the board supports; a digital start
+        // trigger in a mode the trigger pane offers arms the AI scan, which then delivers data.
+        [Fact(Skip = "ULx GalsarenDaqController.SetTrigger does not handle BasicTriggerType.Digital8/Digital4Pattern/AnalogSlope, which 006 InputScan sets for every hardware start trigger: the start fails with ULx error 3015 (InvalidTriggerType)")]
+        public void Triggers_DigitalStartInAnOfferedMode_Runs_AndABoardWithoutAnalogTriggerTypesOffersNone()
+        {
+            var hal = NewHal();
+            var device = Configure(hal, 46, info => info.Name == "SIM-MULTI");
+            try
+            {
+                Assert.DoesNotContain(hal.DeviceManager.AvailableStartTriggers, trigger => trigger is AnalogTrigger);
+                Assert.Empty(device.SupportedAnalogStartTriggerModes);
+                var digital = (DigitalTrigger)hal.DeviceManager.AvailableStartTriggers.First(trigger => trigger is DigitalTrigger);
+                Assert.Contains(DigitalTriggerMode.PositiveEdge, device.SupportedDigitalStartTriggerModes);
+                digital.SelectedMode = DigitalTriggerMode.PositiveEdge;
+                hal.DeviceManager.StartTrigger = digital;
+
+                var ai = device.ChannelGroups[ChannelGroupType.AnalogIn];
+                ai.RequestedInputScanRate = 1000;
+                var ai5 = ai.Single(channel => channel.ChannelNumber == 5);
+                ai5.IsActive = true;
+                var values = Record(ai5);
+                StopAfterSamples(hal, 200, ChannelGroupType.AnalogIn);
+
+                Run(hal, TimeSpan.Zero);
+
+                Assert.Equal(200, values.Count);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        // Job 16: the toolbar's Preview/Log runs StartAllAcquisitions: prep (ScanRunning reports
+        // move the state to Armed and Running), start; Stop cancels, and the run ends with the
+        // cancellation the service treats as a normal stop. A second start works again.
+        [Fact]
+        public void StartStop_ScanRunningIsReported_StopEndsTheRunByCancellation_AndItStartsAgain()
+        {
+            var hal = NewHal();
+            var device = ConfigureSimulated(hal, 47);
+            try
+            {
+                var ai = device.ChannelGroups[ChannelGroupType.AnalogIn];
+                ai.RequestedInputScanRate = 1000;
+                var ai2 = ai.Single(channel => channel.ChannelNumber == 2);
+                ai2.IsActive = true;
+                var values = Record(ai2);
+                UseManualStop(hal);
+
+                for (int run = 0; run < 2; run++)
+                {
+                    var progress = new ProgressLog();
+                    var cancel = new CancellationTokenSource();
+                    hal.PrepAcquisition(progress, cancel).Wait(TimeSpan.FromSeconds(20));
+                    int before = values.Count;
+                    Task acquisition = hal.StartAcquisition();
+                    SpinWait.SpinUntil(() => values.Count > before + 50, TimeSpan.FromSeconds(10));
+                    Assert.Contains(progress.Reports, report => report is ScanRunning);
+
+                    cancel.Cancel();
+                    var end = Assert.Throws<AggregateException>(() => acquisition.Wait(TimeSpan.FromSeconds(20)));
+                    Assert.All(end.InnerExceptions, inner => Assert.IsAssignableFrom<OperationCanceledException>(inner));
+                    Assert.True(values.Count > before + 50);
+                }
+                Assert.All(values, value => Assert.InRange(value, 0.99, 1.01));
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        // Job 19: the status bar's rate line is the group's ActualScanRate, which the channel
+        // group view model re-reads on the HAL group's ActualInputRateChanged.
+        [Fact]
+        public void StatusBar_TheActualRateIsAnnouncedAtStart()
+        {
+            var hal = NewHal();
+            var device = ConfigureSimulated(hal, 48);
+            try
+            {
+                var digital = device.ChannelGroups[ChannelGroupType.DigitalIn];
+                digital.RequestedInputScanRate = 50;
+                digital.First().IsActive = true;
+                var announced = new ConcurrentQueue<double?>();
+                digital.ActualInputRateChanged += (sender, e) => announced.Enqueue(digital.ActualInputScanRate);
+                UseManualStop(hal);
+
+                Run(hal, TimeSpan.FromMilliseconds(300));
+
+                Assert.NotEmpty(announced);
+                Assert.Contains(50.0, announced);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        // Job 20: moving the AO slider of an output display while running sets DCSignal.Value,
+        // which reaches the board at once (AI0 reads AO0 back on the stand-in).
+        [Fact]
+        public void OutputsWhileRunning_ADcValueChangedDuringTheRunReachesTheBoard()
+        {
+            var hal = NewHal();
+            var device = ConfigureSimulated(hal, 49);
+            try
+            {
+                var ao0 = (IHalOutputChannel)device.ChannelGroups[ChannelGroupType.AnalogOut].First();
+                ao0.IsActive = true;
+                var dc = (DCSignal)ao0.SelectedSignal;
+                dc.Value = 1.0;
+                var ai = device.ChannelGroups[ChannelGroupType.AnalogIn];
+                ai.RequestedInputScanRate = 1000;
+                var ai0 = ai.Single(channel => channel.ChannelNumber == 0);
+                ai0.IsActive = true;
+                var volts = Record(ai0);
+                UseManualStop(hal);
+
+                Run(hal, TimeSpan.FromMilliseconds(400), () =>
+                {
+                    SpinWait.SpinUntil(() => volts.Count > 100, TimeSpan.FromSeconds(10));
+                    dc.Value = -2.0;
+                });
+
+                // The output starts a little after the input, so the first samples read 0 V.
+                var list = volts.ToList();
+                int firstAt1 = list.FindIndex(value => Math.Abs(value - 1.0) < 0.01);
+                int firstAtMinus2 = list.FindIndex(value => Math.Abs(value + 2.0) < 0.01);
+                Assert.True(firstAt1 >= 0, "the value set before the start did not reach the board");
+                Assert.True(firstAtMinus2 > firstAt1, "the value changed while running did not reach the board");
+                Assert.InRange(list.Last(), -2.01, -1.99);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+    }
+}

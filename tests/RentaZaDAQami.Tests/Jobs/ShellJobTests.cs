@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using RentaZa.DAQami.Hal;
+using RentaZa.DAQami.Hal.Enums;
+using RentaZa.DAQami.Hal.Triggers;
+using RentaZa.DAQami.Hal.UL;
+using RentaZa.DAQami.Hal.UL.DeviceInfo;
+using RentaZa.DAQami.Helpers;
+using Xunit;
+
+namespace RentaZaDAQami.Tests.Jobs
+{
+    /// <summary>
+    /// The shell jobs (devices, configurations, about) down to the HAL, built as App builds it
+    /// (HalBase with ULPlugin) on the driver stand-in. The view models above these calls derive
+    /// from a WPF base and cannot be created under Mono. Boards 30-39 only.
+    /// </summary>
+    public class ShellJobTests
+    {
+        private static HalBase NewHal()
+        {
+            return new HalBase(new HalPlugin[] { new ULPlugin() });
+        }
+
+        private static void Unconfigure(HalBase hal)
+        {
+            foreach (IHalDevice device in hal.DeviceManager.GetConfiguredDevices())
+                hal.DeviceManager.UnconfigureDevice(device);
+        }
+
+        /// <summary>
+        /// Device menu refresh (Service/DeviceManager.RefreshDetectedDeviceList): the list asked
+        /// for holds the simulated device too, every entry is a ULDeviceInfo (the list casts
+        /// them), and a second refresh matches the first device for device, so the menu list is
+        /// left as it is.
+        /// </summary>
+        [Fact]
+        public void DeviceRefresh_ListsTheSimulatedDevice_AndASecondRefreshMatchesTheFirst()
+        {
+            var hal = NewHal();
+            var first = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software);
+            var second = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software);
+
+            Assert.Contains(first, info => info.DeviceType == DeviceType.Simulated);
+            Assert.Contains(first, info => info.DeviceType == DeviceType.Physical);
+            Assert.All(first, info => Assert.IsAssignableFrom<ULDeviceInfo>(info));
+            Assert.Equal(first.Count, second.Count);
+            Assert.All(second, info => Assert.Single(first, earlier => earlier.IsSamePhysicalDevice(info)));
+        }
+
+        /// <summary>
+        /// "Add" on a detected device (DeviceInfoModel.ConfigureDevice -> DeviceManager.ConfigureDevice):
+        /// the board gets its channel groups and the manual triggers; adding it a second time
+        /// gives back the same board.
+        /// </summary>
+        [Fact]
+        public void ConfiguringADetectedDevice_GivesItsChannels_AndAddingItAgainReturnsTheSameBoard()
+        {
+            var hal = NewHal();
+            // Auto configuration's choice: the first detected device that is not the simulated one.
+            var info = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software)
+                .First(candidate => candidate.DeviceType != DeviceType.Simulated && !(candidate is ULNetworkDeviceInfo));
+            try
+            {
+                var device = (ULDevice)hal.DeviceManager.ConfigureDevice(30, info);
+                Assert.Equal(30, device.BoardNum);
+                Assert.True(device.IsSamePhysicalDevice(info));
+                Assert.NotEmpty(device.ChannelGroups[ChannelGroupType.AnalogIn]);
+                Assert.IsType<ManualTrigger>(hal.DeviceManager.StartTrigger);
+                Assert.IsType<ManualTrigger>(hal.DeviceManager.StopTrigger);
+
+                Assert.Same(device, hal.DeviceManager.ConfigureDevice(31, info));
+                Assert.Single(hal.DeviceManager.GetConfiguredDevices());
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        /// <summary>
+        /// Opening an old configuration (LegacyConfigurationFileLoader.CreateHal): the device is
+        /// built from its caps without the driver and added by the plug-in; the triggers the loader
+        /// then picks with First(...) must be offered.
+        /// </summary>
+        [Fact]
+        public void OldConfigurationDevice_AddedByThePlugin_OffersTheTriggersTheLoaderPicks()
+        {
+            // The caps of a stand-in board, standing in for the static caps table of the product.
+            var source = NewHal();
+            var sourceInfo = source.DeviceManager.GetAvailableDevices(InterfaceType.Software).First(info => info is ULSimulatedDeviceInfo);
+            var caps = ((ULDevice)source.DeviceManager.ConfigureDevice(32, sourceInfo)).Caps;
+            Unconfigure(source);
+
+            var plugin = new ULPlugin();
+            var hal = new HalBase(new HalPlugin[] { plugin });
+            var legacyInfo = new ULSimulatedDeviceInfo(0) { Name = "Old setup" };
+            var device = new ULDevice(legacyInfo, caps, ChannelMode.SingleEnded, false, plugin.ULDeviceManager);
+            plugin.ULDeviceManager.AddConfiguredDevice(device);
+
+            Assert.Same(device, hal.DeviceManager.GetConfiguredDevices().Single());
+            Assert.Contains(hal.DeviceManager.AvailableStartTriggers, trigger => trigger is ManualTrigger);
+            var stop = (SampleCountStopTrigger)hal.DeviceManager.AvailableStopTriggers.First(trigger => trigger is SampleCountStopTrigger);
+            stop.SampleCount = 500;
+            hal.DeviceManager.StopTrigger = stop;
+            Assert.Same(stop, hal.DeviceManager.StopTrigger);
+            Assert.IsType<ManualTrigger>(hal.DeviceManager.StartTrigger);
+        }
+
+        /// <summary>
+        /// Device panel: renaming (DeviceModel.Name writes the HAL device info) and removing the
+        /// device (DeviceManager.UnconfigureDevice), which also takes its triggers away. (No board
+        /// of the stand-in offers a second channel mode.)
+        /// </summary>
+        [Fact]
+        public void ConfiguredDevice_RenamedAndRemoved()
+        {
+            var hal = NewHal();
+            var info = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software).First(candidate => candidate is ULSimulatedDeviceInfo);
+            try
+            {
+                var device = (ULDevice)hal.DeviceManager.ConfigureDevice(33, info);
+                device.DeviceInfo.Name = "Bench rig";
+                Assert.Equal("Bench rig", hal.DeviceManager.GetConfiguredDevices().Single().DeviceInfo.Name);
+                Assert.NotEmpty(hal.DeviceManager.AvailableStartTriggers);
+
+                hal.DeviceManager.UnconfigureDevice(device);
+                Assert.Empty(hal.DeviceManager.GetConfiguredDevices());
+                Assert.Empty(hal.DeviceManager.AvailableStartTriggers);
+                Assert.Null(hal.DeviceManager.StartTrigger);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
+        /// <summary>
+        /// About (AboutWindowViewModel): product, version and copyright from the program's own
+        /// assembly attributes, the driver line from the HAL's plug-in.
+        /// </summary>
+        [Fact]
+        public void AboutTexts_ComeFromTheProgramAttributesAndThePluginDriver()
+        {
+            Assert.Equal("DAQami", Util.GetAssemblyProperty<AssemblyProductAttribute>().Product);
+            Assert.StartsWith("1.0.0", Util.GetAssemblyProperty<AssemblyInformationalVersionAttribute>().InformationalVersion);
+            Assert.False(string.IsNullOrWhiteSpace(Util.GetAssemblyProperty<AssemblyCopyrightAttribute>().Copyright));
+
+            HalPlugin plugin = NewHal().Plugins.Single();
+            Assert.Equal("Universal Library", plugin.Name);
+            // Empty when the driver library is not installed where the registry says (as here).
+            Assert.NotNull(plugin.DriverVersion);
+        }
+    }
+}
