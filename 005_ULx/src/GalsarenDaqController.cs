@@ -624,6 +624,18 @@ namespace ULx
                type = m_basicTrigger.Slope == TriggerSlope.Positive ? 0 : 1;
                int level = (int)Math.Round(m_basicTrigger.AnalogLevel * 1000);
                return ulSynchronizer.SetTrigger(deviceID, type, level, level);
+            case BasicTriggerType.AnalogSlope:
+               // TRIG_RISING 14 / TRIG_FALLING 15 between the low and high levels, in volts times 1000.
+               type = m_basicTrigger.AnalogSlopeTriggerSlope == TriggerSlope.Positive ? 14 : 15;
+               return ulSynchronizer.SetTrigger(deviceID, type, (int)Math.Round(m_basicTrigger.AnalogSlopeTriggerLowLevel * 1000), (int)Math.Round(m_basicTrigger.AnalogSlopeTriggerHighLevel * 1000));
+            case BasicTriggerType.Digital8:
+               // TRIG_POS_EDGE 12 / TRIG_NEG_EDGE 13 on the external digital trigger input.
+               type = m_basicTrigger.Edge == TriggerEdge.Rising ? 12 : 13;
+               return ulSynchronizer.SetTrigger(deviceID, type, 0, 0);
+            case BasicTriggerType.Digital4Pattern:
+               // TRIG_HIGH 10 when the input equals the high level, TRIG_LOW 11 otherwise.
+               type = m_basicTrigger.DigitalLevel == DigitalLevel.EqualTo ? 10 : 11;
+               return ulSynchronizer.SetTrigger(deviceID, type, 0, 0);
             default:
                return GalsarenDaq.ErrorInfo.ErrorCode.InvalidTriggerType;
          }

@@ -345,7 +345,7 @@ namespace RentaZaDAQami.Tests.Jobs
 
         // Job 15: the start-trigger list holds the triggers the board supports; a digital start
         // trigger in a mode the trigger pane offers arms the AI scan, which then delivers data.
-        [Fact(Skip = "ULx GalsarenDaqController.SetTrigger does not handle BasicTriggerType.Digital8/Digital4Pattern/AnalogSlope, which 006 InputScan sets for every hardware start trigger: the start fails with ULx error 3015 (InvalidTriggerType)")]
+        [Fact]
         public void Triggers_DigitalStartInAnOfferedMode_Runs_AndABoardWithoutAnalogTriggerTypesOffersNone()
         {
             var hal = NewHal();
