@@ -327,8 +327,8 @@ namespace RentaZa.DAQami.Service
                 }
 
                 return 
-                    await App.Services.AcquisitionDataService.StopAcquisitionDoAfterIdle<bool>(
-                        OpenConfigAsyncInternal(configFilePath)
+                    await await App.Services.AcquisitionDataService.StopAcquisitionDoAfterIdle(
+                        () => OpenConfigAsyncInternal(configFilePath)
                         ) ;
             }
 
