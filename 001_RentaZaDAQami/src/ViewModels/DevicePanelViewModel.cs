@@ -199,6 +199,9 @@ namespace RentaZa.DAQami.ViewModels
 
         private void DoShowDeviceConfigurationPanel(Object parameter)
         {
+            // The device whose Configure button was clicked is the one the panel shows.
+            if (parameter is DeviceModel)
+                SelectedDevice = (DeviceModel)parameter;
             MainWindowViewModel.ShowConfigurationPanel();
         }
     }
