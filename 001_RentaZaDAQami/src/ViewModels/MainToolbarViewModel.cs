@@ -70,7 +70,9 @@ namespace RentaZa.DAQami.ViewModels
                 WeakEventManager<AcquisitionDataService, AcquisitionStateChangedEventArgs>.AddHandler(acquisitionService, "AcquisitionStateChanged", OnAcquisitionStateChanged);
                 PropertyChangedEventManager.AddHandler(acquisitionService, OnLoggingChanged, "Logging");
 
-                _timeUpdateTimer = new DispatcherTimer { Interval = TIME_UPDATE_INTERVAL };
+                // A configuration is deserialized off the UI thread, so the timer is tied to the
+                // UI dispatcher explicitly; a timer of that worker thread would never tick.
+                _timeUpdateTimer = new DispatcherTimer(DispatcherPriority.Background, Application.Current.Dispatcher) { Interval = TIME_UPDATE_INTERVAL };
                 _timeUpdateTimer.Tick += OnTimeUpdateTimerTick;
             }
         }
