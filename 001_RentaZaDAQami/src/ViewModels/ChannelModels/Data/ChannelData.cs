@@ -264,7 +264,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
 
 		public override IList<double> GetRange(long startIndex, int count)
 		{
-			return ReadLock(() => _data.GetRange((int)(startIndex - StartIndexOffset), count));
+			return ReadLock(() => _data.GetRange((int)(startIndex - UnsafeStartIndexOffset), count));
 		}
 
 		public override void GetDecimatedData(PrecisionDateTime startTime, PrecisionDateTime endTime, int targetCount,
