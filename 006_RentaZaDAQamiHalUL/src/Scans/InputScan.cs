@@ -1033,8 +1033,9 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 
 				var sample = GetSingleIO(Controller);
 				// Each sample carries its running index, the timer's start time and seconds since
-				// it started, from which start and stop times are later worked out.
-				_rawSampleQueue.Add(new RawSoftwareSampleResult(_actualSampleCount++, _softwareTimer.StartTime, elapsedSeconds, sample));
+				// it started, from which start and stop times are later worked out. The add gives up
+				// on a stop: a full queue whose reader has stopped would block the timer thread forever.
+				_rawSampleQueue.Add(new RawSoftwareSampleResult(_actualSampleCount++, _softwareTimer.StartTime, elapsedSeconds, sample), _cancelSignal.Token);
 			}
 			finally
 			{
