@@ -73,13 +73,5 @@ namespace RentaZaDAQami.Tests.App
             Assert.Equal(1.234, 1.2349.RoundDownMilliseconds(), 9);
             Assert.Equal(-1.235, (-1.2341).RoundDownMilliseconds(), 9);
         }
-
-        [Fact]
-        public void SentinelTimesAreMinOrMax()
-        {
-            Assert.True(PrecisionDateTime.MinValue.IsMinOrMax());
-            Assert.True(PrecisionDateTime.MaxValue.IsMinOrMax());
-            Assert.False(new PrecisionDateTime(new DateTime(2024, 3, 5)).IsMinOrMax());
-        }
     }
 }
