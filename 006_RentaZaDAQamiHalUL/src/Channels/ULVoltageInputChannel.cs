@@ -66,7 +66,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
         /// </summary>
         private static readonly Units[] _supportedUnits = { Units.Volts, Units.MilliVolts, Units.MicroVolts, default(Units) };
 
-        private const int DataRateConfigItem = 121;
+        private const int DataRateConfigItem = 362;
         private const int AdRangeConfigItem = 6;
 
         #endregion
