@@ -25,6 +25,7 @@ using RentaZa.DAQami.Hal.UL.OutputSignals.Digital;
 using RentaZa.DAQami.Shared.Collections;
 using ULx;
 using Xunit;
+using static RentaZaDAQami.Tests.HalRun;
 
 namespace RentaZaDAQami.Tests
 {
@@ -36,74 +37,9 @@ namespace RentaZaDAQami.Tests
     /// </summary>
     public class HalUlTests
     {
-        private static HalBase NewHal()
-        {
-            return new HalBase(new HalPlugin[] { new ULPlugin() });
-        }
-
-        private static ULDevice Configure(HalBase hal, int boardNum, Func<IHalDeviceInfo, bool> which)
-        {
-            var info = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software).First(which);
-            return (ULDevice)hal.DeviceManager.ConfigureDevice(boardNum, info);
-        }
-
-        private static ULDevice ConfigureSimulated(HalBase hal, int boardNum)
-        {
-            return Configure(hal, boardNum, info => info is ULSimulatedDeviceInfo);
-        }
-
         private static HalChannelGroup Group(ULDevice device, ChannelGroupType type)
         {
             return device.ChannelGroups[type];
-        }
-
-        private static ConcurrentQueue<double> Record(IHalChannel channel)
-        {
-            var values = new ConcurrentQueue<double>();
-            ((IHalInputChannel)channel).NewDataAvailable += (sender, e) =>
-            {
-                foreach (double value in e.NewData)
-                    values.Enqueue(value);
-            };
-            return values;
-        }
-
-        private static void StopAfterSamples(HalBase hal, int count, ChannelGroupType subsystem)
-        {
-            var stop = (SampleCountStopTrigger)hal.DeviceManager.AvailableStopTriggers.First(trigger => trigger is SampleCountStopTrigger);
-            stop.SampleCount = count;
-            stop.Subsystem = subsystem;
-            hal.DeviceManager.StopTrigger = stop;
-        }
-
-        /// <summary>
-        /// Runs an acquisition as the program does: prep, start, and (with a manual stop trigger)
-        /// a cancel after runFor.
-        /// </summary>
-        private static void Run(HalBase hal, TimeSpan runFor, Action whileRunning = null)
-        {
-            var cancel = new CancellationTokenSource();
-            var progress = new Progress<ScanProgress>();
-            hal.PrepAcquisition(progress, cancel).Wait(TimeSpan.FromSeconds(20));
-            Task run = hal.StartAcquisition();
-            if (whileRunning != null)
-                whileRunning();
-            // A scan ends itself (sample count reached) by cancelling, so a cancelled run is a
-            // normal end.
-            if (hal.DeviceManager.StopTrigger is ManualTrigger)
-            {
-                Thread.Sleep(runFor);
-                cancel.Cancel();
-            }
-            try { run.Wait(TimeSpan.FromSeconds(20)); }
-            catch (AggregateException e) when (e.InnerExceptions.All(inner => inner is OperationCanceledException)) { }
-            Assert.True(run.IsCompleted, "the acquisition did not stop");
-        }
-
-        private static void Unconfigure(HalBase hal)
-        {
-            foreach (IHalDevice device in hal.DeviceManager.GetConfiguredDevices())
-                hal.DeviceManager.UnconfigureDevice(device);
         }
 
         [Fact]
@@ -263,7 +199,7 @@ namespace RentaZaDAQami.Tests
                 ((SquareWaveSignal)bit0.SelectedSignal).Frequency = 10;
                 ao0.IsActive = false;
                 co0.IsActive = false;
-                hal.DeviceManager.StopTrigger = hal.DeviceManager.AvailableStopTriggers.First(trigger => trigger is ManualTrigger);
+                UseManualStop(hal);
                 var seen = new HashSet<uint>();
                 Run(hal, TimeSpan.Zero, () =>
                 {

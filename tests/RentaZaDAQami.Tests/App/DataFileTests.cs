@@ -19,32 +19,8 @@ namespace RentaZaDAQami.Tests.App
     /// <summary>
     /// Logging to a data file and opening it again (TdmsStreamWriter -> TdmsStreamReader).
     /// </summary>
-    public class DataFileTests : IDisposable
+    public class DataFileTests : DataFileTestBase
     {
-        private const string ProjectXml = "<DAQamiProject Version=\"3.2\"><Setting Name=\"x\" /></DAQamiProject>";
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "DataFileTests_" + Guid.NewGuid().ToString("N"));
-
-        public DataFileTests()
-        {
-            Directory.CreateDirectory(_dir);
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(_dir, true); } catch { }
-        }
-
-        /// <summary>
-        /// Runs Progress callbacks at once on the reporting thread, as the UI thread would in turn.
-        /// </summary>
-        private class InlineSynchronizationContext : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                d(state);
-            }
-        }
-
         [Fact]
         public void LoggedAcquisitionOpensAgainWithTheSameSamplesAndTimes()
         {
@@ -98,18 +74,7 @@ namespace RentaZaDAQami.Tests.App
             Assert.Equal(startTime, subsystem.StartTime);
             Assert.Equal(startTime.AddSeconds((count - 1) / 100.0), subsystem.EndTime);
 
-            var received = new List<DataAvailableEventArgs>();
-            reader.DataAvailable += (sender, e) => { lock (received) received.Add(e); };
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new InlineSynchronizationContext());
-            try
-            {
-                reader.BeginRead(3.2).Wait();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(previous);
-            }
+            var received = Read(reader);
 
             Assert.True(reader.ReadComplete);
             Assert.Null(reader.ReadError);

@@ -20,6 +20,7 @@ using RentaZa.DAQami.Hal.UL.OutputSignals.Counter;
 using RentaZa.DAQami.Hal.UL.OutputSignals.Digital;
 using ULx;
 using Xunit;
+using static RentaZaDAQami.Tests.HalRun;
 
 namespace RentaZaDAQami.Tests.Jobs
 {
@@ -31,73 +32,6 @@ namespace RentaZaDAQami.Tests.Jobs
     /// </summary>
     public class AcquisitionJobTests
     {
-        private static HalBase NewHal()
-        {
-            return new HalBase(new HalPlugin[] { new ULPlugin() });
-        }
-
-        private static ULDevice Configure(HalBase hal, int boardNum, Func<IHalDeviceInfo, bool> which)
-        {
-            var info = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software).First(which);
-            return (ULDevice)hal.DeviceManager.ConfigureDevice(boardNum, info);
-        }
-
-        private static ULDevice ConfigureSimulated(HalBase hal, int boardNum)
-        {
-            return Configure(hal, boardNum, info => info is ULSimulatedDeviceInfo);
-        }
-
-        private static ConcurrentQueue<double> Record(IHalChannel channel)
-        {
-            var values = new ConcurrentQueue<double>();
-            ((IHalInputChannel)channel).NewDataAvailable += (sender, e) =>
-            {
-                foreach (double value in e.NewData)
-                    values.Enqueue(value);
-            };
-            return values;
-        }
-
-        private static void StopAfterSamples(HalBase hal, int count, ChannelGroupType subsystem)
-        {
-            var stop = (SampleCountStopTrigger)hal.DeviceManager.AvailableStopTriggers.First(trigger => trigger is SampleCountStopTrigger);
-            stop.SampleCount = count;
-            stop.Subsystem = subsystem;
-            hal.DeviceManager.StopTrigger = stop;
-        }
-
-        /// <summary>
-        /// Prep and start as AcquisitionDataService.StartAllAcquisitions does; with a manual stop
-        /// trigger the cancel (the toolbar's Stop) comes after runFor. A cancelled end is a normal end.
-        /// </summary>
-        private static void Run(HalBase hal, TimeSpan runFor, Action whileRunning = null)
-        {
-            var cancel = new CancellationTokenSource();
-            hal.PrepAcquisition(new Progress<ScanProgress>(), cancel).Wait(TimeSpan.FromSeconds(20));
-            Task run = hal.StartAcquisition();
-            if (whileRunning != null)
-                whileRunning();
-            if (hal.DeviceManager.StopTrigger is ManualTrigger)
-            {
-                Thread.Sleep(runFor);
-                cancel.Cancel();
-            }
-            try { run.Wait(TimeSpan.FromSeconds(20)); }
-            catch (AggregateException e) when (e.InnerExceptions.All(inner => inner is OperationCanceledException)) { }
-            Assert.True(run.IsCompleted, "the acquisition did not stop");
-        }
-
-        private static void Unconfigure(HalBase hal)
-        {
-            foreach (IHalDevice device in hal.DeviceManager.GetConfiguredDevices())
-                hal.DeviceManager.UnconfigureDevice(device);
-        }
-
-        private static void UseManualStop(HalBase hal)
-        {
-            hal.DeviceManager.StopTrigger = hal.DeviceManager.AvailableStopTriggers.First(trigger => trigger is ManualTrigger);
-        }
-
         /// <summary>What the start command's Progress sees (ScanRunning moves the state to Armed/Running).</summary>
         private class ProgressLog : IProgress<ScanProgress>
         {

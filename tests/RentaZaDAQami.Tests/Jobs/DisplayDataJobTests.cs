@@ -8,6 +8,7 @@ using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Channels;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL;
+using RentaZaDAQami.Tests.App;
 using Xunit;
 
 namespace RentaZaDAQami.Tests.Jobs
@@ -17,32 +18,8 @@ namespace RentaZaDAQami.Tests.Jobs
     /// opening a large data file over the range the range dialog chose, and the data-logging options'
     /// create-new / overwrite choice as the data file writer carries it out. Boards 50-59.
     /// </summary>
-    public class DisplayDataJobTests : IDisposable
+    public class DisplayDataJobTests : DataFileTestBase
     {
-        private const string ProjectXml = "<DAQamiProject Version=\"3.2\"><Setting Name=\"x\" /></DAQamiProject>";
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "DisplayDataJobTests_" + Guid.NewGuid().ToString("N"));
-
-        public DisplayDataJobTests()
-        {
-            Directory.CreateDirectory(_dir);
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(_dir, true); } catch { }
-        }
-
-        /// <summary>
-        /// Runs Progress callbacks at once on the reporting thread, as the UI thread would in turn.
-        /// </summary>
-        private class InlineSynchronizationContext : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                d(state);
-            }
-        }
-
         /// <summary>
         /// Logs one analog input of a stand-in board at 100 S/s as DataLoggerService does: samples
         /// first + i for i in 0..count-1.
@@ -70,23 +47,6 @@ namespace RentaZaDAQami.Tests.Jobs
             channel.AddData(0, Enumerable.Range(0, count).Select(i => first + i).ToList(), aiGroup);
             writer.CloseAsync().Wait();
             hal.DeviceManager.UnconfigureDevice(device);
-        }
-
-        private static List<DataAvailableEventArgs> Read(TdmsStreamReader reader)
-        {
-            var received = new List<DataAvailableEventArgs>();
-            reader.DataAvailable += (sender, e) => { lock (received) received.Add(e); };
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new InlineSynchronizationContext());
-            try
-            {
-                reader.BeginRead(3.2).Wait();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(previous);
-            }
-            return received.OrderBy(e => e.StartIndex).ToList();
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using RentaZa.DAQami.Hal.UL;
 using RentaZa.DAQami.Hal.UL.DeviceInfo;
 using RentaZa.DAQami.Helpers;
 using Xunit;
+using static RentaZaDAQami.Tests.HalRun;
 
 namespace RentaZaDAQami.Tests.Jobs
 {
@@ -18,17 +19,6 @@ namespace RentaZaDAQami.Tests.Jobs
     /// </summary>
     public class ShellJobTests
     {
-        private static HalBase NewHal()
-        {
-            return new HalBase(new HalPlugin[] { new ULPlugin() });
-        }
-
-        private static void Unconfigure(HalBase hal)
-        {
-            foreach (IHalDevice device in hal.DeviceManager.GetConfiguredDevices())
-                hal.DeviceManager.UnconfigureDevice(device);
-        }
-
         /// <summary>
         /// Device menu refresh (Service/DeviceManager.RefreshDetectedDeviceList): the list asked
         /// for holds the simulated device too, every entry is a ULDeviceInfo (the list casts
