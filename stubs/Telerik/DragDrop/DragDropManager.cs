@@ -69,12 +69,7 @@ namespace Telerik.Windows.DragDrop
 
         public static void AddDragDropCompletedHandler(DependencyObject element, DragDropCompletedEventHandler handler)
         {
-            AddDragDropCompletedHandler(element, handler, false);
-        }
-
-        public static void AddDragDropCompletedHandler(DependencyObject element, DragDropCompletedEventHandler handler, bool handledEventsToo)
-        {
-            AddRouted(element, DragDropCompletedEvent, handler, handledEventsToo);
+            AddRouted(element, DragDropCompletedEvent, handler, false);
         }
 
         public static void RemoveDragDropCompletedHandler(DependencyObject element, DragDropCompletedEventHandler handler)
@@ -84,13 +79,8 @@ namespace Telerik.Windows.DragDrop
 
         public static void AddGiveFeedbackHandler(DependencyObject element, GiveFeedbackEventHandler handler)
         {
-            AddGiveFeedbackHandler(element, handler, false);
-        }
-
-        public static void AddGiveFeedbackHandler(DependencyObject element, GiveFeedbackEventHandler handler, bool handledEventsToo)
-        {
             System.Windows.GiveFeedbackEventHandler wrapper = (s, e) => handler(s, new GiveFeedbackEventArgs(e));
-            AddWrapped(element, System.Windows.DragDrop.GiveFeedbackEvent, handler, wrapper, handledEventsToo);
+            AddWrapped(element, System.Windows.DragDrop.GiveFeedbackEvent, handler, wrapper, false);
         }
 
         public static void RemoveGiveFeedbackHandler(DependencyObject element, GiveFeedbackEventHandler handler)
@@ -100,13 +90,8 @@ namespace Telerik.Windows.DragDrop
 
         public static void AddQueryContinueDragHandler(DependencyObject element, QueryContinueDragEventHandler handler)
         {
-            AddQueryContinueDragHandler(element, handler, false);
-        }
-
-        public static void AddQueryContinueDragHandler(DependencyObject element, QueryContinueDragEventHandler handler, bool handledEventsToo)
-        {
             System.Windows.QueryContinueDragEventHandler wrapper = (s, e) => handler(s, new QueryContinueDragEventArgs(e));
-            AddWrapped(element, System.Windows.DragDrop.QueryContinueDragEvent, handler, wrapper, handledEventsToo);
+            AddWrapped(element, System.Windows.DragDrop.QueryContinueDragEvent, handler, wrapper, false);
         }
 
         public static void RemoveQueryContinueDragHandler(DependencyObject element, QueryContinueDragEventHandler handler)
@@ -165,12 +150,7 @@ namespace Telerik.Windows.DragDrop
 
         public static void AddDropHandler(DependencyObject element, DragEventHandler handler)
         {
-            AddDropHandler(element, handler, false);
-        }
-
-        public static void AddDropHandler(DependencyObject element, DragEventHandler handler, bool handledEventsToo)
-        {
-            AddTargetHandler(element, System.Windows.DragDrop.DropEvent, handler, handledEventsToo);
+            AddTargetHandler(element, System.Windows.DragDrop.DropEvent, handler, false);
         }
 
         public static void RemoveDropHandler(DependencyObject element, DragEventHandler handler)
@@ -180,12 +160,7 @@ namespace Telerik.Windows.DragDrop
 
         public static void AddPreviewDragEnterHandler(DependencyObject element, DragEventHandler handler)
         {
-            AddPreviewDragEnterHandler(element, handler, false);
-        }
-
-        public static void AddPreviewDragEnterHandler(DependencyObject element, DragEventHandler handler, bool handledEventsToo)
-        {
-            AddTargetHandler(element, System.Windows.DragDrop.PreviewDragEnterEvent, handler, handledEventsToo);
+            AddTargetHandler(element, System.Windows.DragDrop.PreviewDragEnterEvent, handler, false);
         }
 
         public static void RemovePreviewDragEnterHandler(DependencyObject element, DragEventHandler handler)
@@ -195,12 +170,7 @@ namespace Telerik.Windows.DragDrop
 
         public static void AddPreviewDragOverHandler(DependencyObject element, DragEventHandler handler)
         {
-            AddPreviewDragOverHandler(element, handler, false);
-        }
-
-        public static void AddPreviewDragOverHandler(DependencyObject element, DragEventHandler handler, bool handledEventsToo)
-        {
-            AddTargetHandler(element, System.Windows.DragDrop.PreviewDragOverEvent, handler, handledEventsToo);
+            AddTargetHandler(element, System.Windows.DragDrop.PreviewDragOverEvent, handler, false);
         }
 
         public static void RemovePreviewDragOverHandler(DependencyObject element, DragEventHandler handler)
@@ -210,12 +180,7 @@ namespace Telerik.Windows.DragDrop
 
         public static void AddPreviewDragLeaveHandler(DependencyObject element, DragEventHandler handler)
         {
-            AddPreviewDragLeaveHandler(element, handler, false);
-        }
-
-        public static void AddPreviewDragLeaveHandler(DependencyObject element, DragEventHandler handler, bool handledEventsToo)
-        {
-            AddTargetHandler(element, System.Windows.DragDrop.PreviewDragLeaveEvent, handler, handledEventsToo);
+            AddTargetHandler(element, System.Windows.DragDrop.PreviewDragLeaveEvent, handler, false);
         }
 
         public static void RemovePreviewDragLeaveHandler(DependencyObject element, DragEventHandler handler)
@@ -225,12 +190,7 @@ namespace Telerik.Windows.DragDrop
 
         public static void AddPreviewDropHandler(DependencyObject element, DragEventHandler handler)
         {
-            AddPreviewDropHandler(element, handler, false);
-        }
-
-        public static void AddPreviewDropHandler(DependencyObject element, DragEventHandler handler, bool handledEventsToo)
-        {
-            AddTargetHandler(element, System.Windows.DragDrop.PreviewDropEvent, handler, handledEventsToo);
+            AddTargetHandler(element, System.Windows.DragDrop.PreviewDropEvent, handler, false);
         }
 
         public static void RemovePreviewDropHandler(DependencyObject element, DragEventHandler handler)
