@@ -47,7 +47,7 @@ namespace ULx
       private const int DIINMASK = 0x8;
       private const int DIOUTMASK = 0x9;
       private const int CICTRTYPE = 0x2;
-      // Number of timer (pulse) outputs; a stand-in-agreed item (see the driver contract).
+      // Number of timer (pulse) outputs; an item of the driver stand-in (listed in stubs/driver/config.c).
       private const int BINUMTIMERS = 0x408;
 
       // Pacing limits of the timer outputs, Hz.

@@ -93,7 +93,7 @@ namespace ULx
       }
 
       /// <summary>
-      /// Scan option bits passed to the driver (see the driver contract).
+      /// Scan option bits passed to the driver.
       /// </summary>
       public static class Options
       {

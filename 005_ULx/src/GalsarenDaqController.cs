@@ -103,7 +103,6 @@ namespace ULx
       protected TaskMutex taskMutex;
       protected float[] singleScanData;
 
-      private readonly object statusLock = new object();
       private volatile bool taskRunning;
       private int scanCount;
       private CompositeTrigger compositeTrigger;

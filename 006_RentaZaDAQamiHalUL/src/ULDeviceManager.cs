@@ -152,7 +152,7 @@ namespace RentaZa.DAQami.Hal.UL
         }
 
         /// <summary>
-        /// Maps a device type name of an old configuration file (e.g. "USB-1208FS") to its
+        /// Maps a device type name of an old configuration file to its
         /// product id; an unknown name gives 0.
         /// </summary>
         public uint GetPid(string deviceTypeName)
@@ -194,7 +194,7 @@ namespace RentaZa.DAQami.Hal.UL
                 if (!_configuredDevices.Any(device => device.BoardNum == candidate))
                     return candidate;
             }
-            throw new TooManyBoardsException(UL_MAX_BOARDS);
+            throw new TooManyBoardsException();
         }
 
         /// <summary>

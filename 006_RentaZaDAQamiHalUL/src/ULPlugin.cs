@@ -17,7 +17,7 @@ using RentaZa.DAQami.Shared.Collections;
 namespace RentaZa.DAQami.Hal.UL
 {
     /// <summary>
-    /// The HAL plug-in for the Universal Library driver. It owns one <see cref="ULDeviceManager"/>,
+    /// The HAL plug-in for the UL driver. It owns one <see cref="ULDeviceManager"/>,
     /// which is saved with it so that the HAL's device manager and the plug-in share it after a
     /// load.
     /// </summary>
@@ -53,7 +53,7 @@ namespace RentaZa.DAQami.Hal.UL
 
         public override string Name
         {
-            get { return "Universal Library"; }
+            get { return "UL"; }
         }
 
         public override string CompanyName

@@ -8,18 +8,5 @@ namespace RentaZa.DAQami.Hal.UL.Exceptions
     /// </summary>
     public class TooManyBoardsException : Exception
     {
-        /// <summary>
-        /// Carries the number of boards the driver offers.
-        /// </summary>
-        public TooManyBoardsException(int maxBoards)
-        {
-            MaxBoards = maxBoards;
-        }
-
-        public int MaxBoards
-        {
-            get;
-            private set;
-        }
     }
 }

@@ -14,11 +14,11 @@ namespace Microsoft.Shell {
     /// <see cref="ISingleInstanceApp.SignalExternalCommandLineArgs"/>, and then returns.
     /// </summary>
     public static class SingleInstance<TApplication> where TApplication : Application, ISingleInstanceApp {
-        private const string DELIMITER = ":";
-        private const string CHANNEL_NAME_SUFFIX = "SingleInstanceIPCChannel";
+        private const string PIPE_NAME_SEPARATOR = ":";
+        private const string PIPE_NAME_SUFFIX = "CommandLinePipe";
 
-        private static Mutex _singleInstanceMutex;
-        private static string _channelName;
+        private static Mutex _ownerMutex;
+        private static string _pipeName;
         private static Thread _listenerThread;
         private static volatile bool _listening;
 
@@ -28,19 +28,19 @@ namespace Microsoft.Shell {
         /// </summary>
         public static bool InitializeAsFirstInstance(string uniqueName) {
             // The names include the user, so each session runs its own copy.
-            string applicationIdentifier = uniqueName + Environment.UserName;
-            _channelName = String.Concat(applicationIdentifier, DELIMITER, CHANNEL_NAME_SUFFIX);
+            string mutexName = uniqueName + Environment.UserName;
+            _pipeName = String.Concat(mutexName, PIPE_NAME_SEPARATOR, PIPE_NAME_SUFFIX);
 
-            bool firstInstance;
-            _singleInstanceMutex = new Mutex(true, applicationIdentifier, out firstInstance);
-            if (firstInstance) {
-                CreateRemoteService();
+            bool isFirstCopy;
+            _ownerMutex = new Mutex(true, mutexName, out isFirstCopy);
+            if (isFirstCopy) {
+                StartListening();
             }
             else {
-                SignalFirstInstance(Environment.GetCommandLineArgs());
+                SendCommandLineToFirstCopy(Environment.GetCommandLineArgs());
             }
 
-            return firstInstance;
+            return isFirstCopy;
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Microsoft.Shell {
             if (_listenerThread != null) {
                 // Wakes the listener if it is waiting for a connection.
                 try {
-                    using (var client = new NamedPipeClientStream(".", _channelName, PipeDirection.Out)) {
+                    using (var client = new NamedPipeClientStream(".", _pipeName, PipeDirection.Out)) {
                         client.Connect(100);
                     }
                 }
@@ -60,13 +60,13 @@ namespace Microsoft.Shell {
                 _listenerThread = null;
             }
 
-            if (_singleInstanceMutex != null) {
-                _singleInstanceMutex.Close();
-                _singleInstanceMutex = null;
+            if (_ownerMutex != null) {
+                _ownerMutex.Close();
+                _ownerMutex = null;
             }
         }
 
-        private static void CreateRemoteService() {
+        private static void StartListening() {
             _listening = true;
             _listenerThread = new Thread(ListenForArguments) {
                 IsBackground = true,
@@ -78,7 +78,7 @@ namespace Microsoft.Shell {
         private static void ListenForArguments() {
             while (_listening) {
                 try {
-                    using (var server = new NamedPipeServerStream(_channelName, PipeDirection.In, 1)) {
+                    using (var server = new NamedPipeServerStream(_pipeName, PipeDirection.In, 1)) {
                         server.WaitForConnection();
                         if (!_listening)
                             break;
@@ -90,7 +90,7 @@ namespace Microsoft.Shell {
                                 args.Add(line);
                         }
 
-                        ActivateFirstInstance(args);
+                        HandOnCommandLine(args);
                     }
                 }
                 catch (IOException) {
@@ -99,9 +99,9 @@ namespace Microsoft.Shell {
             }
         }
 
-        private static void SignalFirstInstance(IList<string> args) {
+        private static void SendCommandLineToFirstCopy(IList<string> args) {
             try {
-                using (var client = new NamedPipeClientStream(".", _channelName, PipeDirection.Out)) {
+                using (var client = new NamedPipeClientStream(".", _pipeName, PipeDirection.Out)) {
                     client.Connect(5000);
                     using (var writer = new StreamWriter(client, new UTF8Encoding(false))) {
                         foreach (string arg in args)
@@ -114,7 +114,7 @@ namespace Microsoft.Shell {
             }
         }
 
-        private static void ActivateFirstInstance(IList<string> args) {
+        private static void HandOnCommandLine(IList<string> args) {
             // The application may not exist yet (or any more) when a later launch signals.
             var application = Application.Current as TApplication;
             if (application == null)
