@@ -27,11 +27,6 @@ namespace NationalInstruments.Tdms
             get { return _items[index]; }
         }
 
-        public T this[string name]
-        {
-            get { return _byName[name]; }
-        }
-
         public bool TryGetValue(string name, out T item)
         {
             return _byName.TryGetValue(name, out item);

@@ -127,7 +127,6 @@ namespace RentaZa.DAQami.LegacyCompatibility
             XElement deviceElement = devicesElement.Elements().First();
             ULDevice device = (ULDevice)hal.DeviceManager.GetConfiguredDevices()[0];
             var channelColors = GetColorDictionary(deviceElement);
-            int counter = 0;
             IDictionary<int, IHalInputChannel> conversionTable = new Dictionary<int, IHalInputChannel>();
 
             DeviceModel deviceModel;
@@ -162,7 +161,6 @@ namespace RentaZa.DAQami.LegacyCompatibility
                     // Conversion-table keys are the hardware channel numbers, the numbers the
                     // legacy data reader reports (from channelIdsToChannelNumberDict).
                     conversionTable.Add(channelModel.ChannelNumber, (IHalInputChannel)channelModel.HalChannel);
-                    counter++;
 
                     channelIdsToChannelModelsDict.Add(channelId, channelModel);
                     channelIdsToChannelNumberDict.Add(channelId, channelModel.ChannelNumber);
