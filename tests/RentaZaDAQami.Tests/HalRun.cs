@@ -10,6 +10,7 @@ using RentaZa.DAQami.Hal.Scan;
 using RentaZa.DAQami.Hal.Triggers;
 using RentaZa.DAQami.Hal.UL;
 using RentaZa.DAQami.Hal.UL.DeviceInfo;
+using ULx;
 using Xunit;
 
 namespace RentaZaDAQami.Tests
@@ -74,7 +75,7 @@ namespace RentaZaDAQami.Tests
         public static void Run(HalBase hal, TimeSpan runFor, Action whileRunning = null)
         {
             var cancel = new CancellationTokenSource();
-            hal.PrepAcquisition(new Progress<ScanProgress>(), cancel).Wait(TimeSpan.FromSeconds(20));
+            Assert.True(hal.PrepAcquisition(new Progress<ScanProgress>(), cancel).Wait(TimeSpan.FromSeconds(20)), "the prep did not end");
             Task run = hal.StartAcquisition();
             if (whileRunning != null)
                 whileRunning();
@@ -86,6 +87,18 @@ namespace RentaZaDAQami.Tests
             try { run.Wait(TimeSpan.FromSeconds(20)); }
             catch (AggregateException e) when (e.InnerExceptions.All(inner => inner is OperationCanceledException)) { }
             Assert.True(run.IsCompleted, "the acquisition did not stop");
+        }
+
+        /// <summary>The port's lines as the driver reads them (output bits read back their latch).</summary>
+        public static uint ReadPort(int boardNum, int portCode)
+        {
+            var controller = new DiDaqController(boardNum);
+            controller.AddChannel(new GalsarenDaq.ChannelInfo { Name = "Port" + portCode, Channel = portCode, DeviceID = boardNum, Mask = 0xFF, Scale = 1, Valid = true, Type = GalsarenDaq.ResourceType.DI_PORT });
+            controller.ProcessChannels();
+            var value = new uint[1];
+            bool timedOut;
+            controller.SingleIO(value, 5000, out timedOut);
+            return value[0];
         }
     }
 }

@@ -275,17 +275,6 @@ namespace RentaZaDAQami.Tests
             return value;
         }
 
-        private static uint ReadPort(int boardNum, int portCode)
-        {
-            var controller = new DiDaqController(boardNum);
-            controller.AddChannel(new GalsarenDaq.ChannelInfo { Name = "Port" + portCode, Channel = portCode, DeviceID = boardNum, Mask = 0xFF, Scale = 1, Valid = true, Type = GalsarenDaq.ResourceType.DI_PORT });
-            controller.ProcessChannels();
-            var value = new uint[1];
-            bool timedOut;
-            controller.SingleIO(value, 5000, out timedOut);
-            return value[0];
-        }
-
         [Fact]
         public void ManualNetworkBoard_OnLocalhostConfigures_AndAnotherHostIsRefused()
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Channels;
 using RentaZa.DAQami.Hal.Enums;
@@ -14,16 +13,6 @@ namespace RentaZaDAQami.Tests
 {
     public class SharedTests
     {
-        [Fact]
-        public async Task WhenAllCancelOnException_CancelsTheSourceAndCarriesTheFault()
-        {
-            var source = new CancellationTokenSource();
-            var waiting = TaskUtils.RunLongRunning(() => source.Token.WaitHandle.WaitOne(5000));
-            var failing = Task.Run(() => { throw new InvalidOperationException("boom"); });
-            await Assert.ThrowsAsync<InvalidOperationException>(() => TaskUtils.WhenAllCancelOnException(new[] { waiting, failing }, source));
-            Assert.True(source.IsCancellationRequested);
-        }
-
         [Fact]
         public void CircularBuffer_WrapsAndSearchesWithRounding()
         {

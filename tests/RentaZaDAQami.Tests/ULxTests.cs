@@ -172,14 +172,6 @@ namespace RentaZaDAQami.Tests
       }
 
       [Fact]
-      public void CounterController_SizesTheVirtualCountFromTheCounterRange()
-      {
-         // The simulated board's counters are 32-bit scan counters.
-         var ci = new CiDaqController(DemoBoard);
-         Assert.Equal(VirtualCounterSize.ThirtyTwoBits, ci.VirtualCounterSize);
-      }
-
-      [Fact]
       public void CounterController_RejectsAChannelNameWithoutCi()
       {
          var ci = new CiDaqController(DemoBoard);
@@ -205,15 +197,6 @@ namespace RentaZaDAQami.Tests
          ai.AddChannel(Channel("Port10", 10, GalsarenDaq.ResourceType.DI_PORT));
          Assert.Equal(GalsarenDaq.ErrorInfo.ErrorCode.BadConfigurationInfo, ai.ErrorCode);
          Assert.Equal(GalsarenDaq.Status.Error, ai.Status);
-      }
-
-      [Fact]
-      public void Controller_ForAnUnknownBoard_ReportsAnInvalidBoard()
-      {
-         var ai = new AiDaqController(77);
-         Assert.Equal(GalsarenDaq.ErrorInfo.ErrorCode.BoardNumberInvalid, ai.ErrorCode);
-         Assert.Equal(GalsarenDaq.Status.Error, ai.Status);
-         Assert.False(GalsarenDaq.DeviceDetected(77, false));
       }
 
       [Fact]

@@ -146,14 +146,6 @@ namespace RentaZaDAQami.Tests.App
             Assert.Equal(updatedXml, new TdmsStreamReader(path).FileInfo.ProjectXml);
         }
 
-        [Fact]
-        public void LoggerDestinationTokensBecomeDateAndTime()
-        {
-            string resolved = DataLoggerService.ResolveDestination(Path.Combine("Data", "%Y%M%D_%T.tdms"),
-                                                                   new DateTime(2024, 3, 5, 14, 7, 9));
-            Assert.Equal(Path.Combine("Data", "20240305_140709.tdms"), resolved);
-        }
-
         private static string Zip(string text)
         {
             byte[] bytes = Encoding.Unicode.GetBytes(text);

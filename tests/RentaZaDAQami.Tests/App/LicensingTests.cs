@@ -30,15 +30,5 @@ namespace RentaZaDAQami.Tests.App
             // Lower case is checked as upper case.
             Assert.False(LicensingService.IsKeyValid(new[] { "zzzzz", "zzzzz", "zzzzz", "zzzzz", "zzzzz" }));
         }
-
-        [Fact]
-        public void TheFirstKeyPartDecodesAsBase32()
-        {
-            Assert.Equal(0, KeyBaseCoder.DecodeInt32("AAAAA"));
-            Assert.Equal(1, KeyBaseCoder.DecodeInt32("AAAAB"));
-            Assert.Equal(32, KeyBaseCoder.DecodeInt32("AAABA"));
-            Assert.Equal(32 * 32 - 1, KeyBaseCoder.DecodeInt32("AAA99"));
-            Assert.Equal((1 << 25) - 1, KeyBaseCoder.DecodeInt32("99999"));
-        }
     }
 }

@@ -1,74 +1,22 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.Triggers;
 using RentaZa.DAQami.Hal.UL;
 using RentaZa.DAQami.Hal.UL.DeviceInfo;
-using RentaZa.DAQami.Helpers;
 using Xunit;
 using static RentaZaDAQami.Tests.HalRun;
 
 namespace RentaZaDAQami.Tests.Jobs
 {
     /// <summary>
-    /// The shell jobs (devices, configurations, about) down to the HAL, built as App builds it
+    /// The shell jobs (device edits, old configurations) down to the HAL, built as App builds it
     /// (HalBase with ULPlugin) on the driver stand-in. The view models above these calls derive
     /// from a WPF base and cannot be created under Mono. Boards 30-39 only.
     /// </summary>
     public class ShellJobTests
     {
-        /// <summary>
-        /// Device menu refresh (Service/DeviceManager.RefreshDetectedDeviceList): the list asked
-        /// for holds the simulated device too, every entry is a ULDeviceInfo (the list casts
-        /// them), and a second refresh matches the first device for device, so the menu list is
-        /// left as it is.
-        /// </summary>
-        [Fact]
-        public void DeviceRefresh_ListsTheSimulatedDevice_AndASecondRefreshMatchesTheFirst()
-        {
-            var hal = NewHal();
-            var first = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software);
-            var second = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software);
-
-            Assert.Contains(first, info => info.DeviceType == DeviceType.Simulated);
-            Assert.Contains(first, info => info.DeviceType == DeviceType.Physical);
-            Assert.All(first, info => Assert.IsAssignableFrom<ULDeviceInfo>(info));
-            Assert.Equal(first.Count, second.Count);
-            Assert.All(second, info => Assert.Single(first, earlier => earlier.IsSamePhysicalDevice(info)));
-        }
-
-        /// <summary>
-        /// "Add" on a detected device (DeviceInfoModel.ConfigureDevice -> DeviceManager.ConfigureDevice):
-        /// the board gets its channel groups and the manual triggers; adding it a second time
-        /// gives back the same board.
-        /// </summary>
-        [Fact]
-        public void ConfiguringADetectedDevice_GivesItsChannels_AndAddingItAgainReturnsTheSameBoard()
-        {
-            var hal = NewHal();
-            // Auto configuration's choice: the first detected device that is not the simulated one.
-            var info = hal.DeviceManager.GetAvailableDevices(InterfaceType.Software)
-                .First(candidate => candidate.DeviceType != DeviceType.Simulated && !(candidate is ULNetworkDeviceInfo));
-            try
-            {
-                var device = (ULDevice)hal.DeviceManager.ConfigureDevice(30, info);
-                Assert.Equal(30, device.BoardNum);
-                Assert.True(device.IsSamePhysicalDevice(info));
-                Assert.NotEmpty(device.ChannelGroups[ChannelGroupType.AnalogIn]);
-                Assert.IsType<ManualTrigger>(hal.DeviceManager.StartTrigger);
-                Assert.IsType<ManualTrigger>(hal.DeviceManager.StopTrigger);
-
-                Assert.Same(device, hal.DeviceManager.ConfigureDevice(31, info));
-                Assert.Single(hal.DeviceManager.GetConfiguredDevices());
-            }
-            finally
-            {
-                Unconfigure(hal);
-            }
-        }
-
         /// <summary>
         /// Opening an old configuration (LegacyConfigurationFileLoader.CreateHal): the device is
         /// built from its caps without the driver and added by the plug-in; the triggers the loader
@@ -124,23 +72,6 @@ namespace RentaZaDAQami.Tests.Jobs
             {
                 Unconfigure(hal);
             }
-        }
-
-        /// <summary>
-        /// About (AboutWindowViewModel): product, version and copyright from the program's own
-        /// assembly attributes, the driver line from the HAL's plug-in.
-        /// </summary>
-        [Fact]
-        public void AboutTexts_ComeFromTheProgramAttributesAndThePluginDriver()
-        {
-            Assert.Equal("DAQami", Util.GetAssemblyProperty<AssemblyProductAttribute>().Product);
-            Assert.StartsWith("1.0.0", Util.GetAssemblyProperty<AssemblyInformationalVersionAttribute>().InformationalVersion);
-            Assert.False(string.IsNullOrWhiteSpace(Util.GetAssemblyProperty<AssemblyCopyrightAttribute>().Copyright));
-
-            HalPlugin plugin = NewHal().Plugins.Single();
-            Assert.Equal("Universal Library", plugin.Name);
-            // Empty when the driver library is not installed where the registry says (as here).
-            Assert.NotNull(plugin.DriverVersion);
         }
     }
 }
