@@ -191,7 +191,7 @@ namespace RentaZa.DAQami.Service
                 AutoExport();
         }
 
-        private static List<IHalInputChannel> GetChannelsToLog(IEnumerable<IHalDevice> devices)
+        internal static List<IHalInputChannel> GetChannelsToLog(IEnumerable<IHalDevice> devices)
         {
             var channels = new List<IHalInputChannel>();
             foreach (IHalDevice device in devices)
@@ -199,7 +199,7 @@ namespace RentaZa.DAQami.Service
                 foreach (HalChannelGroup group in device.ChannelGroups.Values)
                 {
                     // The composite groups hold the channels of the other groups.
-                    if (group.GroupType == ChannelGroupType.CompositeIn || group.GroupType == ChannelGroupType.CompositeOut)
+                    if (group == null || group.GroupType == ChannelGroupType.CompositeIn || group.GroupType == ChannelGroupType.CompositeOut)
                         continue;
 
                     var portGroup = group as IPortBasedChannelGroup;

@@ -8,6 +8,7 @@ using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Channels;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL;
+using RentaZa.DAQami.Service;
 using RentaZaDAQami.Tests.App;
 using Xunit;
 
@@ -21,8 +22,8 @@ namespace RentaZaDAQami.Tests.Jobs
     public class DisplayDataJobTests : DataFileTestBase
     {
         /// <summary>
-        /// Logs one analog input of a stand-in board at 100 S/s as DataLoggerService does: samples
-        /// first + i for i in 0..count-1.
+        /// Logs one analog input of a stand-in board at 100 S/s as DataLoggerService does, the
+        /// channel being the one its PrepLogFile picks: samples first + i for i in 0..count-1.
         /// </summary>
         private static void Log(TdmsStreamWriter writer, int boardNum, int count, double first)
         {
@@ -30,8 +31,8 @@ namespace RentaZaDAQami.Tests.Jobs
             IHalDeviceInfo info = hal.DeviceManager.GetAvailableDevices(InterfaceType.Any).First();
             IHalDevice device = hal.DeviceManager.ConfigureDevice(boardNum, info);
             HalChannelGroup aiGroup = device.ChannelGroups[ChannelGroupType.AnalogIn];
-            var channel = aiGroup.Cast<IHalInputChannel>().First();
-            channel.IsActive = true;
+            aiGroup.First().IsActive = true;
+            var channel = DataLoggerService.GetChannelsToLog(hal.DeviceManager.GetConfiguredDevices()).Single();
             aiGroup.RequestedInputScanRate = 100;
             aiGroup.ActualInputScanRate = 100;
             aiGroup.InputStartTime = new DateTime(2024, 3, 5, 14, 7, 9);
