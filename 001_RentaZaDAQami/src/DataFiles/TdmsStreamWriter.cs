@@ -539,9 +539,12 @@ namespace RentaZa.DAQami.DataFiles {
 					double[] timestamps = null;
 					if (_isIrregularTiming) {
 						dict = GetNextPacket(out timestamps, flush);
+						// A composite group spreads its channels over several file groups; each
+						// file group the packet fills gets the time stamps.
 						if (timestamps.Any())
-							FindOrCreateTimeStampsChannel(dict.First().Key.ChannelInfo)
-								.AppendData(timestamps);
+							foreach (var channelInfo in dict.Where(item => item.Value.Any()).Select(item => item.Key.ChannelInfo)
+									.GroupBy(info => info.GroupName).Select(group => group.First()))
+								FindOrCreateTimeStampsChannel(channelInfo).AppendData(timestamps);
 					}
 					else {
 						dict = GetNextPacket(flush);

@@ -11,6 +11,7 @@ using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Channels;
 using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.UL;
+using RentaZa.DAQami.Hal.UL.ChannelGroups;
 using RentaZa.DAQami.Service;
 using Xunit;
 
@@ -90,6 +91,65 @@ namespace RentaZaDAQami.Tests.App
                 Assert.True(packets[0].IsFirstPacket);
                 var samples = packets.SelectMany(e => e.Data).ToList();
                 Assert.Equal(Enumerable.Range(0, count).Select(i => c * 1000 + i * 0.5), samples);
+            }
+        }
+
+        [Fact]
+        public void LoggedSoftwarePacedCompositeScanOpensAgainWithAllItsSamplesAndTimes()
+        {
+            // SIM-COMBO's composite pacer (software paced on that board) at 100 S/s, with one
+            // analog, one digital and one counter channel: one scan group, three file groups.
+            var hal = HalRun.NewHal();
+            var combo = HalRun.Configure(hal, 21, info => info.Name == "SIM-COMBO");
+            var composite = (CompositeInChannelGroup)combo.ChannelGroups[ChannelGroupType.CompositeIn];
+            composite.RequestedInputScanRate = 100;
+            composite.AiChannelGroup.First().IsActive = true;
+            composite.DigitalChannelGroup.First().IsActive = true;
+            composite.CiChannelGroup.First().IsActive = true;
+            var channels = new List<IHalInputChannel>
+            {
+                (IHalInputChannel)composite.AiChannelGroup.First(),
+                (IHalInputChannel)composite.DigitalChannelGroup.Ports.First(),
+                (IHalInputChannel)composite.CiChannelGroup.First(),
+            };
+
+            string path = Path.Combine(_dir, "composite.tdms");
+            var writer = new TdmsStreamWriter(path, ProjectXml, false, false);
+            var logged = channels.Select(channel => new List<double>()).ToList();
+            var timeStamps = new List<double>();
+            EventHandler<NewDataAvailableEventArgs> onData = (sender, e) =>
+            {
+                lock (writer)
+                {
+                    int key = channels.IndexOf((IHalInputChannel)sender);
+                    if (logged[key].Count == 0)
+                        writer.AddChannel(key, (IHalInputChannel)sender, e.ChannelGroup, e.Device, e.IsIrregularTiming);
+                    writer.AddData(key, e.NewData.ToArray(), e.TimeStamps.ToArray());
+                    logged[key].AddRange(e.NewData);
+                    if (key == 0)
+                        timeStamps.AddRange(e.TimeStamps);
+                }
+            };
+            foreach (var channel in channels)
+                channel.NewDataAvailable += onData;
+            HalRun.UseManualStop(hal);
+            HalRun.Run(hal, TimeSpan.FromMilliseconds(500));
+            writer.CloseAsync().Wait();
+            HalRun.Unconfigure(hal);
+
+            var reader = new TdmsStreamReader(path);
+            Assert.Equal(new[] { "Analog", "Digital", "Counter" }, reader.FileInfo.Subsystems.Select(subsystem => subsystem.Name));
+            var received = Read(reader);
+
+            Assert.True(reader.ReadComplete);
+            Assert.Null(reader.ReadError);
+            Assert.NotEmpty(timeStamps);
+            for (int key = 0; key < channels.Count; key++)
+            {
+                var packets = received.Where(e => e.ChannelNumber == key).ToList();
+                Assert.All(packets, e => Assert.True(e.IsIrregularTiming));
+                Assert.Equal(logged[key], packets.SelectMany(e => e.Data));
+                Assert.Equal(timeStamps, packets.SelectMany(e => e.TimeStamps));
             }
         }
 
