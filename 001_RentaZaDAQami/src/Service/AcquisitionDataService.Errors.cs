@@ -2,6 +2,7 @@ using System;
 using RentaZa.DAQami.Hal.Exceptions;
 using RentaZa.DAQami.Hal.UL.Enums;
 using RentaZa.DAQami.Hal.UL.Exceptions;
+using RentaZa.DAQami.Helpers;
 using RentaZa.DAQami.LocalizedResources;
 
 namespace RentaZa.DAQami.Service
@@ -30,6 +31,10 @@ namespace RentaZa.DAQami.Service
             {
                 if (!HandleAlreadyActive(((ULException)error).BoardNum))
                     ShowUnknownError(error);
+            }
+            else if (error is NoActiveChannelsException)
+            {
+                ErrorDialog.Show(LocalizedErrorMessages.Error_NoChannelsEnabled);
             }
             else if (error is BoardNumException && !(error is ULException) && !(error is ULxException))
             {
