@@ -243,7 +243,7 @@ EXPORT int cbGetNetDeviceDescriptor(const char *Host, int Port, DaqDeviceDescrip
         return BADPOINTER;
     if (Host == NULL || Host[0] == '\0')
         return INVALIDNETHOST;
-    if (strcasecmp(Host, "localhost") != 0 && strcmp(Host, "127.0.0.1") != 0)
+    if (strcasecmp(Host, "localhost") != 0)
         return NETDEVNOTFOUND;
     fill_descriptor(DeviceDescriptor, sim_find_model(NET_MODEL_PID));
     return NOERRORS;

@@ -15,7 +15,6 @@
 #include <limits.h>
 #include <stdint.h>
 #include <stdio.h>
-#include <stdlib.h>
 #include <string.h>
 #include <strings.h>
 #include <time.h>
@@ -80,9 +79,6 @@ void *LoadLibraryA(const char *name)
     own_dir(dir, sizeof dir);
 
     if (is_driver_name(name)) {
-        const char *overridePath = getenv("ULSIM_LIB");
-        if (overridePath && *overridePath)
-            return dlopen(overridePath, RTLD_NOW);
         snprintf(path, sizeof path, "%s%s", dir, DRIVER_FILE);
         return dlopen(path, RTLD_NOW);
     }

@@ -33,9 +33,6 @@
 #define BADRANGE 30
 #define BADPOINTER 35
 #define BADBOARDTYPE 41
-#define WRONGDIGCONFIG 42
-#define BADPORTCONFIG 44
-#define BADTRIGTYPE 49
 #define BADOPTION 52
 #define BADDIRECTION 66
 #define BADBITNUMBER 68
@@ -46,13 +43,9 @@
 #define BADCHANTYPE 172
 #define BADFREQUENCY 182
 #define BADDUTYCYCLE 197
-#define BADEVENTTYPE 150
 #define NO_MEMORY_FOR_BUFFER 301
 #define FUNCTION_NOT_IMPLEMENTED 324
 #define NETDEVNOTFOUND 1020
-#define BOARDNUMINUSE 1026
-#define DEVALREADYCREATED 1027
-#define BOARDNOTEXIST 1028
 #define INVALIDNETHOST 1029
 #define INVALIDIFC 1031
 #define INVALIDAIINPUTMODE 1032
@@ -64,11 +57,7 @@
 
 /* Function types (UlApi.EnumIOStatusFunctions). */
 #define AIFUNCTION 1
-#define AOFUNCTION 2
-#define DIFUNCTION 3
-#define DOFUNCTION 4
 #define CTRFUNCTION 5
-#define DAQIFUNCTION 6
 #define DAQOFUNCTION 7
 
 /* Background status values (UlApi.EnumBackgroundStatus). */
@@ -79,7 +68,6 @@
 #define DIGITALOUT 1
 #define DIGITALIN 2
 #define FIRSTPORTA 10
-#define AUXPORT 1
 
 /* Temperature sensor types (UlApi.TempSensorType). */
 #define SENSOR_THERMOCOUPLE 2
