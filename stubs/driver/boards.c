@@ -23,7 +23,8 @@ board g_boards[MAX_BOARDS];
 pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 static double g_loadTime;
 
-static const int kMultiTriggers[] = { 12, 13, 10, 11 }; /* TRIG_POS_EDGE, TRIG_NEG_EDGE, TRIG_HIGH, TRIG_LOW */
+/* TRIG_POS_EDGE, TRIG_NEG_EDGE, TRIG_HIGH, TRIG_LOW; analog: TRIGABOVE, TRIGBELOW, TRIG_RISING, TRIG_FALLING */
+static const int kMultiTriggers[] = { 12, 13, 10, 11, 0, 1, 14, 15 };
 
 static const board_model kModels[] = {
     {
@@ -62,7 +63,7 @@ static const board_model kModels[] = {
         .uniqueId = "7F0300C3", .nuid = 0x7F0300C3, .inInventory = 1,
         .serial = "7F0300C3", .firmware = "1.10", .fpgaFirmware = "1.02",
         .numAi = 8, .numTc = 0, .aiBits = 16, .aiMaxRate = 100000, .aiMaxThroughput = 100000, .aiHasPacer = 1,
-        .numAiTrigTypes = 4, .aiTrigTypes = kMultiTriggers,
+        .numAiTrigTypes = 8, .aiTrigTypes = kMultiTriggers,
         .numAo = 2, .aoBits = 16, .aoMaxRate = 1000, .aoHasPacer = 1, .aoFifoSize = 2048,
         .numPorts = 2, .bitsPerPort = 8, .digitalHasPacer = 0,
         .numCtr = 2, .ctrBits = 32, .ctrRate = { 1000, 2000 }, .ctrHasPacer = 0,

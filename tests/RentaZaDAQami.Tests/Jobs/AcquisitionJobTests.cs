@@ -277,21 +277,22 @@ namespace RentaZaDAQami.Tests.Jobs
             }
         }
 
-        // Job 15: the start-trigger list holds the triggers the board supports; a digital start
-        // trigger in a mode the trigger pane offers arms the AI scan, which then delivers data.
+        // Job 15: the start-trigger list holds the analog trigger of a board that lists analog
+        // trigger types; each mode the analog trigger pane offers (AnalogTriggerViewModel.SupportsMode)
+        // arms the AI scan through the driver's trigger, and the scan then delivers data.
         [Fact]
-        public void Triggers_DigitalStartInAnOfferedMode_Runs_AndABoardWithoutAnalogTriggerTypesOffersNone()
+        public void Triggers_EachAnalogModeThePaneOffersStartsTheScan()
         {
             var hal = NewHal();
             var device = Configure(hal, 46, info => info.Name == "SIM-MULTI");
             try
             {
-                Assert.DoesNotContain(hal.DeviceManager.AvailableStartTriggers, trigger => trigger is AnalogTrigger);
-                Assert.Empty(device.SupportedAnalogStartTriggerModes);
-                var digital = (DigitalTrigger)hal.DeviceManager.AvailableStartTriggers.First(trigger => trigger is DigitalTrigger);
-                Assert.Contains(DigitalTriggerMode.PositiveEdge, device.SupportedDigitalStartTriggerModes);
-                digital.SelectedMode = DigitalTriggerMode.PositiveEdge;
-                hal.DeviceManager.StartTrigger = digital;
+                var analog = (AnalogTrigger)hal.DeviceManager.AvailableStartTriggers.First(trigger => trigger is AnalogTrigger);
+                var offered = device.SupportedAnalogStartTriggerModes
+                    .Where(RentaZa.DAQami.ViewModels.ConfigPanel.Triggers.AnalogTriggerViewModel.SupportsMode).ToArray();
+                Assert.Equal<AnalogTriggerMode>(new[] { AnalogTriggerMode.TrigAbove, AnalogTriggerMode.TrigBelow, AnalogTriggerMode.TrigRising, AnalogTriggerMode.TrigFalling },
+                    offered);
+                hal.DeviceManager.StartTrigger = analog;
 
                 var ai = device.ChannelGroups[ChannelGroupType.AnalogIn];
                 ai.RequestedInputScanRate = 1000;
@@ -299,10 +300,15 @@ namespace RentaZaDAQami.Tests.Jobs
                 ai5.IsActive = true;
                 var values = Record(ai5);
                 StopAfterSamples(hal, 200, ChannelGroupType.AnalogIn);
+                foreach (AnalogTriggerMode mode in offered)
+                {
+                    analog.SelectedMode = mode;
+                    while (values.TryDequeue(out _)) { }
 
-                Run(hal, TimeSpan.Zero);
+                    Run(hal, TimeSpan.Zero);
 
-                Assert.Equal(200, values.Count);
+                    Assert.Equal(200, values.Count);
+                }
             }
             finally
             {

@@ -294,8 +294,8 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Triggers
             {
                 case AnalogTriggerMode.TrigAbove:
                 case AnalogTriggerMode.TrigBelow:
-                case AnalogTriggerMode.GateInWindow:
-                case AnalogTriggerMode.GateOutWindow:
+                case AnalogTriggerMode.TrigRising:
+                case AnalogTriggerMode.TrigFalling:
                     return true;
 
                 case AnalogTriggerMode.GatePosHys:
