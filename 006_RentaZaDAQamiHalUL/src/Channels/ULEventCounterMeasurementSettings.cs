@@ -60,7 +60,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// Static and shared by every instance. Callers get the array itself, so Add or Remove throws
     /// because the array has a fixed size.
     /// </summary>
-    private static IList<Units> _supportedUnits = new Units[] { Units.Ticks, Units.None };
+    private static IList<Units> _supportedUnits = new Units[] { Units.Ticks, Units.Custom };
 
 
     /// <summary>

@@ -33,7 +33,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// Shared across instances. Frequency units come first, and Ticks and Counts stay available as
     /// raw values.
     /// </summary>
-    private static IList<Units> _supportedUnits = new Units[] { Units.Hertz, Units.KiloHertz, Units.MegaHertz, Units.Ticks, Units.None };
+    private static IList<Units> _supportedUnits = new Units[] { Units.Hertz, Units.KiloHertz, Units.MegaHertz, Units.Ticks, Units.Custom };
 
     #endregion Instance Variables
 

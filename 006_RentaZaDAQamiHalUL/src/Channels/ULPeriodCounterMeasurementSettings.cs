@@ -29,7 +29,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// The time units are the same as the pulse and timing settings, but this is a separate array,
     /// so changing one does not change the others.
     /// </summary>
-    private static IList<Units> _supportedUnits = new Units[] { Units.Seconds, Units.MilliSeconds, Units.MicroSeconds, Units.Ticks, Units.None };
+    private static IList<Units> _supportedUnits = new Units[] { Units.Seconds, Units.MilliSeconds, Units.MicroSeconds, Units.Ticks, Units.Custom };
 
     #endregion
 

@@ -26,7 +26,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// <summary>
     /// The period and timing settings share these units. This class keeps its own static copy.
     /// </summary>
-    private static IList<Units> _supportedUnits = new Units[] { Units.Seconds, Units.MilliSeconds, Units.MicroSeconds, Units.Ticks, Units.None };
+    private static IList<Units> _supportedUnits = new Units[] { Units.Seconds, Units.MilliSeconds, Units.MicroSeconds, Units.Ticks, Units.Custom };
 
 
     /// <summary>

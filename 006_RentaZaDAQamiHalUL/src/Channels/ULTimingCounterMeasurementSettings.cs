@@ -32,7 +32,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     /// These are the only settings the class adds over the base. The timing counter has no gate
     /// function or range options.
     /// </summary>
-    private static IList<Units> _supportedUnits = new Units[] { Units.Seconds, Units.MilliSeconds, Units.MicroSeconds, Units.Ticks, Units.None };
+    private static IList<Units> _supportedUnits = new Units[] { Units.Seconds, Units.MilliSeconds, Units.MicroSeconds, Units.Ticks, Units.Custom };
 
     #region Constructor
 

@@ -170,10 +170,11 @@ namespace RentaZaDAQami.Tests.Jobs
             return value[0];
         }
 
-        // Job 12: the counter pane offers the counter's measurement modes and writes the selected
-        // mode's settings (here custom units) into the HAL channel.
+        // Job 12: the counter pane offers the counter's measurement modes, and the units list of a
+        // mode holds the custom entry (CounterModeVmBase offers it only for Units.Custom); a unit
+        // typed there is written into the HAL channel as custom units, which scale the counts.
         [Fact]
-        public void CounterInput_APlainCounterOffersEventsOnly_AndItsCustomUnitsScaleTheCounts()
+        public void CounterInput_APlainCounterOffersEventsOnly_AndACustomUnitScalesTheCounts()
         {
             var hal = NewHal();
             var device = ConfigureSimulated(hal, 43);
@@ -184,8 +185,9 @@ namespace RentaZaDAQami.Tests.Jobs
                 var counter0 = (ULCiChannel)ci.First();
                 Assert.Equal(new[] { CounterMeasurementSubType.Events }, counter0.SupportedCounterMeasurementSubTypes);
                 counter0.SelectedCounterMeasurementSubType = CounterMeasurementSubType.Events;
-                var settings = counter0.EventCounterMeasurementSettings;
-                Assert.Same(settings, counter0.SelectedCounterMeasurementSettings);
+                var settings = counter0.SelectedCounterMeasurementSettings;
+                Assert.Contains(Units.Custom, settings.SupportedUnits);
+                // What CounterModeVmBase.SelectedUnits writes for the item the pane makes of a typed unit.
                 settings.SelectedUnits = Units.Custom;
                 settings.CustomSlope = 0.001;   // counts (1 kHz on counter 0) to seconds
                 settings.CustomIntercept = 0;

@@ -174,7 +174,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
 
         /// <summary>
         /// Returns the first UnitsItem named value from any channel's supported units, searching
-        /// channels in list order; if none matches, a new item with Units.None and that name is
+        /// channels in list order; if none matches, a new item with Units.Custom and that name is
         /// made, so the result is never null.
         /// </summary>
         public object CreateCustomUnitsItem(string value)
@@ -196,7 +196,7 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
             
             if (unitsItem == null)
             {
-                unitsItem = new UnitsItem(Units.None);
+                unitsItem = new UnitsItem(Units.Custom);
                 unitsItem.Name = value;
             }
             
