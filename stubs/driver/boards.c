@@ -8,8 +8,9 @@
  *   board 1: product id 0x7F01, the composite in/out board.
  * USB inventory: the composite board 0x7F01, the multifunction board 0x7F03 (AI, AO with a
  * pacer, digital, counters, a timer output) and the thermocouple board 0x7F02. The network
- * board 0x7F04 answers cbGetNetDeviceDescriptor for localhost only. Product id 45 is never
- * listed; it is created from the descriptor the program makes for a simulated device.
+ * board 0x7F04 is the Ethernet inventory and answers cbGetNetDeviceDescriptor for localhost
+ * only. Product id 45 is never listed; it is created from the descriptor the program makes
+ * for a simulated device.
  */
 #define _GNU_SOURCE
 #include <stdio.h>
@@ -71,7 +72,7 @@ static const board_model kModels[] = {
     },
     {
         .productName = "SIM-NET", .productId = 0x7F04, .interfaceType = ETHERNET_IFC,
-        .uniqueId = "7F0400D4", .nuid = 0x7F0400D4, .inInventory = 0,
+        .uniqueId = "7F0400D4", .nuid = 0x7F0400D4, .inInventory = 1,
         .serial = "7F0400D4", .firmware = "1.00", .fpgaFirmware = "",
         .numAi = 4, .numTc = 0, .aiBits = 16, .aiMaxRate = 50000, .aiMaxThroughput = 50000, .aiHasPacer = 1,
         .numAiTrigTypes = 0, .aiTrigTypes = NULL,

@@ -102,7 +102,7 @@ typedef struct {
     uint32_t interfaceType;
     const char *uniqueId;  /* of the one unit listed in the inventory, or NULL */
     int64_t nuid;
-    int inInventory;       /* listed by cbGetDaqDeviceInventory (USB boards) */
+    int inInventory;       /* listed by cbGetDaqDeviceInventory (USB and network boards) */
     const char *serial;
     const char *firmware;  /* main firmware version */
     const char *fpgaFirmware; /* "" when the board has no FPGA */
