@@ -8,8 +8,9 @@
  *   board 1: product id 0x7F01, the composite in/out board.
  * USB inventory: the composite board 0x7F01, the multifunction board 0x7F03 (AI, AO with a
  * pacer, digital, counters, a timer output) and the thermocouple board 0x7F02. The network
- * board 0x7F04 answers cbGetNetDeviceDescriptor for localhost only. Product id 45 is never
- * listed; it is created from the descriptor the program makes for a simulated device.
+ * board 0x7F04 is the Ethernet inventory and answers cbGetNetDeviceDescriptor for localhost
+ * only. Product id 45 is never listed; it is created from the descriptor the program makes
+ * for a simulated device.
  */
 #define _GNU_SOURCE
 #include <stdio.h>
@@ -23,7 +24,8 @@ board g_boards[MAX_BOARDS];
 pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 static double g_loadTime;
 
-static const int kMultiTriggers[] = { 12, 13, 10, 11 }; /* TRIG_POS_EDGE, TRIG_NEG_EDGE, TRIG_HIGH, TRIG_LOW */
+/* TRIG_POS_EDGE, TRIG_NEG_EDGE, TRIG_HIGH, TRIG_LOW; analog: TRIGABOVE, TRIGBELOW, TRIG_RISING, TRIG_FALLING */
+static const int kMultiTriggers[] = { 12, 13, 10, 11, 0, 1, 14, 15 };
 
 static const board_model kModels[] = {
     {
@@ -62,7 +64,7 @@ static const board_model kModels[] = {
         .uniqueId = "7F0300C3", .nuid = 0x7F0300C3, .inInventory = 1,
         .serial = "7F0300C3", .firmware = "1.10", .fpgaFirmware = "1.02",
         .numAi = 8, .numTc = 0, .aiBits = 16, .aiMaxRate = 100000, .aiMaxThroughput = 100000, .aiHasPacer = 1,
-        .numAiTrigTypes = 4, .aiTrigTypes = kMultiTriggers,
+        .numAiTrigTypes = 8, .aiTrigTypes = kMultiTriggers,
         .numAo = 2, .aoBits = 16, .aoMaxRate = 1000, .aoHasPacer = 1, .aoFifoSize = 2048,
         .numPorts = 2, .bitsPerPort = 8, .digitalHasPacer = 0,
         .numCtr = 2, .ctrBits = 32, .ctrRate = { 1000, 2000 }, .ctrHasPacer = 0,
@@ -70,7 +72,7 @@ static const board_model kModels[] = {
     },
     {
         .productName = "SIM-NET", .productId = 0x7F04, .interfaceType = ETHERNET_IFC,
-        .uniqueId = "7F0400D4", .nuid = 0x7F0400D4, .inInventory = 0,
+        .uniqueId = "7F0400D4", .nuid = 0x7F0400D4, .inInventory = 1,
         .serial = "7F0400D4", .firmware = "1.00", .fpgaFirmware = "",
         .numAi = 4, .numTc = 0, .aiBits = 16, .aiMaxRate = 50000, .aiMaxThroughput = 50000, .aiHasPacer = 1,
         .numAiTrigTypes = 0, .aiTrigTypes = NULL,
@@ -243,7 +245,7 @@ EXPORT int cbGetNetDeviceDescriptor(const char *Host, int Port, DaqDeviceDescrip
         return BADPOINTER;
     if (Host == NULL || Host[0] == '\0')
         return INVALIDNETHOST;
-    if (strcasecmp(Host, "localhost") != 0 && strcmp(Host, "127.0.0.1") != 0)
+    if (strcasecmp(Host, "localhost") != 0)
         return NETDEVNOTFOUND;
     fill_descriptor(DeviceDescriptor, sim_find_model(NET_MODEL_PID));
     return NOERRORS;

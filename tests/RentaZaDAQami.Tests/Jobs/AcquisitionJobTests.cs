@@ -43,8 +43,8 @@ namespace RentaZaDAQami.Tests.Jobs
             }
         }
 
-        // Job 9: the Active check box of a port row (or of one bit) sets IsActive on the HAL
-        // channel; the channel models follow the HAL's IsActiveChanged.
+        // Job 9: the Active check box of a bit's row sets IsActive on the HAL channel; the port
+        // is active while one of its bits is, and the channel models follow IsActiveChanged.
         [Fact]
         public void ChannelsTab_EnablingAPortEnablesItsBits_AndThePortStaysOnWhileABitIsOn()
         {
@@ -159,10 +159,11 @@ namespace RentaZaDAQami.Tests.Jobs
             }
         }
 
-        // Job 12: the counter pane offers the counter's measurement modes and writes the selected
-        // mode's settings (here custom units) into the HAL channel.
+        // Job 12: the counter pane offers the counter's measurement modes, and the units list of a
+        // mode holds the custom entry (CounterModeVmBase offers it only for Units.Custom); a unit
+        // typed there is written into the HAL channel as custom units, which scale the counts.
         [Fact]
-        public void CounterInput_APlainCounterOffersEventsOnly_AndItsCustomUnitsScaleTheCounts()
+        public void CounterInput_APlainCounterOffersEventsOnly_AndACustomUnitScalesTheCounts()
         {
             var hal = NewHal();
             var device = ConfigureSimulated(hal, 43);
@@ -173,8 +174,9 @@ namespace RentaZaDAQami.Tests.Jobs
                 var counter0 = (ULCiChannel)ci.First();
                 Assert.Equal(new[] { CounterMeasurementSubType.Events }, counter0.SupportedCounterMeasurementSubTypes);
                 counter0.SelectedCounterMeasurementSubType = CounterMeasurementSubType.Events;
-                var settings = counter0.EventCounterMeasurementSettings;
-                Assert.Same(settings, counter0.SelectedCounterMeasurementSettings);
+                var settings = counter0.SelectedCounterMeasurementSettings;
+                Assert.Contains(Units.Custom, settings.SupportedUnits);
+                // What CounterModeVmBase.SelectedUnits writes for the item the pane makes of a typed unit.
                 settings.SelectedUnits = Units.Custom;
                 settings.CustomSlope = 0.001;   // counts (1 kHz on counter 0) to seconds
                 settings.CustomIntercept = 0;
@@ -266,21 +268,22 @@ namespace RentaZaDAQami.Tests.Jobs
             }
         }
 
-        // Job 15: the start-trigger list holds the triggers the board supports; a digital start
-        // trigger in a mode the trigger pane offers arms the AI scan, which then delivers data.
+        // Job 15: the start-trigger list holds the analog trigger of a board that lists analog
+        // trigger types; each mode the analog trigger pane offers (AnalogTriggerViewModel.SupportsMode)
+        // arms the AI scan through the driver's trigger, and the scan then delivers data.
         [Fact]
-        public void Triggers_DigitalStartInAnOfferedMode_Runs_AndABoardWithoutAnalogTriggerTypesOffersNone()
+        public void Triggers_EachAnalogModeThePaneOffersStartsTheScan()
         {
             var hal = NewHal();
             var device = Configure(hal, 46, info => info.Name == "SIM-MULTI");
             try
             {
-                Assert.DoesNotContain(hal.DeviceManager.AvailableStartTriggers, trigger => trigger is AnalogTrigger);
-                Assert.Empty(device.SupportedAnalogStartTriggerModes);
-                var digital = (DigitalTrigger)hal.DeviceManager.AvailableStartTriggers.First(trigger => trigger is DigitalTrigger);
-                Assert.Contains(DigitalTriggerMode.PositiveEdge, device.SupportedDigitalStartTriggerModes);
-                digital.SelectedMode = DigitalTriggerMode.PositiveEdge;
-                hal.DeviceManager.StartTrigger = digital;
+                var analog = (AnalogTrigger)hal.DeviceManager.AvailableStartTriggers.First(trigger => trigger is AnalogTrigger);
+                var offered = device.SupportedAnalogStartTriggerModes
+                    .Where(RentaZa.DAQami.ViewModels.ConfigPanel.Triggers.AnalogTriggerViewModel.SupportsMode).ToArray();
+                Assert.Equal<AnalogTriggerMode>(new[] { AnalogTriggerMode.TrigAbove, AnalogTriggerMode.TrigBelow, AnalogTriggerMode.TrigRising, AnalogTriggerMode.TrigFalling },
+                    offered);
+                hal.DeviceManager.StartTrigger = analog;
 
                 var ai = device.ChannelGroups[ChannelGroupType.AnalogIn];
                 ai.RequestedInputScanRate = 1000;
@@ -288,10 +291,15 @@ namespace RentaZaDAQami.Tests.Jobs
                 ai5.IsActive = true;
                 var values = Record(ai5);
                 StopAfterSamples(hal, 200, ChannelGroupType.AnalogIn);
+                foreach (AnalogTriggerMode mode in offered)
+                {
+                    analog.SelectedMode = mode;
+                    while (values.TryDequeue(out _)) { }
 
-                Run(hal, TimeSpan.Zero);
+                    Run(hal, TimeSpan.Zero);
 
-                Assert.Equal(200, values.Count);
+                    Assert.Equal(200, values.Count);
+                }
             }
             finally
             {
