@@ -177,6 +177,8 @@ namespace RentaZa.DAQami.ViewModels.Displays
             // The title-bar cursor buttons switch the cursors on and off.
             EnableCursorACommand = new DelegateCommand(obj => CursorA.Checked = !CursorA.Checked);
             EnableCursorBCommand = new DelegateCommand(obj => CursorB.Checked = !CursorB.Checked);
+            CursorA.PropertyChanged += OnCursorPropertyChanged;
+            CursorB.PropertyChanged += OnCursorPropertyChanged;
 
             // The Elapsed handler is attached through a weak event manager, so the timer does not
             // keep this model alive.
@@ -203,6 +205,30 @@ namespace RentaZa.DAQami.ViewModels.Displays
             {
                 return _cursorDeltaLabel;
             }
+        }
+
+        /// <summary>
+        /// The X distance from cursor A to cursor B, formatted as the cursor readouts are (a time
+        /// span in the absolute-time mode).
+        /// </summary>
+        public string CursorDelta
+        {
+            get
+            {
+                var formatter = new CursorXAxisFormatter
+                {
+                    Value = CursorB.X - CursorA.X,
+                    XAxisDisplayMode = XAxis.DisplayMode == XAxisDisplayModes.AbsoluteTime ? XAxisDisplayModes.RelativeTime : XAxis.DisplayMode,
+                    Precision = XAxis.Precision,
+                    SelectedChannel = SelectedTrace
+                };
+                return formatter.Format(formatter.Value, null);
+            }
+        }
+
+        private void OnCursorPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            this.OnPropertyChanged(() => CursorDelta);
         }
 
         private void UpdateCursorsEnabled()

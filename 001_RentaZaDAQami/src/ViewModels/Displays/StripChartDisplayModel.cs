@@ -212,6 +212,8 @@ namespace RentaZa.DAQami.ViewModels.Displays
             // Fit the span to the recorded data's length. CanZoomFitX requires the data maximum to
             // be above zero, so the span is never fitted from empty data.
             ZoomLevelVm.CurrentZoomLevel = GetDataRangeMaxSeconds() - GetDataRangeMinSeconds();
+            UpdateScrollBarMinMax();
+            _isDirty = true;
         }
 
         protected override Range<double> GetDisplayRange()
