@@ -118,6 +118,25 @@ namespace RentaZa.DAQami.Views.Displays
             e.Handled = true;
         }
 
+        /// <summary>
+        /// Auto-sizing rows share their width out among their displays.
+        /// </summary>
+        private void OnRowSizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            if (e.WidthChanged)
+            {
+                ((DisplayRowViewModel)((FrameworkElement)sender).DataContext).UpdateAutoSize(e.NewSize.Width);
+            }
+        }
+
+        /// <summary>
+        /// A display resized by hand keeps its width: its row stops auto-sizing.
+        /// </summary>
+        private void OnDisplayManualResize(object sender, System.EventArgs e)
+        {
+            ((DisplayRowViewModel)ControlFinder.FindParent<ListBox>((DisplayContainer)sender).DataContext).IsAutoSizing = false;
+        }
+
         private static bool HasFormat(object data, System.Type type)
         {
             return DragDropPayloadManager.GetFormats(data, true).Contains(type.FullName);
