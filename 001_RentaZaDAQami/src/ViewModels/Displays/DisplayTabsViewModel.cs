@@ -61,11 +61,11 @@ namespace RentaZa.DAQami.ViewModels.Displays
                 }, System.Windows.Threading.DispatcherPriority.Send);
             }
 
-            // Restore selected tab
-            SelectedTab = properties.GetValue<DisplayPanelViewModel>(SerializerKeys.SelectedTab);
-
             // init
             Init();
+
+            // Restore selected tab (after Init: the setter re-queries the move commands)
+            SelectedTab = properties.GetValue<DisplayPanelViewModel>(SerializerKeys.SelectedTab);
         }
 
         /// <summary>
@@ -314,6 +314,8 @@ namespace RentaZa.DAQami.ViewModels.Displays
                 {
                     _selectedTab = value;
                     OnPropertyChanged("SelectedTab");
+                    _moveTabLeftCommand.InvalidateCanExecute();
+                    _moveTabRightCommand.InvalidateCanExecute();
                 }
             }
         }
