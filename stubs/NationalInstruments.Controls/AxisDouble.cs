@@ -1,10 +1,8 @@
 // Stand-in for NationalInstruments.Controls.AxisDouble (National Instruments Measurement Studio):
-// a numeric graph axis. The graph shows the first visible horizontal axis below the plot area and
-// the first visible vertical axis at its left; other axes only scale the plots mapped to them.
-using System;
+// a numeric graph axis. The graph shows its first horizontal axis below the plot area and its first
+// vertical axis, which scales every series, at its left.
 using System.Windows;
 using System.Windows.Controls;
-using NationalInstruments.Controls.Primitives;
 
 namespace NationalInstruments.Controls
 {
@@ -51,35 +49,10 @@ namespace NationalInstruments.Controls
             DependencyProperty.Register("Label", typeof(object), typeof(AxisDouble), new PropertyMetadata(null));
 
         /// <summary>
-        /// Collapsed hides the whole axis (ticks, values, title); the axis still scales its plots.
-        /// </summary>
-        public static readonly DependencyProperty VisibilityProperty =
-            DependencyProperty.Register("Visibility", typeof(Visibility), typeof(AxisDouble), new PropertyMetadata(Visibility.Visible));
-
-        /// <summary>
-        /// Hides only the numbers at the ticks.
-        /// </summary>
-        public static readonly DependencyProperty ValueVisibilityProperty =
-            DependencyProperty.Register("ValueVisibility", typeof(Visibility), typeof(AxisDouble), new PropertyMetadata(Visibility.Visible));
-
-        /// <summary>
         /// Draws a grid line across the plot area at each major division.
         /// </summary>
         public static readonly DependencyProperty ShowMajorGridLinesProperty =
             DependencyProperty.Register("ShowMajorGridLines", typeof(bool), typeof(AxisDouble), new PropertyMetadata(false));
-
-        /// <summary>
-        /// Formats the numbers at the ticks; null gives the value with up to five significant digits.
-        /// </summary>
-        public static readonly DependencyProperty ValueFormatterProperty =
-            DependencyProperty.Register("ValueFormatter", typeof(GeneralValueFormatter), typeof(AxisDouble), new PropertyMetadata(null));
-
-        /// <summary>
-        /// For a vertical axis: plots made from Graph.PlotsSource items of this type (or a derived
-        /// one) use this axis. Null: the axis takes the plots no other axis claims.
-        /// </summary>
-        public static readonly DependencyProperty PlotItemTypeProperty =
-            DependencyProperty.Register("PlotItemType", typeof(Type), typeof(AxisDouble), new PropertyMetadata(null));
 
         public Orientation Orientation
         {
@@ -123,34 +96,10 @@ namespace NationalInstruments.Controls
             set { SetValue(LabelProperty, value); }
         }
 
-        public Visibility Visibility
-        {
-            get { return (Visibility)GetValue(VisibilityProperty); }
-            set { SetValue(VisibilityProperty, value); }
-        }
-
-        public Visibility ValueVisibility
-        {
-            get { return (Visibility)GetValue(ValueVisibilityProperty); }
-            set { SetValue(ValueVisibilityProperty, value); }
-        }
-
         public bool ShowMajorGridLines
         {
             get { return (bool)GetValue(ShowMajorGridLinesProperty); }
             set { SetValue(ShowMajorGridLinesProperty, value); }
-        }
-
-        public GeneralValueFormatter ValueFormatter
-        {
-            get { return (GeneralValueFormatter)GetValue(ValueFormatterProperty); }
-            set { SetValue(ValueFormatterProperty, value); }
-        }
-
-        public Type PlotItemType
-        {
-            get { return (Type)GetValue(PlotItemTypeProperty); }
-            set { SetValue(PlotItemTypeProperty, value); }
         }
 
         /// <summary>
@@ -163,10 +112,7 @@ namespace NationalInstruments.Controls
 
         internal string FormatValue(double value)
         {
-            GeneralValueFormatter formatter = ValueFormatter;
-            return formatter != null
-                ? formatter.Format(value, new ValuePresenterArgs())
-                : value.ToString("G5", System.Globalization.CultureInfo.CurrentCulture);
+            return value.ToString("G5", System.Globalization.CultureInfo.CurrentCulture);
         }
 
         protected override Freezable CreateInstanceCore()

@@ -1,7 +1,7 @@
 // Stand-in for NationalInstruments.Controls.Cursor (National Instruments Measurement Studio): a
 // graph cursor, placed in Graph.Children. It draws a vertical line at X with a marker at (X, Y)
 // and, optionally, its X and Y readouts; dragging it with the left button moves X within the
-// visible range and sets Y to the value of plot PlotIndex there.
+// visible range and sets Y to the value of the first series there.
 using System;
 using System.Globalization;
 using System.Windows;
@@ -23,18 +23,6 @@ namespace NationalInstruments.Controls
             DependencyProperty.Register("Y", typeof(double), typeof(Cursor),
                 new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnPositionPropertyChanged));
 
-        public static readonly DependencyProperty StrokeProperty =
-            DependencyProperty.Register("Stroke", typeof(Brush), typeof(Cursor),
-                new FrameworkPropertyMetadata(Brushes.Black, FrameworkPropertyMetadataOptions.AffectsRender));
-
-        /// <summary>
-        /// Index of the plot (series) whose value becomes Y while the cursor is dragged, and whose
-        /// vertical axis places the marker.
-        /// </summary>
-        public static readonly DependencyProperty PlotIndexProperty =
-            DependencyProperty.Register("PlotIndex", typeof(int), typeof(Cursor),
-                new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsRender));
-
         public static readonly DependencyProperty XValueFormatterProperty =
             DependencyProperty.Register("XValueFormatter", typeof(GeneralValueFormatter), typeof(Cursor),
                 new FrameworkPropertyMetadata(null, OnFormatterChanged));
@@ -42,13 +30,6 @@ namespace NationalInstruments.Controls
         public static readonly DependencyProperty YValueFormatterProperty =
             DependencyProperty.Register("YValueFormatter", typeof(GeneralValueFormatter), typeof(Cursor),
                 new FrameworkPropertyMetadata(null, OnFormatterChanged));
-
-        /// <summary>
-        /// Shows the X and Y readouts beside the line (formatted by the value formatters).
-        /// </summary>
-        public static readonly DependencyProperty LabelVisibilityProperty =
-            DependencyProperty.Register("LabelVisibility", typeof(Visibility), typeof(Cursor),
-                new FrameworkPropertyMetadata(Visibility.Visible, FrameworkPropertyMetadataOptions.AffectsRender));
 
         /// <summary>
         /// Raised when X or Y changes, and when the graph's ranges change (which moves the cursor on
@@ -68,18 +49,6 @@ namespace NationalInstruments.Controls
             set { SetValue(YProperty, value); }
         }
 
-        public Brush Stroke
-        {
-            get { return (Brush)GetValue(StrokeProperty); }
-            set { SetValue(StrokeProperty, value); }
-        }
-
-        public int PlotIndex
-        {
-            get { return (int)GetValue(PlotIndexProperty); }
-            set { SetValue(PlotIndexProperty, value); }
-        }
-
         public GeneralValueFormatter XValueFormatter
         {
             get { return (GeneralValueFormatter)GetValue(XValueFormatterProperty); }
@@ -90,12 +59,6 @@ namespace NationalInstruments.Controls
         {
             get { return (GeneralValueFormatter)GetValue(YValueFormatterProperty); }
             set { SetValue(YValueFormatterProperty, value); }
-        }
-
-        public Visibility LabelVisibility
-        {
-            get { return (Visibility)GetValue(LabelVisibilityProperty); }
-            set { SetValue(LabelVisibilityProperty, value); }
         }
 
         /// <summary>
@@ -112,7 +75,7 @@ namespace NationalInstruments.Controls
             }
 
             Range<double> xRange = graph.GetHorizontalRange();
-            Range<double> yRange = graph.GetVerticalRange(PlotIndex);
+            Range<double> yRange = graph.GetVerticalRange(0);
             double xSpan = xRange.Maximum - xRange.Minimum;
             double ySpan = yRange.Maximum - yRange.Minimum;
             return new Point(
@@ -181,7 +144,7 @@ namespace NationalInstruments.Controls
 
             double x = relative.X * ActualWidth;
             double y = relative.Y * ActualHeight;
-            Pen pen = new Pen(Stroke ?? Brushes.Black, 1);
+            Pen pen = new Pen(Brushes.Black, 1);
 
             // A transparent strip around the line is what the mouse can grab.
             dc.DrawRectangle(Brushes.Transparent, null, new Rect(x - HitHalfWidth, 0, 2 * HitHalfWidth, ActualHeight));
@@ -191,17 +154,14 @@ namespace NationalInstruments.Controls
                 dc.DrawEllipse(null, pen, new Point(x, y), 3, 3);
             }
 
-            if (LabelVisibility == Visibility.Visible)
-            {
-                string text = Format(XValueFormatter, X) + Environment.NewLine + Format(YValueFormatter, Y);
-                FormattedText label = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
-                    new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), FontSize, Stroke ?? Brushes.Black,
-                    VisualTreeHelper.GetDpi(this).PixelsPerDip);
-                double left = x + HitHalfWidth + label.Width <= ActualWidth ? x + HitHalfWidth : x - HitHalfWidth - label.Width;
-                Rect box = new Rect(left - 2, 2, label.Width + 4, label.Height);
-                dc.DrawRectangle(new SolidColorBrush(Color.FromArgb(0xC0, 0xFF, 0xFF, 0xFF)), null, box);
-                dc.DrawText(label, new Point(left, 2));
-            }
+            string text = Format(XValueFormatter, X) + Environment.NewLine + Format(YValueFormatter, Y);
+            FormattedText label = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
+                new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), FontSize, Brushes.Black,
+                VisualTreeHelper.GetDpi(this).PixelsPerDip);
+            double left = x + HitHalfWidth + label.Width <= ActualWidth ? x + HitHalfWidth : x - HitHalfWidth - label.Width;
+            Rect box = new Rect(left - 2, 2, label.Width + 4, label.Height);
+            dc.DrawRectangle(new SolidColorBrush(Color.FromArgb(0xC0, 0xFF, 0xFF, 0xFF)), null, box);
+            dc.DrawText(label, new Point(left, 2));
         }
 
         private static string Format(GeneralValueFormatter formatter, double value)
@@ -234,7 +194,7 @@ namespace NationalInstruments.Controls
             double x = xRange.Minimum + fraction * (xRange.Maximum - xRange.Minimum);
             SetCurrentValue(XProperty, x);
 
-            double y = graph.ValueAt(PlotIndex, x);
+            double y = graph.ValueAt(0, x);
             if (!double.IsNaN(y))
             {
                 SetCurrentValue(YProperty, y);

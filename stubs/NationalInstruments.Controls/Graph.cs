@@ -1,9 +1,8 @@
 // Stand-in for NationalInstruments.Controls.Graph (National Instruments Measurement Studio): a
 // plain WPF graph. DataSource holds the series (a list of point lists, or one point list); each
 // series is drawn as a polyline in the plot area (a CartesianPlotArea named "PART_PlotArea"),
-// scaled by the axes in Axes, and styled by Plots (or, for series without a Plot, by the item of
-// PlotsSource at the same index). Children (cursors and other overlays) are placed over the plot
-// area.
+// scaled by the axes in Axes, in the stroke of the item of PlotsSource at the same index. Children
+// (cursors and other overlays) are placed over the plot area.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,12 +35,8 @@ namespace NationalInstruments.Controls
         public static readonly DependencyProperty AxesProperty =
             DependencyProperty.Register("Axes", typeof(FreezableCollection<AxisDouble>), typeof(Graph), new PropertyMetadata(null, OnCollectionChanged));
 
-        public static readonly DependencyProperty PlotsProperty =
-            DependencyProperty.Register("Plots", typeof(FreezableCollection<Plot>), typeof(Graph), new PropertyMetadata(null, OnCollectionChanged));
-
         /// <summary>
-        /// One item per series (e.g. the channels shown); supplies the stroke (PlotStrokePath) and
-        /// the vertical axis (AxisDouble.PlotItemType) of series that have no Plot of their own.
+        /// One item per series (e.g. the channels shown); supplies the stroke (PlotStrokePath).
         /// </summary>
         public static readonly DependencyProperty PlotsSourceProperty =
             DependencyProperty.Register("PlotsSource", typeof(IEnumerable), typeof(Graph), new PropertyMetadata(null, OnPlotsSourceChanged));
@@ -51,9 +46,6 @@ namespace NationalInstruments.Controls
         /// </summary>
         public static readonly DependencyProperty PlotStrokePathProperty =
             DependencyProperty.Register("PlotStrokePath", typeof(string), typeof(Graph), new PropertyMetadata(null, OnDataChanged));
-
-        public static readonly DependencyProperty PlotAreaBackgroundProperty =
-            DependencyProperty.Register("PlotAreaBackground", typeof(Brush), typeof(Graph), new PropertyMetadata(Brushes.White));
 
         private readonly Border _root;
         private readonly CartesianPlotArea _plotArea;
@@ -66,10 +58,8 @@ namespace NationalInstruments.Controls
         public Graph()
         {
             SetValue(AxesProperty, new FreezableCollection<AxisDouble>());
-            SetValue(PlotsProperty, new FreezableCollection<Plot>());
 
-            _plotArea = new CartesianPlotArea(this) { Name = "PART_PlotArea", ClipToBounds = true };
-            _plotArea.SetBinding(Panel.BackgroundProperty, new Binding("PlotAreaBackground") { Source = this });
+            _plotArea = new CartesianPlotArea(this) { Name = "PART_PlotArea", ClipToBounds = true, Background = Brushes.White };
             _verticalPanel = new AxisPanel(this, Orientation.Vertical);
             _horizontalPanel = new AxisPanel(this, Orientation.Horizontal);
 
@@ -107,11 +97,6 @@ namespace NationalInstruments.Controls
             get { return (FreezableCollection<AxisDouble>)GetValue(AxesProperty); }
         }
 
-        public FreezableCollection<Plot> Plots
-        {
-            get { return (FreezableCollection<Plot>)GetValue(PlotsProperty); }
-        }
-
         public IEnumerable PlotsSource
         {
             get { return (IEnumerable)GetValue(PlotsSourceProperty); }
@@ -122,12 +107,6 @@ namespace NationalInstruments.Controls
         {
             get { return (string)GetValue(PlotStrokePathProperty); }
             set { SetValue(PlotStrokePathProperty, value); }
-        }
-
-        public Brush PlotAreaBackground
-        {
-            get { return (Brush)GetValue(PlotAreaBackgroundProperty); }
-            set { SetValue(PlotAreaBackgroundProperty, value); }
         }
 
         /// <summary>
@@ -229,19 +208,19 @@ namespace NationalInstruments.Controls
             Freezable oldValue = e.OldValue as Freezable;
             if (oldValue != null)
             {
-                oldValue.Changed -= graph.OnAxesOrPlotsChanged;
+                oldValue.Changed -= graph.OnAxesChanged;
             }
 
             Freezable newValue = e.NewValue as Freezable;
             if (newValue != null)
             {
-                newValue.Changed += graph.OnAxesOrPlotsChanged;
+                newValue.Changed += graph.OnAxesChanged;
             }
 
             graph.Refresh();
         }
 
-        private void OnAxesOrPlotsChanged(object sender, EventArgs e)
+        private void OnAxesChanged(object sender, EventArgs e)
         {
             Refresh();
         }
@@ -369,15 +348,15 @@ namespace NationalInstruments.Controls
                 }
 
                 bool horizontal = axis.Orientation == Orientation.Horizontal;
+                if (!horizontal && axis != VerticalAxis)
+                {
+                    continue;
+                }
+
                 double min = double.PositiveInfinity;
                 double max = double.NegativeInfinity;
                 for (int i = 0; i < _series.Count; i++)
                 {
-                    if (!horizontal && GetVerticalAxis(i) != axis)
-                    {
-                        continue;
-                    }
-
                     foreach (Point point in _series[i])
                     {
                         double value = horizontal ? point.X : point.Y;
@@ -444,36 +423,11 @@ namespace NationalInstruments.Controls
         }
 
         /// <summary>
-        /// The vertical axis shown at the left: the first visible one.
+        /// The vertical axis shown at the left, which scales every series: the first one.
         /// </summary>
-        internal AxisDouble ShownVerticalAxis
+        internal AxisDouble VerticalAxis
         {
-            get
-            {
-                return Axes.FirstOrDefault(axis => axis.Orientation == Orientation.Vertical && axis.Visibility == Visibility.Visible);
-            }
-        }
-
-        internal AxisDouble GetVerticalAxis(int seriesIndex)
-        {
-            FreezableCollection<Plot> plots = Plots;
-            if (seriesIndex < plots.Count && plots[seriesIndex].VerticalAxis != null)
-            {
-                return plots[seriesIndex].VerticalAxis;
-            }
-
-            List<AxisDouble> verticals = Axes.Where(axis => axis.Orientation == Orientation.Vertical).ToList();
-            object item = GetPlotItem(seriesIndex);
-            if (item != null)
-            {
-                AxisDouble claimed = verticals.FirstOrDefault(axis => axis.PlotItemType != null && axis.PlotItemType.IsInstanceOfType(item));
-                if (claimed != null)
-                {
-                    return claimed;
-                }
-            }
-
-            return verticals.FirstOrDefault(axis => axis.PlotItemType == null) ?? verticals.FirstOrDefault();
+            get { return Axes.FirstOrDefault(axis => axis.Orientation == Orientation.Vertical); }
         }
 
         internal Range<double> GetHorizontalRange()
@@ -484,7 +438,7 @@ namespace NationalInstruments.Controls
 
         internal Range<double> GetVerticalRange(int seriesIndex)
         {
-            AxisDouble axis = GetVerticalAxis(seriesIndex);
+            AxisDouble axis = VerticalAxis;
             return axis != null && axis.Range != null ? axis.Range : DataRange(false, seriesIndex);
         }
 
@@ -510,21 +464,8 @@ namespace NationalInstruments.Controls
 
         internal Pen GetPen(int seriesIndex)
         {
-            Brush stroke = null;
-            double thickness = 1;
-            FreezableCollection<Plot> plots = Plots;
-            if (seriesIndex < plots.Count)
-            {
-                stroke = plots[seriesIndex].Stroke;
-                thickness = plots[seriesIndex].StrokeThickness;
-            }
-
-            if (stroke == null)
-            {
-                stroke = ReadItemStroke(GetPlotItem(seriesIndex));
-            }
-
-            return new Pen(stroke ?? Palette[seriesIndex % Palette.Length], thickness);
+            Brush stroke = ReadItemStroke(GetPlotItem(seriesIndex));
+            return new Pen(stroke ?? Palette[seriesIndex % Palette.Length], 1);
         }
 
         /// <summary>

@@ -25,25 +25,22 @@ namespace NationalInstruments.Controls.Primitives
 
         private AxisDouble Axis
         {
-            get { return _orientation == Orientation.Horizontal ? _graph.HorizontalAxis : _graph.ShownVerticalAxis; }
+            get { return _orientation == Orientation.Horizontal ? _graph.HorizontalAxis : _graph.VerticalAxis; }
         }
 
         protected override Size MeasureOverride(Size availableSize)
         {
             AxisDouble axis = Axis;
-            if (axis == null || axis.Visibility != Visibility.Visible)
+            if (axis == null)
             {
                 return new Size(0, 0);
             }
 
             double valueExtent = 0;
-            if (axis.ValueVisibility == Visibility.Visible)
+            foreach (double value in TickValues(axis))
             {
-                foreach (double value in TickValues(axis))
-                {
-                    FormattedText text = MakeText(axis.FormatValue(value));
-                    valueExtent = Math.Max(valueExtent, _orientation == Orientation.Horizontal ? text.Height : text.Width);
-                }
+                FormattedText text = MakeText(axis.FormatValue(value));
+                valueExtent = Math.Max(valueExtent, _orientation == Orientation.Horizontal ? text.Height : text.Width);
             }
 
             double titleExtent = axis.Label != null ? MakeText(axis.Label.ToString()).Height + Gap : 0;
@@ -54,7 +51,7 @@ namespace NationalInstruments.Controls.Primitives
         protected override void OnRender(DrawingContext dc)
         {
             AxisDouble axis = Axis;
-            if (axis == null || axis.Visibility != Visibility.Visible)
+            if (axis == null)
             {
                 return;
             }
@@ -70,23 +67,17 @@ namespace NationalInstruments.Controls.Primitives
                 if (_orientation == Orientation.Horizontal)
                 {
                     dc.DrawLine(pen, new Point(offset, 0), new Point(offset, TickLength));
-                    if (axis.ValueVisibility == Visibility.Visible)
-                    {
-                        FormattedText text = MakeText(axis.FormatValue(values[k]));
-                        double x = Math.Max(0, Math.Min(ActualWidth - text.Width, offset - text.Width / 2));
-                        dc.DrawText(text, new Point(x, TickLength + Gap));
-                    }
+                    FormattedText text = MakeText(axis.FormatValue(values[k]));
+                    double x = Math.Max(0, Math.Min(ActualWidth - text.Width, offset - text.Width / 2));
+                    dc.DrawText(text, new Point(x, TickLength + Gap));
                 }
                 else
                 {
                     double y = ActualHeight - offset;
                     dc.DrawLine(pen, new Point(ActualWidth - TickLength, y), new Point(ActualWidth, y));
-                    if (axis.ValueVisibility == Visibility.Visible)
-                    {
-                        FormattedText text = MakeText(axis.FormatValue(values[k]));
-                        double top = Math.Max(0, Math.Min(ActualHeight - text.Height, y - text.Height / 2));
-                        dc.DrawText(text, new Point(ActualWidth - TickLength - Gap - text.Width, top));
-                    }
+                    FormattedText text = MakeText(axis.FormatValue(values[k]));
+                    double top = Math.Max(0, Math.Min(ActualHeight - text.Height, y - text.Height / 2));
+                    dc.DrawText(text, new Point(ActualWidth - TickLength - Gap - text.Width, top));
                 }
             }
 

@@ -80,7 +80,7 @@ namespace NationalInstruments.Controls.Primitives
                 }
             }
 
-            AxisDouble vertical = _graph.ShownVerticalAxis;
+            AxisDouble vertical = _graph.VerticalAxis;
             if (vertical != null && vertical.ShowMajorGridLines)
             {
                 int count = vertical.MajorCount;
