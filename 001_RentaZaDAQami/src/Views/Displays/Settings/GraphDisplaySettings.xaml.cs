@@ -8,6 +8,13 @@ namespace RentaZa.DAQami.Views.Displays.Settings {
             InitializeComponent();
         }
 
+        private void OnOkButtonClick(object sender, RoutedEventArgs e) {
+            // Click comes before the command: taking the focus makes a number box that Enter left
+            // hand its typed value over first (number boxes update on focus loss, so that a
+            // decimal point can be typed).
+            OKButton.Focus();
+        }
+
         private void OnCancelButtonClick(object sender, RoutedEventArgs e) {
             // Makes ShowDialog return false to the caller.
             DialogResult = false;
