@@ -30,8 +30,8 @@ namespace RentaZa.DAQami.Hal.UL.Channels
     #region Instance Variables
 
     /// <summary>
-    /// Shared across instances. Frequency units come first, and Ticks and Counts stay available as
-    /// raw values.
+    /// Shared across instances. Frequency units come first, Ticks stays available as the raw
+    /// value, and the custom units come last.
     /// </summary>
     private static IList<Units> _supportedUnits = new Units[] { Units.Hertz, Units.KiloHertz, Units.MegaHertz, Units.Ticks, Units.Custom };
 
