@@ -49,6 +49,18 @@ namespace NationalInstruments.Controls
             DependencyProperty.Register("Label", typeof(object), typeof(AxisDouble), new PropertyMetadata(null));
 
         /// <summary>
+        /// Collapsed hides the whole axis (ticks, values, title); the axis still scales its plots.
+        /// </summary>
+        public static readonly DependencyProperty VisibilityProperty =
+            DependencyProperty.Register("Visibility", typeof(Visibility), typeof(AxisDouble), new PropertyMetadata(Visibility.Visible));
+
+        /// <summary>
+        /// Hides only the numbers at the ticks.
+        /// </summary>
+        public static readonly DependencyProperty ValueVisibilityProperty =
+            DependencyProperty.Register("ValueVisibility", typeof(Visibility), typeof(AxisDouble), new PropertyMetadata(Visibility.Visible));
+
+        /// <summary>
         /// Draws a grid line across the plot area at each major division.
         /// </summary>
         public static readonly DependencyProperty ShowMajorGridLinesProperty =
@@ -94,6 +106,18 @@ namespace NationalInstruments.Controls
         {
             get { return GetValue(LabelProperty); }
             set { SetValue(LabelProperty, value); }
+        }
+
+        public Visibility Visibility
+        {
+            get { return (Visibility)GetValue(VisibilityProperty); }
+            set { SetValue(VisibilityProperty, value); }
+        }
+
+        public Visibility ValueVisibility
+        {
+            get { return (Visibility)GetValue(ValueVisibilityProperty); }
+            set { SetValue(ValueVisibilityProperty, value); }
         }
 
         public bool ShowMajorGridLines

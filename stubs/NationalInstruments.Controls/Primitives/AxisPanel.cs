@@ -31,16 +31,19 @@ namespace NationalInstruments.Controls.Primitives
         protected override Size MeasureOverride(Size availableSize)
         {
             AxisDouble axis = Axis;
-            if (axis == null)
+            if (axis == null || axis.Visibility != Visibility.Visible)
             {
                 return new Size(0, 0);
             }
 
             double valueExtent = 0;
-            foreach (double value in TickValues(axis))
+            if (axis.ValueVisibility == Visibility.Visible)
             {
-                FormattedText text = MakeText(axis.FormatValue(value));
-                valueExtent = Math.Max(valueExtent, _orientation == Orientation.Horizontal ? text.Height : text.Width);
+                foreach (double value in TickValues(axis))
+                {
+                    FormattedText text = MakeText(axis.FormatValue(value));
+                    valueExtent = Math.Max(valueExtent, _orientation == Orientation.Horizontal ? text.Height : text.Width);
+                }
             }
 
             double titleExtent = axis.Label != null ? MakeText(axis.Label.ToString()).Height + Gap : 0;
@@ -51,7 +54,7 @@ namespace NationalInstruments.Controls.Primitives
         protected override void OnRender(DrawingContext dc)
         {
             AxisDouble axis = Axis;
-            if (axis == null)
+            if (axis == null || axis.Visibility != Visibility.Visible)
             {
                 return;
             }
@@ -67,17 +70,23 @@ namespace NationalInstruments.Controls.Primitives
                 if (_orientation == Orientation.Horizontal)
                 {
                     dc.DrawLine(pen, new Point(offset, 0), new Point(offset, TickLength));
-                    FormattedText text = MakeText(axis.FormatValue(values[k]));
-                    double x = Math.Max(0, Math.Min(ActualWidth - text.Width, offset - text.Width / 2));
-                    dc.DrawText(text, new Point(x, TickLength + Gap));
+                    if (axis.ValueVisibility == Visibility.Visible)
+                    {
+                        FormattedText text = MakeText(axis.FormatValue(values[k]));
+                        double x = Math.Max(0, Math.Min(ActualWidth - text.Width, offset - text.Width / 2));
+                        dc.DrawText(text, new Point(x, TickLength + Gap));
+                    }
                 }
                 else
                 {
                     double y = ActualHeight - offset;
                     dc.DrawLine(pen, new Point(ActualWidth - TickLength, y), new Point(ActualWidth, y));
-                    FormattedText text = MakeText(axis.FormatValue(values[k]));
-                    double top = Math.Max(0, Math.Min(ActualHeight - text.Height, y - text.Height / 2));
-                    dc.DrawText(text, new Point(ActualWidth - TickLength - Gap - text.Width, top));
+                    if (axis.ValueVisibility == Visibility.Visible)
+                    {
+                        FormattedText text = MakeText(axis.FormatValue(values[k]));
+                        double top = Math.Max(0, Math.Min(ActualHeight - text.Height, y - text.Height / 2));
+                        dc.DrawText(text, new Point(ActualWidth - TickLength - Gap - text.Width, top));
+                    }
                 }
             }
 

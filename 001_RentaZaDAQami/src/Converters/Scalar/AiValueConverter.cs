@@ -27,9 +27,10 @@ namespace RentaZa.DAQami.Converters.Scalar
         }
 
         /// <summary>
-        /// Expects the values in the order: reading, Range, UnitsItem, MeasurementType. Range and
-        /// units are required only for non-counter readings. Bad input returns the text form of
-        /// NaN; a NaN reading returns "---".
+        /// Expects the values in the order: reading, Range, UnitsItem, MeasurementType. A reading with
+        /// a range (a voltage reading) takes its decimals from the range and units; counter readings
+        /// and readings without a range (temperature) show two decimals. Bad input returns the text
+        /// form of NaN; a NaN reading returns "---".
         /// </summary>
         public override object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
@@ -50,14 +51,9 @@ namespace RentaZa.DAQami.Converters.Scalar
                     return "---";
                 }
 
-                if (!isCounter)
+                Range range = values[1] as Range;
+                if (!isCounter && range != null)
                 {
-                    if (!(values[1] is Range))
-                    {
-                        return double.NaN.ToString();
-                    }
-                    Range range = values[1] as Range;
-
                     if (!(values[2] is UnitsItem))
                     {
                         return double.NaN.ToString();

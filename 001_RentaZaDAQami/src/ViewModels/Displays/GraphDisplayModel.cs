@@ -177,8 +177,13 @@ namespace RentaZa.DAQami.ViewModels.Displays
             // The title-bar cursor buttons switch the cursors on and off.
             EnableCursorACommand = new DelegateCommand(obj => CursorA.Checked = !CursorA.Checked);
             EnableCursorBCommand = new DelegateCommand(obj => CursorB.Checked = !CursorB.Checked);
-            CursorA.PropertyChanged += OnCursorPropertyChanged;
-            CursorB.PropertyChanged += OnCursorPropertyChanged;
+            // The cursor delta follows the cursors, the X display mode, the precision and the
+            // selected trace.
+            PropertyChangedEventManager.AddHandler(CursorA, OnCursorDeltaSourceChanged, "X");
+            PropertyChangedEventManager.AddHandler(CursorB, OnCursorDeltaSourceChanged, "X");
+            PropertyChangedEventManager.AddHandler(XAxis, OnCursorDeltaSourceChanged, "DisplayMode");
+            PropertyChangedEventManager.AddHandler(XAxis, OnCursorDeltaSourceChanged, "Precision");
+            PropertyChangedEventManager.AddHandler(this, OnCursorDeltaSourceChanged, "SelectedTrace");
 
             // The Elapsed handler is attached through a weak event manager, so the timer does not
             // keep this model alive.
@@ -208,13 +213,31 @@ namespace RentaZa.DAQami.ViewModels.Displays
         }
 
         /// <summary>
-        /// The X distance from cursor A to cursor B, formatted as the cursor readouts are (a time
+        /// The X distance from cursor A to cursor B: the signed number of samples of the selected
+        /// trace in the sample-count mode, otherwise formatted as the cursor readouts are (a time
         /// span in the absolute-time mode).
         /// </summary>
         public string CursorDelta
         {
             get
             {
+                if (XAxis.DisplayMode == XAxisDisplayModes.SampleCount)
+                {
+                    IInputChannelModel trace = SelectedTrace as IInputChannelModel;
+                    if (trace == null)
+                    {
+                        return "0";
+                    }
+                    ChannelDataBase data = trace.Data;
+                    if (!data.IsIrregularTiming)
+                    {
+                        return Math.Round((CursorB.X - CursorA.X) * data.ScanRate).ToString("0");
+                    }
+                    // Time-stamped samples are counted by their indices, from the channel's own start.
+                    PrecisionDateTime acqStart = Util.GetAcquisitionStartTime();
+                    double start = acqStart.IsMinOrMax() ? 0 : data.StartTime.Subtract(acqStart).TotalSeconds;
+                    return (data.IndexFromRelativeTime(CursorB.X - start) - data.IndexFromRelativeTime(CursorA.X - start)).ToString("0");
+                }
                 var formatter = new CursorXAxisFormatter
                 {
                     Value = CursorB.X - CursorA.X,
@@ -226,7 +249,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
             }
         }
 
-        private void OnCursorPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnCursorDeltaSourceChanged(object sender, PropertyChangedEventArgs e)
         {
             this.OnPropertyChanged(() => CursorDelta);
         }

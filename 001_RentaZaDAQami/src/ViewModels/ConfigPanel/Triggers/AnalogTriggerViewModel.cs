@@ -88,8 +88,8 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Triggers
                             UpdateChannelValues();
                         }
 
-                        // Only the four non-hysteresis level and region modes are offered, even if
-                        // the device supports more.
+                        // Only the four start trigger modes (above, below, rising, falling) are
+                        // offered, even if the device supports more.
                         AvailableModes = value.HalDevice.SupportedAnalogStartTriggerModes.Where(mode => SupportsMode(mode)).ToArray();
 
                         // On first attach the stored trigger settings are loaded into this view
