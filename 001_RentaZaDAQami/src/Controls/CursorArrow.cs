@@ -345,8 +345,8 @@ namespace RentaZa.DAQami.Controls
         }
 
         /// <summary>
-        /// The parameter is only forwarded to a button that already exists. BuildCursorElement does
-        /// not copy CommandParameter, so a value set earlier does not reach a newly built button.
+        /// The parameter is forwarded to a button that already exists. BuildCursorElement copies
+        /// CommandParameter, so a value set earlier also reaches a newly built button.
         /// </summary>
         private static void OnCommandParameterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -583,6 +583,7 @@ namespace RentaZa.DAQami.Controls
             button.Style = ButtonStyle;
             button.Content = innerGrid;
             button.Command = Command;
+            button.CommandParameter = CommandParameter;
       
             _cursorElement = button;
             _cursorButton = button;
