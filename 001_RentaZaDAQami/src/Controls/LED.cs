@@ -39,6 +39,13 @@ namespace RentaZa.DAQami.Controls
         }
 
 
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            VisualStateManager.GoToState(this, Value ? "True" : "False", false);
+        }
+
+
         public bool Value
         {
             get { return (bool)GetValue(ValueProperty); }
