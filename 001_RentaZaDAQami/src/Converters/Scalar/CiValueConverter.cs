@@ -29,7 +29,7 @@ namespace RentaZa.DAQami.Converters.Scalar
                 return double.NaN.ToString();
             }
 
-            if (values[0] == DependencyProperty.UnsetValue || values[0] == null || values[1] == null)
+            if (values[0] == DependencyProperty.UnsetValue || values[0] == null || values[1] == null || values[1] == DependencyProperty.UnsetValue)
             {
                 return "---";
             }
@@ -46,10 +46,9 @@ namespace RentaZa.DAQami.Converters.Scalar
                 string formatString;
                 if (units == Units.Ticks || units == Units.None)
                 {
-                    // This reads values[2] with no length check, so a two-element array throws
-                    // IndexOutOfRangeException here. That exception is not one of the types caught
-                    // below, so it is rethrown.
-                    bool isSixtyFour = true.Equals(values[2]);
+                    // The hex flag at values[2] is optional; without it the value is shown
+                    // in decimal.
+                    bool isSixtyFour = values.Length > 2 && true.Equals(values[2]);
                     if (isSixtyFour)
                     {
                         // Hex output casts to a 32-bit unsigned value and pads it to 8 digits. In
