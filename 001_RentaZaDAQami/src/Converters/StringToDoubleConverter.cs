@@ -10,7 +10,7 @@ namespace RentaZa.DAQami.Converters
             double result;
             // Parsing uses the current culture; on success the original value is passed through
             // unchanged, not the parsed double.
-            if (double.TryParse(value.ToString(), out result))
+            if (value != null && double.TryParse(value.ToString(), out result))
             {
                 return value;
             }
