@@ -24,10 +24,9 @@ namespace RentaZa.DAQami.Converters
         /// </returns>
         public override object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            // Both values are cast without checks, so an unset or null binding value throws here
-            // rather than returning false as documented.
-            var scanStatus = (ScanStatus)values[0];
-            var logging = (bool)values[1];
+            // An unset or null binding value returns false as documented.
+            if (!(values[0] is ScanStatus scanStatus) || !(values[1] is bool logging))
+                return false;
 
             switch (scanStatus)
             {
