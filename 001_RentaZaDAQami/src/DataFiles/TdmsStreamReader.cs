@@ -336,9 +336,9 @@ namespace RentaZa.DAQami.DataFiles
             // Ceiling on the start and floor on the end keep both indices inside the window.
             // Example at 100 Hz with a window of 1.234 s to 2.567 s: the indices are 124..256.
             startIndex = (long)Math.Ceiling(readStartTime * subsystem.ScanRate);
-            endIndex = (long)Math.Floor(readEndTime * subsystem.ScanRate);
+            endIndex = (long)Math.Floor(Math.Min(readEndTime * subsystem.ScanRate, subsystem.MaxDataCount));
 
-            return EnsurePointBounds(startIndex, endIndex, subsystemStartTime, subsystemEndTime, readStartTime, readEndTime, subsystem.MaxDataCount);
+            return EnsurePointBounds(startIndex, endIndex, subsystemStartTime, subsystemEndTime, acqReadStartTime, acqReadEndTime, subsystem.MaxDataCount);
         }
 
         private static Tuple<long, long> EnsurePointBounds(long startIndex, long endIndex, double subsystemStartTime, double subsystemEndTime, double readStartTime, double readEndTime, long dataCount)
