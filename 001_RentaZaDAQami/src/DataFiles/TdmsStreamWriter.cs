@@ -173,7 +173,8 @@ namespace RentaZa.DAQami.DataFiles {
 
 					bufferedWriter.AddData(itemsList);
 					foreach (DataContainer item in itemsList)
-						PendingDataCount -= item.Count;
+						lock (_pendingDataCountLock)
+							PendingDataCount -= item.Count;
 
 					itemsList.Clear();
 
@@ -638,6 +639,8 @@ namespace RentaZa.DAQami.DataFiles {
 					public void AddData(DataContainer data) {
 						if (ChannelInfo == null)
 							ChannelInfo = data.ChannelInfo;
+						if (data.Count == 0)
+							return;
 
 						AvailableCount += data.Count;
 						_dataContainers.Enqueue(data);
@@ -680,8 +683,8 @@ namespace RentaZa.DAQami.DataFiles {
 
 							int containerSize = container.Count - _qItemOffset;
 							// A container with no unread samples would never be dequeued and would
-							// loop forever, so it is treated as a broken invariant. A zero-length
-							// AddData reaches this point when it is the next container to be read.
+							// loop forever, so it is treated as a broken invariant. Zero-length
+							// containers are never queued, so this is not expected.
 							if (containerSize <= 0)
 								throw new InvalidOperationException();
 
@@ -747,7 +750,7 @@ namespace RentaZa.DAQami.DataFiles {
 			if (!_closed) {
 				_closed = true;
 				_dataToWrite.CompleteAdding();
-				await _writeDataTask;
+				await _writeDataTask.ConfigureAwait(false);
 
 				if(_writeThreadError != null)
 					_writeThreadError.Throw();
@@ -755,11 +758,10 @@ namespace RentaZa.DAQami.DataFiles {
 		}
 
 		/// <summary>
-		/// async void means errors from CloseAsync are raised on the captured context and cannot be
-		/// caught here. Dispose returns before the writer has finished.
+		/// Blocks until the writer has finished; errors from CloseAsync are raised to the caller.
 		/// </summary>
-		public async void Close() {
-			await CloseAsync();
+		public void Close() {
+			CloseAsync().GetAwaiter().GetResult();
 		}
 
 		public void Dispose() {
