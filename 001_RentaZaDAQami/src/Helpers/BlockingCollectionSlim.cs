@@ -78,6 +78,8 @@ namespace RentaZa.DAQami.Helpers
             {
                 if (IsAddingCompleted)
                 {
+                    // Passes the wake on so every other waiting taker also sees completion.
+                    _addEvent.Set();
                     return false;
                 }
 
@@ -87,6 +89,10 @@ namespace RentaZa.DAQami.Helpers
 
             // Signals waiting producers that a slot is free.
             _takeEvent.Set();
+            if (IsAddingCompleted)
+            {
+                _addEvent.Set();
+            }
             return true;
         }
 
