@@ -247,7 +247,8 @@ namespace RentaZa.DAQami.Helpers
                         // awaited continuation has run. If operation throws, the continuation
                         // faults and the await above rethrows before innerOperation is read.
                         innerOperation = operation();
-                    });
+                        return innerOperation;
+                    }).Unwrap();
 
                     await _currentOperation;
                     // Awaiting the returned task passes its result or exception back to this
@@ -258,8 +259,11 @@ namespace RentaZa.DAQami.Helpers
             finally
             {
                 // In finally so the busy state is cleared on success, failure and cancellation
-                // alike.
-                IsBusy = false;
+                // alike, once no queued job remains.
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
