@@ -39,7 +39,7 @@ namespace RentaZa.DAQami.Helpers
         }
 
         /// <summary>
-        /// Meant to find an ancestor of type T with the given name.
+        /// Finds an ancestor of type T with the given name.
         /// </summary>
         internal static object FindParentByName<T>(DependencyObject control, string name) where T : FrameworkElement
         {
@@ -54,8 +54,7 @@ namespace RentaZa.DAQami.Helpers
             {
                 parent = LogicalTreeHelper.GetParent(control);
             }
-            // Only the first T is checked by name; after that the search goes through FindParent,
-            // which ignores the name.
+            // Each T on the way up is checked by name until one matches.
             if (parent is T)
             {
                 FrameworkElement parentX = (FrameworkElement)parent;
@@ -65,11 +64,11 @@ namespace RentaZa.DAQami.Helpers
                 }
                 else
                 {
-                    return FindParent<T>(parent);
+                    return FindParentByName<T>(parent, name);
                 }
             }
             if (parent != null)
-                return FindParent<T>(parent);
+                return FindParentByName<T>(parent, name);
             return null;
         }
 
@@ -127,8 +126,7 @@ namespace RentaZa.DAQami.Helpers
         /// </summary>
         public static T FindLogicalChild<T>(UIElement control) where T : UIElement
         {
-            // Returns at the first UIElement child whatever its visual search gives, so later
-            // logical siblings are never searched.
+            // Each UIElement child is searched visually in turn until a match is found.
             var children = LogicalTreeHelper.GetChildren(control);
             foreach (var child in children)
             {
@@ -138,7 +136,11 @@ namespace RentaZa.DAQami.Helpers
                         return child as T;
 
                     if (child is UIElement)
-                        return FindChild<T>(child as UIElement);
+                    {
+                        T found = FindChild<T>(child as UIElement);
+                        if (found != null)
+                            return found;
+                    }
                 }
             }
             return null;
