@@ -77,15 +77,15 @@ namespace RentaZa.DAQami.Helpers.ObservableCollection
                         break;
                     case NotifyCollectionChangedAction.Remove:
                         TItem oldItem1 = (TItem)e.OldItems[0];
-                        _combinedCollection.Remove(oldItem1);
+                        if (!_collections.Any(c => c.Contains(oldItem1)))
+                            _combinedCollection.Remove(oldItem1);
                         break;
                     case NotifyCollectionChangedAction.Replace:
                         TItem newItem2 = (TItem)e.NewItems[0];
                         TItem oldItem2 = (TItem)e.OldItems[0];
                         AddItemToCombinedCollection(newItem2);
-                        // On Replace, the old item is removed even if another tracked collection
-                        // still holds it.
-                        _combinedCollection.Remove(oldItem2);
+                        if (!_collections.Any(c => c.Contains(oldItem2)))
+                            _combinedCollection.Remove(oldItem2);
                         break;
                     case NotifyCollectionChangedAction.Reset:
                         ResetCombinedCollection();
