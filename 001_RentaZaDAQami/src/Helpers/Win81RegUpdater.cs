@@ -257,9 +257,9 @@ namespace RentaZa.DAQami.Helpers
                     if(key != null)
                     {
                         var csdKey = key.GetValue("CurrentVersion").ToString();
-                        // The parse uses the current culture, so a culture with a comma decimal
-                        // separator may read "6.3" differently or fail, which returns false.
-                        if(Double.TryParse(csdKey, out double version))
+                        // The parse uses the invariant culture, so "6.3" reads the same under any
+                        // user culture; a value that fails to parse returns false.
+                        if(Double.TryParse(csdKey, NumberStyles.Float, CultureInfo.InvariantCulture, out double version))
                         {
                             if(version >= WIN8PT1VER)
                             {
