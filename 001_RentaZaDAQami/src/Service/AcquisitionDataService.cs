@@ -156,9 +156,19 @@ namespace RentaZa.DAQami.Service
                         if (State == ScanStatus.Idle)
                         {
                         PropertyChanged -= stateEventHandler;
-                            result = await task;
-                            // inform action has been done
-                            actionCompletedEvent.Set();
+                            try
+                            {
+                                result = await task;
+                            }
+                            catch (Exception)
+                            {
+                                // the task's exception is surfaced to the caller below
+                            }
+                            finally
+                            {
+                                // inform action has been done
+                                actionCompletedEvent.Set();
+                            }
                         }
                     };
                     PropertyChanged += stateEventHandler;
@@ -166,6 +176,8 @@ namespace RentaZa.DAQami.Service
                     // If no Idle transition ever follows, for example because no scan source
                     // exists to cancel, this wait does not complete.
                     await actionCompletedEvent.AsTask(); // wait for the set
+                    // rethrows here if the task faulted or was cancelled
+                    await task;
                 }
                 return result;
             }
