@@ -180,9 +180,17 @@ namespace RentaZa.DAQami.Service.Preferences
                 // DTDs are ignored and no resolver is set, so the file cannot pull in external
                 // entities.
                 XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
-                using (XmlReader reader = XmlReader.Create(_filePath, settings))
+                try
                 {
-                    doc = XDocument.Load(reader);
+                    using (XmlReader reader = XmlReader.Create(_filePath, settings))
+                    {
+                        doc = XDocument.Load(reader);
+                    }
+                }
+                catch (XmlException)
+                {
+                    // A malformed file leaves every preference at its default.
+                    return;
                 }
                 XElement rootElement = doc.Element(ROOT_ELEMENT_NAME);
                 // A file without a "Preferences" root leaves every preference at its default.
