@@ -204,12 +204,14 @@ namespace RentaZa.DAQami.Service.Preferences
     /// <param name="mainWindow"></param>
     public void SavePlacement(Window mainWindow)
     {
-      // The return value of GetWindowPlacement is not checked, so a failed call still overwrites
-      // the stored placement.
-      WindowPlacement placement;
+      // The stored placement is only overwritten when GetWindowPlacement succeeds.
+      var placement = new WindowPlacement();
+      placement.length = Marshal.SizeOf(typeof(WindowPlacement));
       var hwnd = new WindowInteropHelper(mainWindow).Handle;
-      GetWindowPlacement(hwnd, out placement);
-      _placement = placement;
+      if (GetWindowPlacement(hwnd, out placement))
+      {
+        _placement = placement;
+      }
     }
 
     internal void Serialize(XElement element)
