@@ -140,9 +140,8 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
 			}
 			if (scanRate != 0 && maxTime != 0 && !double.IsInfinity(scanRate) && !double.IsNaN(scanRate))
 			{
-				// The cast to int can overflow when time multiplied by rate is larger than
-				// int.MaxValue.
-				this.MaxAvailableCount = Math.Max(2, (int)Math.Ceiling(maxTime * scanRate));
+				// The product is capped at int.MaxValue before the cast to int.
+				this.MaxAvailableCount = (int)Math.Max(2, Math.Min(int.MaxValue, Math.Ceiling(maxTime * scanRate)));
 			}
 		}
 
