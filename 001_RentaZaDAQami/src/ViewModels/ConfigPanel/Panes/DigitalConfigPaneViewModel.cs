@@ -39,8 +39,8 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
             {
                 _channelGridViewModels = new ObservableCollection<Tuple<DigitalPortModel, MultiSelectGridViewModel>>();
             }, DispatcherPriority.Send);
-            // Called before _selectedDevice is set, so at construction the list stays empty until
-            // the first device change.
+            // Called before _selectedDevice is set; the grids are filled again once it is set
+            // below.
             UpdateChannelGridViewModels();
 
             WeakEventHandlers.AddWeakSelectedDeviceChangedHandler(devicePanel, OnSelectedDeviceChanged);
@@ -58,6 +58,9 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Panes
                             "HardwarePacedOutputScanPossibleChanged", OnHardwarePacedOutputScanPossibleChanged);
                 }
             }
+
+            UpdateChannelGridViewModels();
+            UpdateShowCanRunFasterText();
         }
 
         public ObservableCollection<Tuple<DigitalPortModel, MultiSelectGridViewModel>> ChannelGridViewModels
