@@ -109,10 +109,10 @@ namespace RentaZa.DAQami.ViewModels.ConfigPanel.Triggers
                                 _trigger.SelectedMode = SelectedMode;
                             }
 
-                            // Set after MinLevel and MaxLevel, so stored levels are not clamped at
-                            // this point, even if they lie outside the range.
-                            Level1 = _trigger.Level1;
-                            Level2 = _trigger.Level2;
+                            // Set after MinLevel and MaxLevel, so stored levels are clamped here
+                            // into the range.
+                            Level1 = Math.Max(MinLevel, Math.Min(MaxLevel, _trigger.Level1));
+                            Level2 = Math.Max(MinLevel, Math.Min(MaxLevel, _trigger.Level2));
 
                             _initialized = true;
                         }
