@@ -223,7 +223,7 @@ namespace RentaZa.DAQami.ViewModels.DataExport
             MinDateTime = MillisecondsRounder.RoundDownMillisecondsP(minStartTime);
             // max date/time
             var maxEndTime =
-                channelsWithData.Min(channel =>
+                channelsWithData.Max(channel =>
                 {
                     var td = channel.Data;
                     return td.StartTime.Add(td.RelativeTimeFromIndex(td.Count - 1));
