@@ -414,8 +414,8 @@ namespace RentaZa.DAQami.ViewModels.Displays
         }
 
         /// <summary>
-        /// Stopped example: 10 s of data, 1 s blocks, zoom 4 gives steps 0 to 6, since 6 + 4 &lt;=
-        /// 10 and 7 + 4 &gt; 10. At zoom 1 or less the steps are whole windows.
+        /// Stopped example: 10 s of data, 1 s blocks, zoom 4 gives steps 0 to 6, since 5 + 4 &lt;
+        /// 10 and 6 + 4 reaches 10. At zoom 1 or less the steps are whole windows.
         /// </summary>
         private double GetScrollBarMax(double maxSeconds)
         {
@@ -431,7 +431,7 @@ namespace RentaZa.DAQami.ViewModels.Displays
                 // when acquisition is not running, clamp scroll max on factor of window size
                 if (zoomLevel > 1.0)
                 {
-                    while (scrollMax + windowSize <= maxSeconds)
+                    while (scrollMax + windowSize < maxSeconds)
                     {
                         scrollMax += blockSize;
                     }
