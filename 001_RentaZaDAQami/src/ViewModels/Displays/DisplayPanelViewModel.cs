@@ -43,9 +43,9 @@ namespace RentaZa.DAQami.ViewModels.Displays
             Util.InvokeOnUIThread(() =>
                                   {
                                       // The rows come from TryGetValue with no default, so a
-                                      // settings collection without a display-rows entry leaves
-                                      // this loop with nothing it can enumerate.
-                                      foreach (var rowViewModel in rows)
+                                      // settings collection without a display-rows entry is
+                                      // treated as having no rows.
+                                      foreach (var rowViewModel in rows ?? Enumerable.Empty<DisplayRowViewModel>())
                                       {
                                           // AddDisplayRow re-points each restored row's Container
                                           // at this panel, which replaces any owner it carried
