@@ -136,7 +136,7 @@ namespace RentaZa.DAQami.ViewModels.Displays.GraphHelpers
             {
                 return 0;
             }
-            double logValue = Math.Log10(1 / value);
+            double logValue = Math.Log10(1 / Math.Abs(value));
             if (logValue < 0)
             {
                 return 0;
