@@ -405,6 +405,8 @@ namespace RentaZa.DAQami.ViewModels.Displays
                 default:
                     ScrollBarIndex = 0;
                     ScrollBarLockEnabled = true;
+                    // Re-applies the current lock so a locked thumb returns to ScrollBarMaximum.
+                    ScrollBarLocked = ScrollBarLocked;
                     break;
             }
             // Runs last so the enabled state reflects the lock that was just applied.
