@@ -1044,12 +1044,21 @@ namespace RentaZa.DAQami.ViewModels.Displays
 
                 int channelCount = activeInputChannels.Count;
 
-                // With no active input lines left there is nothing to show, so the port removes
-                // its own trace from the display. The early return skips clearing the rows.
+                // With no active input lines left there is nothing to show, so a port already
+                // listed in the display removes its own trace. The early return skips clearing the rows.
                 if (channelCount == 0)
                 {
+                    bool isListed = false;
+                    if (ScalarDisplay != null && ScalarDisplay.ScalarChannels != null)
+                    {
+                        Util.InvokeOnUIThread(() => { isListed = ScalarDisplay.ScalarChannels.Contains(this); }, DispatcherPriority.Send);
+                    }
+
                     // Remove me
-                    ScalarDisplay.RemoveTrace((ChannelModel)ChannelModel);
+                    if (isListed)
+                    {
+                        ScalarDisplay.RemoveTrace((ChannelModel)ChannelModel);
+                    }
                     return;
                 }
 
