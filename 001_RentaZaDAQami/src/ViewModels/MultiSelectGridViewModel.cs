@@ -92,8 +92,8 @@ namespace RentaZa.DAQami.ViewModels
         }
 
         /// <summary>
-        /// Only the event subscriptions are changed here; _selectedItems itself is never updated,
-        /// so copying still targets the initial selection.
+        /// Updates _selectedItems and the event subscriptions, so copying targets the current
+        /// selection.
         /// </summary>
         public void SelectedItemsChanged(IEnumerable<INotifyPropertyChanged> addedItems, IEnumerable<INotifyPropertyChanged> removedItems)
         {
@@ -101,6 +101,7 @@ namespace RentaZa.DAQami.ViewModels
             {
                 foreach (INotifyPropertyChanged addedItem in addedItems)
                 {
+                    _selectedItems.Add(addedItem);
                     SubscribeEvents(addedItem);
                 }
             }
@@ -108,6 +109,7 @@ namespace RentaZa.DAQami.ViewModels
             {
                 foreach (INotifyPropertyChanged removedItem in removedItems)
                 {
+                    _selectedItems.Remove(removedItem);
                     UnsubscribeEvents(removedItem);
                 }
             }
