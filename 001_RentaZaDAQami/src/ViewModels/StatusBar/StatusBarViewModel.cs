@@ -408,6 +408,11 @@ namespace RentaZa.DAQami.ViewModels.StatusBar
 
             ChannelGroupCollectionViewModel channelGroups = deviceModel.ChannelGroups;
 
+            if (channelGroups.Composite is ISharedClockGroup)
+            {
+                PropertyChangedEventManager.RemoveHandler(channelGroups.Composite, OnActualScanRateChanged, "ActualScanRate");
+            }
+
             if (channelGroups.Analog is IScannableChannelGroup)
             {
                 PropertyChangedEventManager.RemoveHandler(channelGroups.Analog, OnActualScanRateChanged, "ActualScanRate");
@@ -429,6 +434,11 @@ namespace RentaZa.DAQami.ViewModels.StatusBar
             PropertyChangedEventManager.AddHandler(deviceModel, OnDeviceChannelGroupsChanged, "ChannelGroups");
 
             ChannelGroupCollectionViewModel channelGroups = deviceModel.ChannelGroups;
+
+            if (channelGroups.Composite is ISharedClockGroup)
+            {
+                PropertyChangedEventManager.AddHandler(channelGroups.Composite, OnActualScanRateChanged, "ActualScanRate");
+            }
 
             if (channelGroups.Analog is IScannableChannelGroup)
             {
@@ -454,6 +464,11 @@ namespace RentaZa.DAQami.ViewModels.StatusBar
         {
             var device = (DeviceModel)sender;
             ChannelGroupCollectionViewModel channelGroups = device.ChannelGroups;
+
+            if (channelGroups.Composite is ISharedClockGroup)
+            {
+                PropertyChangedEventManager.AddHandler(channelGroups.Composite, OnActualScanRateChanged, "ActualScanRate");
+            }
 
             if (channelGroups.Analog is IScannableChannelGroup)
             {
