@@ -36,7 +36,7 @@ namespace RentaZa.DAQami.Shared.Collections
             {
                 // The lock makes reading and replacing the tail of the chain one atomic step, so
                 // two callers cannot both chain onto the same task and run side by side.
-                _previousTask = _previousTask.ContinueWith(t => action(), cancellationToken, continuationOptions, TaskScheduler.Default);
+                _previousTask = _previousTask.ContinueWith(t => action(), cancellationToken, continuationOptions | TaskContinuationOptions.LazyCancellation, TaskScheduler.Default);
                 return _previousTask;
             }
         }
@@ -60,7 +60,7 @@ namespace RentaZa.DAQami.Shared.Collections
         {
             lock (_taskLock)
             {
-                var task = _previousTask.ContinueWith(t => action(), cancellationToken, continuationOptions, TaskScheduler.Default);
+                var task = _previousTask.ContinueWith(t => action(), cancellationToken, continuationOptions | TaskContinuationOptions.LazyCancellation, TaskScheduler.Default);
                 _previousTask = task;
                 return task;
             }
