@@ -11,9 +11,9 @@ namespace RentaZa.DAQami.Shared.Collections
             var enumerator = enumerable.GetEnumerator();
             while (enumerator.MoveNext())
             {
-                // Compares references with ==, so equal-valued boxed values or separate equal
-                // objects are not found.
-                if (enumerator.Current == obj)
+                // Compares with object.Equals, so equal-valued boxed values or separate equal
+                // objects are found.
+                if (Equals(enumerator.Current, obj))
                     return index;
                 index++;
             }
