@@ -119,7 +119,15 @@ namespace RentaZa.DAQami.Shared.Collections
             // Dictionary.Add throws ArgumentException when key1 is already in the forward map or
             // key2 is already in the reverse map.
             _dictionaryT1T2.Add(key1, key2);
-            _dictionaryT2T1.Add(key2, key1);
+            try
+            {
+                _dictionaryT2T1.Add(key2, key1);
+            }
+            catch
+            {
+                _dictionaryT1T2.Remove(key1);
+                throw;
+            }
         }
 
         /// <summary>
@@ -240,6 +248,12 @@ namespace RentaZa.DAQami.Shared.Collections
                     _dictionaryT2T1.Remove(origional);
                 }
 
+                T1 other;
+                if (_dictionaryT2T1.TryGetValue(value, out other))
+                {
+                    _dictionaryT1T2.Remove(other);
+                }
+
                 _dictionaryT1T2[key] = value;
                 _dictionaryT2T1[value] = key;
             }
@@ -266,6 +280,12 @@ namespace RentaZa.DAQami.Shared.Collections
                     _dictionaryT1T2.Remove(origional);
                 }
 
+                T2 other;
+                if (_dictionaryT1T2.TryGetValue(value, out other))
+                {
+                    _dictionaryT2T1.Remove(other);
+                }
+
                 _dictionaryT2T1[key] = value;
                 _dictionaryT1T2[value] = key;
             }
@@ -284,7 +304,15 @@ namespace RentaZa.DAQami.Shared.Collections
             // The forward map is written first, so a duplicate T1 key throws before anything is
             // stored.
             _dictionaryT1T2.Add(item.Key, item.Value);
-            _dictionaryT2T1.Add(item.Value, item.Key);
+            try
+            {
+                _dictionaryT2T1.Add(item.Value, item.Key);
+            }
+            catch
+            {
+                _dictionaryT1T2.Remove(item.Key);
+                throw;
+            }
         }
 
         /// <summary>
@@ -296,7 +324,15 @@ namespace RentaZa.DAQami.Shared.Collections
             // The reverse map is written first, so a duplicate T2 key throws before anything is
             // stored.
             _dictionaryT2T1.Add(item.Key, item.Value);
-            _dictionaryT1T2.Add(item.Value, item.Key);
+            try
+            {
+                _dictionaryT1T2.Add(item.Value, item.Key);
+            }
+            catch
+            {
+                _dictionaryT2T1.Remove(item.Key);
+                throw;
+            }
         }
 
         /// <summary>
@@ -352,8 +388,12 @@ namespace RentaZa.DAQami.Shared.Collections
         /// <returns>True if the item is found and successfully removed; otherwise, false.</returns>
         public bool Remove(KeyValuePair<T1, T2> item)
         {
-            // Each map is cleared independently, by key and by value. The result reports only
-            // whether item.Key was found in the forward map.
+            // Only a stored pair is removed; each map is then cleared by key and by value.
+            if (!Contains(item))
+            {
+                return false;
+            }
+
             var returnValue = _dictionaryT1T2.Remove(item.Key);
             _dictionaryT2T1.Remove(item.Value);
             return returnValue;
@@ -366,7 +406,12 @@ namespace RentaZa.DAQami.Shared.Collections
         /// <returns>True if the item is found and successfully removed; otherwise, false.</returns>
         public bool Remove(KeyValuePair<T2, T1> item)
         {
-            // The result reports only whether item.Key was found in the reverse map.
+            // Only a stored pair is removed.
+            if (!Contains(item))
+            {
+                return false;
+            }
+
             var returnValue = _dictionaryT2T1.Remove(item.Key);
             _dictionaryT1T2.Remove(item.Value);
             return returnValue;
