@@ -42,6 +42,7 @@ namespace RentaZa.DAQami.Shared
         private readonly PriorityProducerConsumerCollection<QueueItem> _collection = new PriorityProducerConsumerCollection<QueueItem>(2);
         private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
         private volatile bool _stopped;
+        private volatile bool _workerExited;
 
         public QueueSynchronizationContext()
         {
@@ -73,6 +74,7 @@ namespace RentaZa.DAQami.Shared
                 catch (OperationCanceledException)
                 {
                 }
+                _workerExited = true;
             });
             thread.Start();
         }
@@ -107,12 +109,17 @@ namespace RentaZa.DAQami.Shared
             var item = new QueueItem(d, state, 0);
             _queue.Add(item);
 
-            // This polls every millisecond until the worker finishes the item. A Send from the
+            // This polls every millisecond until the worker finishes the item or stops. A Send from the
             // queue's own thread would wait forever, because the item cannot run until the current
             // callback returns.
-            while (!item.IsComplete)
+            while (!item.IsComplete && !_workerExited)
             {
                 Thread.Sleep(1);
+            }
+
+            if (!item.IsComplete)
+            {
+                throw new InvalidOperationException("The queue was closed before the callback ran");
             }
 
             if (item.Error != null)
