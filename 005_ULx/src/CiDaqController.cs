@@ -346,6 +346,12 @@ namespace ULx {
                 // wait early.
                 _measurementLoopWaitHandle.Reset();
 
+                if (m_softwarePacingMode == SoftwarePacingMode.NonBuffered) {
+                    swPacedCounterBuffer = new double[totalCount];
+                    swPacedWriteIndex = 0;
+                    swPacedReadIndex = 0;
+                }
+
                 previousSwPacerTicks = 0;
                 swPacerTargetTime = 1000.0 * channelInfoList[0].ExtendedCiInfo.MeasurementTime;
                 swPacerStopWatch.Reset();
@@ -409,7 +415,7 @@ namespace ULx {
             else if (channelInfo.Mask == 4) // 7266
             {
                 // Configure the counter and clear
-                ConfigureQuadCounterForQuadratureDecoding(counterNumber);
+                ConfigureQuadCounterForQuadratureDecoding(counterIndex);
             }
 
             if (ErrorCode == GalsarenDaq.ErrorInfo.ErrorCode.NoErrors &&
@@ -738,9 +744,9 @@ namespace ULx {
                                 measurement = val;
                             }
                             else {
-                                // The angle is computed from val32, the value from the 32-bit
-                                // read.
-                                measurement = GetEncoderAngle(channelInfoList[channelInfoListIndex],m_encoderAngleReference[channelInfoListIndex], val32);
+                                // The angle is computed from val, the value read from the
+                                // counter.
+                                measurement = GetEncoderAngle(channelInfoList[channelInfoListIndex],m_encoderAngleReference[channelInfoListIndex], (int)val);
                             }
                             return measurement;
                         }
@@ -1280,7 +1286,7 @@ namespace ULx {
                                     freq = (float)(result[j * channelCount + i] * tickSize * 1000000);
                                 }
 
-                                scanData[i, j] = 1f / freq;
+                                scanData[i, j] = (channelInfoList[i].ExtendedCiInfo.FrequencyUnits == FrequencyUnits.Ticks) ? result[j * channelCount + i] : 1f / freq;
                             }
                             else if (counterMeasurement == CounterMeasurement.Period) {
                                 if (channelInfoList[i].ExtendedCiInfo.PeriodUnits == PeriodUnits.Seconds) {
@@ -1305,9 +1311,9 @@ namespace ULx {
                                 }
                             }
                             else {
-                                m_currentULCount[i] = result[j * channelCount + i];
+                                m_currentULCount[c] = result[j * channelCount + i];
                                 scanData[i, j] = this.GetVirtualCount(c, functionInfo, m_currentULCount[c], m_previousULCount[c]);
-                                m_previousULCount[i] = m_currentULCount[i];
+                                m_previousULCount[c] = m_currentULCount[c];
                             }
                         }
 
@@ -1386,7 +1392,7 @@ namespace ULx {
 
                             // Same inversion as the float overload: ticks times tick size is the
                             // interval, and its inverse is the frequency.
-                            scanData[i, j] = 1.0d / freq;
+                            scanData[i, j] = (channelInfoList[i].ExtendedCiInfo.FrequencyUnits == FrequencyUnits.Ticks) ? result[j * channelCount + i] : 1.0d / freq;
                         }
                         else if (counterMeasurement == CounterMeasurement.Period) {
                             if (channelInfoList[i].ExtendedCiInfo.PeriodUnits == PeriodUnits.Seconds) {
@@ -1433,9 +1439,9 @@ namespace ULx {
                             }
                         }
                         else {
-                            m_currentULCount[i] = (int)result[j * channelCount + i];
+                            m_currentULCount[c] = (int)result[j * channelCount + i];
                             scanData[i, j] = this.GetVirtualCount(c, functionInfo, m_currentULCount[c], m_previousULCount[c]);
-                            m_previousULCount[i] = m_currentULCount[i];
+                            m_previousULCount[c] = m_currentULCount[c];
                         }
                     }
 
@@ -2264,10 +2270,16 @@ namespace ULx {
                         swPacerStopWatch.Reset();
 
                         preCount = GetCounterMeasurement(i, timeOutValue, ref timedOut);
-                        // For seconds, the measured rate is inverted into a period. A zero rate is
-                        // left as 0 instead of dividing by zero.
-                        if (channelInfoList[0].ExtendedCiInfo.PeriodUnits == PeriodUnits.Seconds && preCount > 0) {
+                        // The measured rate is inverted into a period in the chosen units. A zero
+                        // rate is left as 0 instead of dividing by zero.
+                        if (channelInfoList[i].ExtendedCiInfo.PeriodUnits == PeriodUnits.Seconds && preCount > 0) {
                             preCount = 1.0 / preCount;
+                        }
+                        else if (channelInfoList[i].ExtendedCiInfo.PeriodUnits == PeriodUnits.MilliSeconds && preCount > 0) {
+                            preCount = 1000.0 / preCount;
+                        }
+                        else if (channelInfoList[i].ExtendedCiInfo.PeriodUnits == PeriodUnits.MicroSeconds && preCount > 0) {
+                            preCount = 1000000.0 / preCount;
                         }
                     }
                 }
