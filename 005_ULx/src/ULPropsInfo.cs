@@ -49,7 +49,7 @@ namespace ULx
             TextReader reader = new StreamReader(file);
             while ((line = reader.ReadLine()) != null)
             {
-               int index = line.LastIndexOf(':') + 1;
+               int index = line.IndexOf(':') + 1;
                // Contains matches the tag anywhere on the line and the first matching branch wins;
                // lines with no known tag are skipped.
                if (line.Contains("company:"))
