@@ -87,6 +87,8 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 					// Settings already restored or created are kept; only the supported subtypes
 					// that still lack settings get new defaults.
 					AddMissingMeasurementSettings();
+					if (SelectedCounterMeasurementSettings == null && SupportedCounterMeasurementSubTypes.Contains(SelectedCounterMeasurementSubType))
+						SelectedCounterMeasurementSettings = GetSettings(SelectedCounterMeasurementSubType);
 				}
 			}
 		}
