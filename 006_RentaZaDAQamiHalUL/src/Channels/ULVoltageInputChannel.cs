@@ -17,6 +17,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
         public ULVoltageInputChannel(ULChannelInfo channelInfo, ULDevice device, ChannelMode channelMode)
             : base("AI" + channelInfo.ChannelNumber, channelInfo, device)
         {
+            ChannelMode = channelMode;
             // The first supported range becomes the initial selection; with no supported ranges
             // SelectedRange stays at the default for Range.
             SelectedRange = _supportedRanges.FirstOrDefault();
