@@ -28,8 +28,12 @@ namespace RentaZa.DAQami.Hal.UL.Scans.Buffers
 
     public virtual void AppendData(double timeStamp, IList<double> addedData)
     {
-      // The per-sample overload records only the timestamp; addedData is not stored here.
+      // The per-sample overload records the timestamp and one value per channel from addedData.
       _timeStamps.Add(timeStamp);
+      for (var i = 0; i < _data.Count; i++)
+      {
+        _data[i].Add(addedData[i]);
+      }
       _count++;
     }
 
