@@ -613,8 +613,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 
         /// <summary>
         /// Values are written once, and again each time a signal property changes. The constant
-        /// value is never written when this loop begins, because the first wait returns on the
-        /// already set handles before anything is written.
+        /// value is written when this loop begins, before the first wait.
         /// </summary>
         private void DoNonPacedOutput(GalsarenDaqController controller, IReadOnlyDictionary<IHalChannel, IOutputSignal> signals)
         {
@@ -650,9 +649,11 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                 throw new InvalidOperationException("Unknown controller type");
             }
 
+            bool firstPass = true;
             while (true)
             {
-                WaitHandle.WaitAny(waitHandles);
+                if (!firstPass)
+                    WaitHandle.WaitAny(waitHandles);
 
                 if (_cancelSignal.IsCancellationRequested)
                     return;
@@ -681,9 +682,8 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                     throw new InvalidOperationException("Unknown controller type");
                 }
 
-                // The first pass sees the property handles still set from construction, so the
-                // initial constant value is written at that point.
-                if (isPropertyDirty)
+                // The first pass always writes the current constant value.
+                if (firstPass || isPropertyDirty)
                 {
                     if (controller is AoDaqController)
                     {
@@ -705,6 +705,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 
                     SingleIO(controller, signals);
                     CheckError(controller, true);
+                    firstPass = false;
                 }
             }
         }
