@@ -159,6 +159,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 			// cancelling the caller's token.
 			_cancelSignal = CancellationTokenSource.CreateLinkedTokenSource(cancelToken);
 			_progress = progress;
+			_scanTask = null;
 			await base.Prep(progress, _cancelSignal.Token, startTrigger, stopTrigger);
 			await Task.Run(() =>
 			{
@@ -255,7 +256,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 		internal override async Task Start()
 		{
 			await base.Start();
-			if (!_prebuffering)
+			if (_scanTask == null)
 			{
 				_scanTask = StartScans();
 			}
@@ -445,7 +446,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 					if (internalStopTrigger.HasFired)
 					{
 						var soloStopTrigEll = internalStopTrigger.TimeOfFire.Subtract(rawSampleResult.StartTime).TotalSeconds;
-						var latestSampleTime = sampleCount / sampleRate;
+						var latestSampleTime = (_prebuffer.Count - 1) / sampleRate;
 						if (soloStopTrigEll <= latestSampleTime)
 						{
 							// Rounding up keeps the sample that straddles the stop time. The count
@@ -850,7 +851,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 				while (!_cancelSignal.IsCancellationRequested || _rawSampleQueue.Count > 0)
 				{
 					IRawSampleResult rawSample;
-					if (_rawSampleQueue.TryTake(out rawSample, -1, _cancelSignal.Token))
+					if (_rawSampleQueue.TryTake(out rawSample))
 					{
 						var sampleResult = (RawSoftwareSampleResult)rawSample;
 						if (_prebuffering)
