@@ -523,10 +523,9 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 
                 SampleCountStopTrigger trigger = (SampleCountStopTrigger)stopTrigger;
                 Scan inputScan;
-                // Only the first CompositeInScan across all devices is used, whatever
-                // trigger.Device is set to. The selected subsystem is then checked against the
-                // active channels of that composite scan's device.
-                Scan composite = _scans.FirstOrDefault(scan => scan is CompositeInScan);
+                // Only the CompositeInScan of trigger.Device is used. The selected subsystem is
+                // then checked against the active channels of that composite scan's device.
+                Scan composite = _scans.FirstOrDefault(scan => (scan is CompositeInScan) && (scan.Device == trigger.Device));
                 if (composite != null)
                 {
                     // the input scan will have the trigger
