@@ -159,8 +159,13 @@ namespace RentaZa.DAQami.Hal.UL
                 // If this is the first operation to be added
                 if (_operations.Count == 1)
                 {
-                    _handlerLoopCancelSource = new CancellationTokenSource();
-                    _handlerLoopTask = TaskUtils.RunLongRunning(OperationHandlerLoop, _handlerLoopCancelSource.Token);
+                    var cancelSource = new CancellationTokenSource();
+                    _handlerLoopCancelSource = cancelSource;
+                    // A previous loop that is still finishing runs to its end before the new one starts.
+                    var previousLoopTask = _handlerLoopTask;
+                    _handlerLoopTask = previousLoopTask == null
+                        ? TaskUtils.RunLongRunning(() => OperationHandlerLoop(cancelSource), cancelSource.Token)
+                        : previousLoopTask.ContinueWith(t => OperationHandlerLoop(cancelSource), TaskContinuationOptions.LongRunning);
                 }
             }
         }
@@ -168,6 +173,7 @@ namespace RentaZa.DAQami.Hal.UL
         private async Task RemoveFromHandlerLoop(TimedOperationInfo opInfo)
         {
             bool handlerLoopCancelled = false;
+            Task handlerLoopTask = null;
             lock (_operationsLock)
             {
                 // Removing twice is harmless; only a real removal can stop the loop.
@@ -181,17 +187,18 @@ namespace RentaZa.DAQami.Hal.UL
                         // lock so the loop can still take the lock while it finishes.
                         _handlerLoopCancelSource.Cancel();
                         handlerLoopCancelled = true;
+                        handlerLoopTask = _handlerLoopTask;
                     }
                 }
             }
-            if (handlerLoopCancelled && _handlerLoopTask != null)
+            if (handlerLoopCancelled && handlerLoopTask != null)
             {
-                await _handlerLoopTask.ConfigureAwait(false);
-                _handlerLoopTask = null;
+                await handlerLoopTask.ConfigureAwait(false);
+                Interlocked.CompareExchange(ref _handlerLoopTask, null, handlerLoopTask);
             }
         }
 
-        private void OperationHandlerLoop()
+        private void OperationHandlerLoop(CancellationTokenSource cancelSource)
         {
             Stopwatch sw = new Stopwatch();
             // StartTime reads DateTime.MinValue until the loop sets it.
@@ -204,7 +211,7 @@ namespace RentaZa.DAQami.Hal.UL
 
                 var waitHandles = new[]
                 {
-                    _handlerLoopCancelSource.Token.WaitHandle,
+                    cancelSource.Token.WaitHandle,
                     _handlerLoopWaitHandle
                 };
 
@@ -212,7 +219,7 @@ namespace RentaZa.DAQami.Hal.UL
                 {
                     WaitHandle.WaitAny(waitHandles);
 
-                    if (_handlerLoopCancelSource.IsCancellationRequested)
+                    if (cancelSource.IsCancellationRequested)
                         break;
 
                     // The copy is taken under the lock so the loop sorts without holding it while
@@ -238,13 +245,13 @@ namespace RentaZa.DAQami.Hal.UL
                         var waitTicks = targetTicks - sw.ElapsedTicks;
                         // Coarse waiting while more than LOOP_MAX_TICKS remain; it stops early on
                         // cancellation or a list change.
-                        while (waitTicks > LOOP_MAX_TICKS && !_handlerLoopCancelSource.IsCancellationRequested && !_operationsDirty)
+                        while (waitTicks > LOOP_MAX_TICKS && !cancelSource.IsCancellationRequested && !_operationsDirty)
                         {
                             // Leaves LOOP_MAX_TICKS of margin, so the sleep ends before the target
                             // and the spin finishes the wait.
                             int msWait = StopwatchTicksToMs(waitTicks - LOOP_MAX_TICKS);
                             if (msWait > 30)
-                                _handlerLoopCancelSource.Token.WaitHandle.WaitOne(msWait);
+                                WaitHandle.WaitAny(waitHandles, msWait);
                             else
                                 Thread.Sleep(1);
 
@@ -253,7 +260,7 @@ namespace RentaZa.DAQami.Hal.UL
 
                         // The last stretch is spun for precision that timer-based waits cannot
                         // give.
-                        SpinWait.SpinUntil(() => nextOp.TargetTicks <= sw.ElapsedTicks || _handlerLoopCancelSource.IsCancellationRequested || _operationsDirty);
+                        SpinWait.SpinUntil(() => nextOp.TargetTicks <= sw.ElapsedTicks || cancelSource.IsCancellationRequested || _operationsDirty);
 
                         // The spin may end because of cancellation or a list change, in which case
                         // the target has not been reached.
