@@ -370,9 +370,9 @@ namespace RentaZa.DAQami.Hal.UL
                     return new Range(0.0, 20.0, Units.MilliAmps);
 
                 // BIPPT025AMPS is the only bipolar current range. Its limits are written here as
-                // -0.025 to 0.025 in the MilliAmps unit.
+                // -25 to 25 in the MilliAmps unit.
                 case EnumADRanges.BIPPT025AMPS:
-                    return new Range(-0.025, 0.025, Units.MilliAmps);
+                    return new Range(-25.0, 25.0, Units.MilliAmps);
                 // Reached by an enum member with no case above. Because the static constructor
                 // calls this method for every member, that throw happens during class
                 // initialization.
