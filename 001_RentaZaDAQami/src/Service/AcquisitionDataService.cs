@@ -130,7 +130,14 @@ namespace RentaZa.DAQami.Service
                 if (State == ScanStatus.Idle)
                 {
                     PropertyChanged -= stateEventHandler;
-                    await task;
+                    try
+                    {
+                        await task;
+                    }
+                    catch (Exception)
+                    {
+                        // the exception stays on the caller's task
+                    }
                 }
             };
             PropertyChanged += stateEventHandler;
