@@ -285,7 +285,8 @@ namespace RentaZa.DAQami.Helpers
 
                         _operationStarted.Report(new OperationInfo(message, true, tokenSource));
                         innerOperation = operation(tokenSource.Token);
-                    });
+                        return innerOperation;
+                    }).Unwrap();
 
                     await _currentOperation;
                     await innerOperation;
@@ -293,7 +294,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -321,7 +325,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -347,7 +354,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -367,7 +377,8 @@ namespace RentaZa.DAQami.Helpers
                     {
                         _operationStarted.Report(new OperationInfo(message, true));
                         innerOperation = operation();
-                    });
+                        return innerOperation;
+                    }).Unwrap();
                     _currentOperation = queuedOperation;
 
                     await queuedOperation;
@@ -376,7 +387,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -396,7 +410,8 @@ namespace RentaZa.DAQami.Helpers
 
                         _operationStarted.Report(new OperationInfo(message, true, tokenSource));
                         innerOperation = operation(tokenSource.Token);
-                    });
+                        return innerOperation;
+                    }).Unwrap();
                     _currentOperation = queuedOperation;
 
                     await queuedOperation;
@@ -405,7 +420,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -432,7 +450,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -459,7 +480,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -484,7 +508,8 @@ namespace RentaZa.DAQami.Helpers
                         // values are visible.
                         _operationStarted.Report(new OperationInfo(initialMessage, false));
                         innerOperation = operation(_operationProgress);
-                    });
+                        return innerOperation;
+                    }).Unwrap();
 
                     await _currentOperation;
                     await innerOperation;
@@ -492,7 +517,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -515,7 +543,8 @@ namespace RentaZa.DAQami.Helpers
                         // is started at a time through the chain, so reports come from the current
                         // job.
                         innerOperation = operation(_operationProgress, tokenSource.Token);
-                    });
+                        return innerOperation;
+                    }).Unwrap();
 
                     await _currentOperation;
                     await innerOperation;
@@ -523,7 +552,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -547,7 +579,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -573,7 +608,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -591,7 +629,8 @@ namespace RentaZa.DAQami.Helpers
                     {
                         _operationStarted.Report(new OperationInfo(initialMessage, false));
                         innerOperation = operation(_operationProgress);
-                    });
+                        return innerOperation;
+                    }).Unwrap();
                     _currentOperation = queuedOperation;
 
                     await queuedOperation;
@@ -600,7 +639,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -620,7 +662,8 @@ namespace RentaZa.DAQami.Helpers
 
                         _operationStarted.Report(new OperationInfo(initialMessage, false, tokenSource));
                         innerOperation = operation(_operationProgress, tokenSource.Token);
-                    });
+                        return innerOperation;
+                    }).Unwrap();
                     _currentOperation = queuedOperation;
 
                     await queuedOperation;
@@ -629,7 +672,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -654,7 +700,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -681,7 +730,10 @@ namespace RentaZa.DAQami.Helpers
             }
             finally
             {
-                IsBusy = false;
+                if (_currentOperation.IsCompleted)
+                {
+                    IsBusy = false;
+                }
             }
         }
         #endregion manage long-running operations
