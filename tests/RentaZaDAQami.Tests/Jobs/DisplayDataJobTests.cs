@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using NationalInstruments.Tdms;
 using RentaZa.DAQami.DataFiles;
 using RentaZa.DAQami.Hal;
 using RentaZa.DAQami.Hal.Channels;
@@ -68,6 +69,38 @@ namespace RentaZaDAQami.Tests.Jobs
             // The first sample at or after 2.005 s is 201; the last at or before 3.5 s is 350.
             Assert.Equal(201, packets[0].StartIndex);
             Assert.Equal(Enumerable.Range(201, 150).Select(i => (double)i), packets.SelectMany(e => e.Data));
+        }
+
+        [Fact]
+        public void RangeIsMeasuredFromTheAcquisitionStartInEveryGroup()
+        {
+            // Two groups at 10 S/s, the second started 1 s after the first: sample i of group k
+            // holds k * 100 + i and lies k + i / 10 s after the acquisition start.
+            string path = Path.Combine(_dir, "groups.tdms");
+            var start = new DateTime(2024, 3, 5, 14, 7, 9);
+            using (var file = new TdmsFile(path, new TdmsFileOptions { Access = TdmsFileAccess.ReadWrite }))
+            {
+                file.AddProperty("FormatVersion", TdmsPropertyDataType.I32, TdmsStreamWriter.FORMAT_VERSION);
+                file.AddProperty("UISettings", TdmsPropertyDataType.TdmsString, ProjectXml);
+                for (int key = 0; key < 2; key++)
+                {
+                    var group = new TdmsChannelGroup(key == 0 ? "Analog" : "Digital");
+                    file.AddChannelGroup(group);
+                    group.AddProperty("StartTime", TdmsPropertyDataType.TimeStamp, start.AddSeconds(key));
+                    group.AddProperty("ScanRate", TdmsPropertyDataType.Double, 10.0);
+                    group.AddProperty("IsIrregularTiming", TdmsPropertyDataType.Boolean, false);
+                    var channel = new TdmsChannel("Channel" + key, TdmsDataType.DoubleFloat);
+                    group.AddChannel(channel);
+                    channel.AddProperty("ChannelKey", TdmsPropertyDataType.I32, key);
+                    channel.AppendData(Enumerable.Range(0, 50).Select(i => key * 100.0 + i).ToArray());
+                }
+            }
+
+            // A range between two samples of the later group gives the sample on either side.
+            var reader = new TdmsStreamReader(path);
+            reader.RelativeReadStartTime = 1.12;
+            reader.RelativeReadEndTime = 1.18;
+            Assert.Equal(new[] { 101.0, 102.0 }, Read(reader).Where(e => e.ChannelNumber == 1).SelectMany(e => e.Data));
         }
 
         [Fact]
