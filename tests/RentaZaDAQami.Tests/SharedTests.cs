@@ -67,6 +67,21 @@ namespace RentaZaDAQami.Tests
         }
 
         [Fact]
+        public void TwoWayDictionary_KeepsBothSidesInStepOnAFailedAddAReassignAndAWrongPair()
+        {
+            var map = new TwoWayDictionary<string, int> { { "one", 1 }, { "two", 2 } };
+            Assert.Throws<ArgumentException>(() => map.Add("three", 1));
+            Assert.False(map.ContainsKey("three"));
+            map["three"] = 2;
+            Assert.False(map.ContainsKey("two"));
+            Assert.Equal("three", map[2]);
+            Assert.False(map.Remove(new KeyValuePair<string, int>("one", 2)));
+            Assert.Equal(2, map.Count);
+            Assert.Equal("one", map[1]);
+            Assert.Equal("three", map[2]);
+        }
+
+        [Fact]
         public void QueueSynchronizationContext_RunsSendsBeforeWaitingPostsAndRethrowsSendErrors()
         {
             var context = new QueueSynchronizationContext();
@@ -84,6 +99,21 @@ namespace RentaZaDAQami.Tests
             Assert.Throws<InvalidOperationException>(() => context.Send(_ => { throw new InvalidOperationException(); }, null));
             context.Close();
             Assert.Throws<InvalidOperationException>(() => context.Post(_ => { }, null));
+        }
+
+        [Fact]
+        public void BackgroundQueue_ACancelledJobDoesNotLetTheNextOneOvertake()
+        {
+            var queue = new BackgroundQueue();
+            var gate = new ManualResetEventSlim();
+            var first = queue.QueueTask(() => gate.Wait());
+            queue.QueueTask(() => { }, new CancellationToken(true));
+            var last = queue.QueueTask(() => { });
+            Assert.False(last.Wait(200));
+            Assert.False(queue.IsEmpty());
+            gate.Set();
+            Assert.True(last.Wait(5000));
+            Assert.True(first.IsCompleted);
         }
 
         private class TestGroup : HalChannelGroup

@@ -130,6 +130,27 @@ namespace RentaZaDAQami.Tests
       }
 
       [Fact]
+      public void PeriodCounter_ReadsThePeriodInTheChannelsUnits()
+      {
+         var ci = new CiDaqController(DemoBoard);
+         ci.SoftwarePacingMode = SoftwarePacingMode.Normal;
+         ci.TriggerMode = TriggerMode.NoneAsync;
+         ci.AddChannel(Channel("Ci0", 0, GalsarenDaq.ResourceType.CounterInput));
+         var info = ci.ChannelInfoList[0].ExtendedCiInfo;
+         info.MeasurementType = CounterMeasurement.Period;
+         info.PeriodUnits = PeriodUnits.MilliSeconds;
+         info.MeasurementTime = 0.2;
+         ci.ProcessChannels();
+
+         var values = new double[1];
+         bool timedOut;
+         ci.SingleIO(values, 5000, out timedOut);
+         Assert.Equal(0, ci.ErrorCode);
+         // 1000 edges a second on counter 0 is a period of 1 ms.
+         Assert.InRange(values[0], 0.8, 1.25);
+      }
+
+      [Fact]
       public void AnalogOutput_SingleWriteAndSoftwarePacedRun()
       {
          var ao = new AoDaqController(DemoBoard);
