@@ -465,6 +465,8 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                                    _signalPropertyChangedWaitHandle, // A signal property changed that we should deal with
                                    _cancelSignal.Token.WaitHandle // The user has signaled that the scan should be canceled
                                  };
+      // The values are written when this loop begins, before any property change.
+      _signalPropertyChangedWaitHandle.Set();
       
       while (true)
       {
