@@ -253,6 +253,18 @@ namespace RentaZaDAQami.Tests
                     sign = Math.Sign(value);
                 }
                 Assert.InRange(crossings, 6, 11);
+
+                // Switched to DC while the scan runs, the board takes the DC value.
+                sine.Amplitude = 1;
+                var dc = ao0.AvailableSignals.OfType<DCSignal>().Single();
+                dc.Value = 2.5;
+                UseManualStop(hal);
+                Run(hal, TimeSpan.FromMilliseconds(300), () =>
+                {
+                    Thread.Sleep(300);
+                    ao0.SelectedSignal = dc;
+                });
+                Assert.InRange(volts.Last(), 2.4, 2.6);
             }
             finally
             {

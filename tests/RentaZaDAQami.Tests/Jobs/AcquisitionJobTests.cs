@@ -307,6 +307,56 @@ namespace RentaZaDAQami.Tests.Jobs
             }
         }
 
+        // Job 15: the stop pane's sample count counts on the device and subsystem it names, also
+        // with a composite board beside it; a software-paced scan that reaches its count ends the
+        // outputs that follow its stop, even while samples are still queued behind a slow listener.
+        [Fact]
+        public void Triggers_ASampleCountStopCountsOnItsOwnBoard_AndASoftwarePacedCountEndsTheOutputs()
+        {
+            var hal = NewHal();
+            var simulated = ConfigureSimulated(hal, 49);
+            var combo = Configure(hal, 40, info => info.Name == "SIM-COMBO");
+            try
+            {
+                var composite = (CompositeInChannelGroup)combo.ChannelGroups[ChannelGroupType.CompositeIn];
+                composite.CiChannelGroup.First().IsActive = true;
+                var ai = simulated.ChannelGroups[ChannelGroupType.AnalogIn];
+                ai.RequestedInputScanRate = 1000;
+                var ai5 = ai.Single(channel => channel.ChannelNumber == 5);
+                ai5.IsActive = true;
+                var volts = Record(ai5);
+                var stop = (SampleCountStopTrigger)hal.DeviceManager.AvailableStopTriggers.First(trigger => trigger is SampleCountStopTrigger);
+                stop.Device = simulated;
+                stop.SampleCount = 300;
+                stop.Subsystem = ChannelGroupType.AnalogIn;
+                hal.DeviceManager.StopTrigger = stop;
+
+                Run(hal, TimeSpan.Zero);
+
+                Assert.Equal(300, volts.Count);
+
+                hal.DeviceManager.UnconfigureDevice(combo);
+                ai5.IsActive = false;
+                var digital = simulated.ChannelGroups[ChannelGroupType.DigitalIn];
+                digital.RequestedInputScanRate = 100;
+                var bit = digital.First();
+                bit.IsActive = true;
+                var bits = Record(bit);
+                ((IHalInputChannel)bit).NewDataAvailable += (sender, e) => Thread.Sleep(20);
+                simulated.ChannelGroups[ChannelGroupType.AnalogOut].First().IsActive = true;
+                stop.SampleCount = 30;
+                stop.Subsystem = ChannelGroupType.DigitalIn;
+
+                Run(hal, TimeSpan.Zero);
+
+                Assert.Equal(30, bits.Count);
+            }
+            finally
+            {
+                Unconfigure(hal);
+            }
+        }
+
         // Job 16: the toolbar's Preview/Log runs StartAllAcquisitions: prep (ScanRunning reports
         // move the state to Armed and Running), start; Stop cancels, and the run ends with the
         // cancellation the service treats as a normal stop. A second start works again.
