@@ -70,7 +70,6 @@ namespace ULx
          DigitalBit = DIO_CHAN,
          CCOUNTER_CHAN = 32768,
          DI_PORT = 65536,
-         DacDeviceType = DI_PORT,
          DIO_PORT = 131072,
          Dout = DIO_PORT,
          DioPort = DIO_PORT,

@@ -99,7 +99,7 @@ namespace RentaZaDAQami.Tests
          var din = new DiDaqController(DemoBoard);
          din.SoftwarePacingMode = SoftwarePacingMode.None;
          din.TriggerMode = TriggerMode.None;
-         din.AddChannel(Channel("Port10", 10, GalsarenDaq.ResourceType.DacDeviceType));
+         din.AddChannel(Channel("Port10", 10, GalsarenDaq.ResourceType.DI_PORT));
          din.ProcessChannels();
          din.ResolveDIOMethod();
          var values = new uint[1];

@@ -194,7 +194,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                 Mask = (int)halInfo.Mask,
                 Scale = 1,
                 Valid = true,
-                Type = ResourceType.DacDeviceType
+                Type = ResourceType.DI_PORT
             };
         }
 
