@@ -422,11 +422,11 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 		{
 			var allData = rawSampleResult.Data;
 			_prebuffer.AppendData(allData);
-			var stopTrigger = ((SoftwareLinkedScanTrigger)StartTrigger).InternalTrigger;
-			if (stopTrigger.HasFired)
+			var internalStartTrigger = ((SoftwareLinkedScanTrigger)StartTrigger).InternalTrigger;
+			if (internalStartTrigger.HasFired)
 			{
 				_prebuffering = false;
-				var fireTime = stopTrigger.TimeOfFire.Subtract(rawSampleResult.StartTime).TotalSeconds;
+				var fireTime = internalStartTrigger.TimeOfFire.Subtract(rawSampleResult.StartTime).TotalSeconds;
 
 				var sampleRate = (double)ChannelGroup.ActualInputScanRate.Value;
 				// The start index is where the start trigger's time falls within the prebuffer,
