@@ -952,7 +952,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                     bool hasAoSignal = aoSignals.Any();
                     bool aoHasPacedSignal = aoSignals.Any(kvp => kvp.Value is IScanBasedSignal);
                     bool doHasSignal = doSignals.Any();
-                    bool aoContainsInterScanSignal = doSignals.Any(kvp => kvp.Value is IScanBasedSignal);
+                    bool doHasPacedSignal = doSignals.Any(kvp => kvp.Value is IScanBasedSignal);
 
                     // Watch for signalsChanged so that if they are changed
                     // while playing we can stop and recalc updated desiredScanRate
@@ -973,7 +973,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                         Task dioTask;
                         if (hasAoSignal && doHasSignal == true)
                         {
-                            if (aoHasPacedSignal && aoContainsInterScanSignal == true)
+                            if (aoHasPacedSignal && doHasPacedSignal == true)
                             {
                                 DoPacedOutput(_compoController, signals);
                             }
@@ -989,7 +989,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                                     // AggregateException.
                                     TaskUtils.WhenAllCancelOnException(new[] { aoTask, dioTask }, _cancelSignal).Wait();
                                 }
-                                else if (aoContainsInterScanSignal == true)
+                                else if (doHasPacedSignal == true)
                                 {
                                     aoTask = TaskUtils.RunLongRunning(() => DoNonPacedOutput(_aoController, aoSignals));
                                     dioTask = TaskUtils.RunLongRunning(() => DoPacedOutput(_doController, doSignals));
@@ -1017,7 +1017,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                         }
                         else if (doHasSignal == true)
                         {
-                            if (aoContainsInterScanSignal == true)
+                            if (doHasPacedSignal == true)
                             {
                                 DoPacedOutput(_doController, doSignals);
                             }
