@@ -30,8 +30,8 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
         }
 
         private const int NumTempChannelsConfigItem = 208;
-        private const int TriggerIdListConfigItem = 318;
-        private const int NumTriggerSourcesConfigItem = 319;
+        private const int NumTriggerTypesConfigItem = 318;
+        private const int TriggerTypeListConfigItem = 319;
 
         private static readonly double[] SUPPORTED_DATA_RATES = new[] { 3750.0, 2000.0, 1000.0, 500.0, 100.0, 60.0, 50.0, 30.0, 25.0, 15.0, 10.0, 5.0, 2.5 };
         private static readonly IList<double> NO_DATA_RATES = new double[] { };                           // stays empty for other boards
@@ -445,8 +445,8 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
             return UlApi.GetConfigEnumArray<UlApi.TriggerTypes>(
                 UlApi.InfoType.BOARDINFO,
                 boardNum,
-                TriggerIdListConfigItem,
-                NumTriggerSourcesConfigItem
+                NumTriggerTypesConfigItem,
+                TriggerTypeListConfigItem
                 );
         }
     }
