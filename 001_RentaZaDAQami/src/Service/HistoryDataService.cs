@@ -345,9 +345,9 @@ namespace RentaZa.DAQami.Service
 
         private void UpdateMaxRelativeTimes()
         { 
-            // The value is the sample period derived from the fastest scan rate, not a rate,
-            // despite the local name. Every active input channel gets the same limit.
-            double maxScanRate = GetMaxRelativeTime();
+            // The value is the sample period derived from the fastest scan rate. Every active
+            // input channel gets the same limit.
+            double maxRelativeTime = GetMaxRelativeTime();
             var devices = App.Services.DeviceManager.ConfiguredDevices;
             foreach (var device in devices)
             {
@@ -356,7 +356,7 @@ namespace RentaZa.DAQami.Service
                     if (channel is IInputChannelModel)
                     {
                         var data = ((IInputChannelModel)channel).Data;
-                        data.MaxAvailableRelativeTime = maxScanRate;
+                        data.MaxAvailableRelativeTime = maxRelativeTime;
                     }
                 }
             }
