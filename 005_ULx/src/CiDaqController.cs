@@ -1255,13 +1255,13 @@ namespace ULx {
             if (functionInfo.pacerSupport && !this.pacerOverride) {
                 int maxCount = functionInfo.maxCount;
                 int c = 0;
-                int firstCh = lastChannel - firstChannel + 1;
+                int scanChannelCount = lastChannel - firstChannel + 1;
                 int x = 0;
                 // The copied block is laid out scan by scan: element j * channelCount + i is
                 // channel i of scan j.
                 int[] result = this.CopyFromULIntBuffer(numberOfScans);
 
-                for (int i = 0; i < firstCh; i++) {
+                for (int i = 0; i < scanChannelCount; i++) {
                     x = this.indexArray[i];
                     // Only positions whose indexArray entry maps to themselves produce output. c
                     // counts the positions actually used.
@@ -1366,11 +1366,11 @@ namespace ULx {
             if (functionInfo.pacerSupport && !this.pacerOverride) {
                 int maxCount = functionInfo.maxCount;
                 int c = 0;
-                int firstCh = lastChannel - firstChannel + 1;
+                int scanChannelCount = lastChannel - firstChannel + 1;
                 int x = 0;
                 uint[] result = this.CopyFromULUIntBuffer(numberOfScans);
 
-                for (int i = 0; i < firstCh; i++) {
+                for (int i = 0; i < scanChannelCount; i++) {
                     x = this.indexArray[i];
                     // counterMeasurement is replaced by each channel's own type, so the field
                     // keeps the last channel's type after the call.
