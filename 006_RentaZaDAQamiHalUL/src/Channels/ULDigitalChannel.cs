@@ -123,8 +123,8 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             int productId = (int)value.DeviceInfo.ProductId;
             switch (productId)
             {
-              case 138:
-              case 139:
+              case (int)Enums.ProductId.USB_ERB24FS:
+              case (int)Enums.ProductId.USB_ERB08FS:
                 break;
               default:
                 if (InputChannelInfo != null)

@@ -155,12 +155,12 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             else
               this.InputChannelInfo = value.Caps.Di.GetPortInfo(Code);
 
-            // For product ids 138 and 139 the In direction is never offered, even when input info
-            // exists.
+            // For the USB_ERB24FS and USB_ERB08FS the In direction is never offered, even when
+            // input info exists.
             switch (value.DeviceInfo.ProductId)
             {
-              case 138:
-              case 139:
+              case (uint)ProductId.USB_ERB24FS:
+              case (uint)ProductId.USB_ERB08FS:
                 break;
               default:
                   if (InputChannelInfo != null) list.Add(IODirection.Input);

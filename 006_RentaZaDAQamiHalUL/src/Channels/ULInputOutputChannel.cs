@@ -86,12 +86,12 @@ namespace RentaZa.DAQami.Hal.UL.Channels
 
       // These products do not offer the input direction
       int productId = (int)device.DeviceInfo.ProductId;
-      // Product IDs 138 and 139 never get Input, even when the channel has input info.
+      // The USB_ERB24FS and USB_ERB08FS never get Input, even when the channel has input info.
       // ULDigitalChannel repeats this rule when Device is set.
       switch (productId)
       {
-        case 138:
-        case 139:
+        case (int)Enums.ProductId.USB_ERB24FS:
+        case (int)Enums.ProductId.USB_ERB08FS:
           break;
         default:
           if (inputInfo != null)
