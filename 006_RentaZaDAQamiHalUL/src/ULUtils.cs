@@ -23,9 +23,9 @@ namespace RentaZa.DAQami.Hal.UL
         /// </summary>
         public static ChannelMode GetAiChannelMode(int boardNum)
         {
-            // Board info query with device index 0 and config item 117; the same item number is
+            // Board info query with device index 0 and config item BIADCFG; the same item is
             // written by SetAiChannelMode, so both must change together.
-            UlApi.EnumChannelMode mode = UlApi.GetConfigEnum<UlApi.EnumChannelMode>(UlApi.InfoType.BOARDINFO, boardNum, 0, 117);
+            UlApi.EnumChannelMode mode = UlApi.GetConfigEnum<UlApi.EnumChannelMode>(UlApi.InfoType.BOARDINFO, boardNum, 0, UlApi.ConfigItem.BIADCFG);
             switch (mode)
             {
                 case UlApi.EnumChannelMode.differential:
@@ -55,8 +55,8 @@ namespace RentaZa.DAQami.Hal.UL
                 default:
                     throw new InvalidOperationException("Unknown channel mode");
             }
-            // Writes config item 117 on device 0, the item GetAiChannelMode reads back.
-            UlApi.SetConfigEnum<UlApi.EnumChannelMode>(UlApi.InfoType.BOARDINFO, boardNum, 0, 117, configMode);
+            // Writes config item BIADCFG on device 0, the item GetAiChannelMode reads back.
+            UlApi.SetConfigEnum<UlApi.EnumChannelMode>(UlApi.InfoType.BOARDINFO, boardNum, 0, UlApi.ConfigItem.BIADCFG, configMode);
         }
 
         /// <summary>

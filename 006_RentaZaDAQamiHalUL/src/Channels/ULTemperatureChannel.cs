@@ -92,7 +92,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             UlApi.EnumThermocoupleTypes ulTcType = UlApi.GetConfigEnum<UlApi.EnumThermocoupleTypes>(
                             UlApi.InfoType.BOARDINFO, boardNum,
                             ChannelNumber-_firstTcChannel,
-                            169,
+                            UlApi.ConfigItem.BITCCHANTYPE,
                             caps.Ai.TcTypeOffset);
             return ULTypeConverter.ConvertFromULTcType(ulTcType);
         }
@@ -128,7 +128,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
                 {
                     UlApi.SetConfigEnum<UlApi.EnumThermocoupleTypes>(UlApi.InfoType.BOARDINFO, dev.BoardNum,
                                     ChannelNumber - _firstTcChannel,
-                                    169,
+                                    UlApi.ConfigItem.BITCCHANTYPE,
                                     ULTypeConverter.ConvertToULTcType(SelectedTCType),
                         dev.Caps.Ai.TcTypeOffset);
                 }
@@ -138,7 +138,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             {
                 UlApi.SetConfigEnum<UlApi.TempSensorType>(UlApi.InfoType.BOARDINFO, dev.BoardNum,
                                     ChannelNumber-_firstTcChannel,
-                                    235,
+                                    UlApi.ConfigItem.BITEMPSENSORTYPE,
                                     UlApi.TempSensorType.VOLTAGE);
             }
             // The data rate is only written when the device lists any rates, which prevents a
@@ -146,7 +146,7 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             if (dev.Caps.Ai.SupportedDataRates.Count > 0)
             {
                 UlApi.SetConfigInt(UlApi.InfoType.BOARDINFO, dev.BoardNum, ChannelNumber,
-                                   362,
+                                   UlApi.ConfigItem.BIADDATARATE,
                                    (int)SelectedDataRate);
             }
         }

@@ -99,7 +99,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil
         {
             // Board info query; the product id is kept with the snapshot and passed to every
             // subsystem.
-            ProductId = (uint)UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, boardNum, /*not used*/0, 1);
+            ProductId = (uint)UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, boardNum, /*not used*/0, UlApi.ConfigItem.BIBOARDTYPE);
 
             FunctionInfo aiFunctionInfo;
             lock(DaqDevInfoApi.Instance)

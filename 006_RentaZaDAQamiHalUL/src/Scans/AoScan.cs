@@ -55,7 +55,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                ULAnalogOutputChannel channel = (ULAnalogOutputChannel)ChannelGroup[chanNum]; 
                // The range is written as a board config item before the controller is built, so
                // the hardware range matches the limits requested per channel.
-               UlApi.SetConfigEnum(UlApi.InfoType.BOARDINFO, _device.BoardNum, channel.ChannelNumber, 114, ULTypeConverter.ConvertToULRange(channel.SelectedRange));
+               UlApi.SetConfigEnum(UlApi.InfoType.BOARDINFO, _device.BoardNum, channel.ChannelNumber, UlApi.ConfigItem.BIDACRANGE, ULTypeConverter.ConvertToULRange(channel.SelectedRange));
             }
          }
       }
