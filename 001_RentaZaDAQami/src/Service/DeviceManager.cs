@@ -8,6 +8,7 @@ using RentaZa.DAQami.Hal.Enums;
 using RentaZa.DAQami.Hal.Exceptions;
 using RentaZa.DAQami.Hal.UL;
 using RentaZa.DAQami.Hal.UL.DeviceInfo;
+using RentaZa.DAQami.Hal.UL.Enums;
 using RentaZa.DAQami.Hal.UL.Exceptions;
 using RentaZa.DAQami.ViewModels.ChannelModels;
 using RentaZa.DAQami.ViewModels.DeviceInfoModels;
@@ -408,20 +409,20 @@ namespace RentaZa.DAQami.Service
 
 				switch (e.ErrorCode)
 				{
-					case 22: // UL_ERROR_ALREADYACTIVE
+					case (int)ULErrorCode.ALREADYACTIVE:
 						ErrorDialog.Show(LocalizedResources.LocalizedErrorMessages.Error_AlreadyActive);
 						break;
 
-					case 1021: // UL_BADRCFG
-					case 1022: // UL_BADHCFG
+					case (int)ULErrorCode.INVALIDCONNECTIONCODE:
+					case (int)ULErrorCode.CONNECTIONCODEIGNORED:
 						ErrorDialog.Show(LocalizedResources.LocalizedErrorMessages.Error_NetDeviceInvalidConnectionCode);
 						break;
 
-					case 1023: // UL_DEVINUSEAPP
+					case (int)ULErrorCode.NETDEVINUSE:
 						ErrorDialog.Show(LocalizedResources.LocalizedErrorMessages.Error_NetDeviceInUseByApp);
 						break;
 
-					case 1024: // UL_DEVINUSEPROC
+					case (int)ULErrorCode.NETDEVINUSEBYANOTHERPROC:
 						ErrorDialog.Show(LocalizedResources.LocalizedErrorMessages.Error_NetDeviceInUseByProc);
 						break;
 
