@@ -109,8 +109,8 @@ namespace RentaZa.DAQami.Hal.UL.Scans
     {
       // Zero means no error; the two other codes are also treated as non-fatal and never throw.
       return (errorCode == 0) ||
-             (errorCode == 145) ||
-             (errorCode == 1035);
+             (errorCode == (int)Enums.ULErrorCode.OPENCONNECTION) ||
+             (errorCode == (int)Enums.ULErrorCode.CMREXCEEDED);
     }
   }
 }
