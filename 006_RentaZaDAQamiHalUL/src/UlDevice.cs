@@ -102,11 +102,11 @@ namespace RentaZa.DAQami.Hal.UL
                 int channelNumberOnDevice;
                 if (useIso)
                 {
-                    channelNumberOnDevice = UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, (int)UlApi.ConfigItem.BIACHANS);
+                    channelNumberOnDevice = UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, UlApi.ConfigItem.BIACHANS);
                 }
                 else
                 {
-                    channelNumberOnDevice = UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, (int)UlApi.ConfigItem.BIINUMCHANS);
+                    channelNumberOnDevice = UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, UlApi.ConfigItem.BIINUMCHANS);
                 }
                 _hasExpansion = channelNumberOnDevice == channelNumberRequired;
             }
@@ -144,7 +144,7 @@ namespace RentaZa.DAQami.Hal.UL
             List<FirmwareVersionInfo> versionInfoItems = new List<FirmwareVersionInfo>();
             foreach (var firmwareType in (FirmwareType[])Enum.GetValues(typeof(FirmwareType)))
             {
-                string version = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, boardNum, (int)firmwareType, (int)UlApi.ConfigItem.BIDEVVERSION);
+                string version = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, boardNum, (int)firmwareType, UlApi.ConfigItem.BIDEVVERSION);
                 if (!string.IsNullOrWhiteSpace(version))
                 {
                     versionInfoItems.Add(new FirmwareVersionInfo(version, firmwareType));
@@ -162,7 +162,7 @@ namespace RentaZa.DAQami.Hal.UL
             IList<FirmwareVersionInfo> versionInfoItems = new List<FirmwareVersionInfo>();
             foreach (FirmwareType firmwareType in Enum.GetValues(typeof(FirmwareType)))
             {
-                string version = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, BoardNum, (int)firmwareType, (int)UlApi.ConfigItem.BIDEVVERSION);
+                string version = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, BoardNum, (int)firmwareType, UlApi.ConfigItem.BIDEVVERSION);
                 if (!string.IsNullOrWhiteSpace(version))
                 {
                     versionInfoItems.Add(new FirmwareVersionInfo(version, firmwareType));
@@ -480,7 +480,7 @@ namespace RentaZa.DAQami.Hal.UL
             {
                 if(Caps.ProductId == 0xE1)
                 {
-                    int gain = UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, BoardNum, chNum, (int)UlApi.ConfigItem.BICURRENTGAIN);
+                    int gain = UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, BoardNum, chNum, UlApi.ConfigItem.BICURRENTGAIN);
 
                     if((gain >= 10) && (gain <= 14))
                     {
@@ -493,7 +493,7 @@ namespace RentaZa.DAQami.Hal.UL
                 }
                 else
                 {
-                    var currentRange = UlApi.GetConfigEnum<UlApi.TempSensorType>(UlApi.InfoType.BOARDINFO, BoardNum, chNum, (int)UlApi.ConfigItem.BITEMPSENSORTYPE);
+                    var currentRange = UlApi.GetConfigEnum<UlApi.TempSensorType>(UlApi.InfoType.BOARDINFO, BoardNum, chNum, UlApi.ConfigItem.BITEMPSENSORTYPE);
                     switch (currentRange)
                     {
                         case UlApi.TempSensorType.RTD:
@@ -667,7 +667,7 @@ namespace RentaZa.DAQami.Hal.UL
                 string serialNumber;
                 try
                 {
-                    serialNumber = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, _boardNum, 0, (int)UlApi.ConfigItem.BISERIALNUM);
+                    serialNumber = UlApi.GetConfigString(UlApi.InfoType.BOARDINFO, _boardNum, 0, UlApi.ConfigItem.BISERIALNUM);
                 }
                 catch (ULException)
                 {
@@ -680,9 +680,9 @@ namespace RentaZa.DAQami.Hal.UL
             if (_deviceInfo is ULSimulatedDeviceInfo)
             {
                 // Simulated channels 5, 6 and 7 get sine, square and sawtooth sources.
-                UlApi.SetConfigEnum<UlApi.DemoSourceType>(UlApi.InfoType.BOARDINFO, _boardNum, 5, (int)UlApi.ConfigItem.BIDEMOSOURCE, UlApi.DemoSourceType.Sine);
-                UlApi.SetConfigEnum<UlApi.DemoSourceType>(UlApi.InfoType.BOARDINFO, _boardNum, 6, (int)UlApi.ConfigItem.BIDEMOSOURCE, UlApi.DemoSourceType.Square);
-                UlApi.SetConfigEnum<UlApi.DemoSourceType>(UlApi.InfoType.BOARDINFO, _boardNum, 7, (int)UlApi.ConfigItem.BIDEMOSOURCE, UlApi.DemoSourceType.Sawtooth);
+                UlApi.SetConfigEnum<UlApi.DemoSourceType>(UlApi.InfoType.BOARDINFO, _boardNum, 5, UlApi.ConfigItem.BIDEMOSOURCE, UlApi.DemoSourceType.Sine);
+                UlApi.SetConfigEnum<UlApi.DemoSourceType>(UlApi.InfoType.BOARDINFO, _boardNum, 6, UlApi.ConfigItem.BIDEMOSOURCE, UlApi.DemoSourceType.Square);
+                UlApi.SetConfigEnum<UlApi.DemoSourceType>(UlApi.InfoType.BOARDINFO, _boardNum, 7, UlApi.ConfigItem.BIDEMOSOURCE, UlApi.DemoSourceType.Sawtooth);
             }
 
             UpdateFirmwareVersions();
@@ -700,8 +700,8 @@ namespace RentaZa.DAQami.Hal.UL
             int connectionCode = netDeviceInfo.ConnectionCode;
             // The connection code and config state must both be written before the probe loop,
             // because the loop only checks whether the device accepted them.
-            UlApi.SetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, (int)UlApi.ConfigItem.BINETCONNECTCODE, connectionCode);
-            UlApi.SetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, (int)UlApi.ConfigItem.BIENETCONFIGSTATE, BIDISCONNECT_PASSWORD);
+            UlApi.SetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, UlApi.ConfigItem.BINETCONNECTCODE, connectionCode);
+            UlApi.SetConfigInt(UlApi.InfoType.BOARDINFO, _boardNum, 0, UlApi.ConfigItem.BIENETCONFIGSTATE, BIDISCONNECT_PASSWORD);
 
             bool connected = false;
             // Tries up to 25 FlashLED probes. Only CONNECTIONCODEIGNORED marks the attempt as
