@@ -203,7 +203,7 @@ namespace ULx {
             else {
                 if (functionInfo.pacerSupport && (!this.pacerOverride)) {
                     // The hardware-paced rate is clamped to [minHWPacedRate, maxScanRate].
-                    this.scanRate = (float)(Math.Max(functionInfo.minHWPacedRate, Math.Min(scanRate, maxScanRate)));
+                    this.scanRate = Math.Max(functionInfo.minHWPacedRate, Math.Min(scanRate, maxScanRate));
                 }
                 else {
                     this.scanRate = scanRate;
@@ -883,9 +883,9 @@ namespace ULx {
                     int curIndex = 0;
                     int retVal = 0;
                     if (synchronizeULCalls) {
-                        retVal = (int)ulSynchronizer.StopBackground(deviceID, functionType);
+                        retVal = ulSynchronizer.StopBackground(deviceID, functionType);
                     } else {
-                        retVal = (int)CbwApi.Instance.StopIOBackground(deviceID, (int)functionType);
+                        retVal = CbwApi.Instance.StopIOBackground(deviceID, (int)functionType);
                     }
                     // Waits until the driver reports the background scan stopped. A dead-device
                     // error forces Idle, so the loop cannot spin on missing hardware.
@@ -902,7 +902,7 @@ namespace ULx {
                     }
                     // A failing stop request still ends in Error, even after the status reached
                     // Idle.
-                    if (retVal != (int)GalsarenDaq.ErrorInfo.ErrorCode.NoErrors) {
+                    if (retVal != GalsarenDaq.ErrorInfo.ErrorCode.NoErrors) {
                         Status = GalsarenDaq.Status.Error;
                     }
                 } else {

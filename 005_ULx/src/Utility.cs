@@ -160,7 +160,7 @@ namespace ULx
                // The Fine step is scaled by the digit just below the dropped order; at 5 or above
                // it uses that digit, otherwise the digit plus one, which gives a larger step
                // across the boundary.
-               Int64 units_digit = (Int64)(absvalue % (10 * step) / step);
+               Int64 units_digit = absvalue % (10 * step) / step;
                if (units_digit >= 5)
                {
                   step = step * units_digit;

@@ -105,7 +105,7 @@ namespace RentaZa.DAQami.LegacyCompatibility
                                 long startTime = reader.ReadInt64();
                                 double scanRate = reader.ReadDouble();
                                 //new samples available
-                                int channelNum = (int) _configFileInfo.ChannelNumDictionary[channel];
+                                int channelNum = _configFileInfo.ChannelNumDictionary[channel];
                                 // The period is stored in the ScanRate slot; for example, 1000 Hz
                                 // becomes 0.001.
                                 ci = new ChannelInfo(channelNum, DateTime.FromBinary(startTime),

@@ -25,7 +25,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceInfo
         {
             _interfaceType = interfaceType;
             UniqueId = uniqueId;
-            ProductId = (uint)pid;
+            ProductId = pid;
             SerialNumber = uniqueId;
         }
 
@@ -38,7 +38,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceInfo
             _interfaceType = InterfaceType.Usb;
             FirmwareVersions = firmwareVersions;
             UniqueId = uniqueId;
-            ProductId = (uint)pid;
+            ProductId = pid;
             SerialNumber = uniqueId;
         }
 

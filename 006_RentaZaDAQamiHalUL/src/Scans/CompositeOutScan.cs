@@ -724,7 +724,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         {
             // The FIFO size is treated as at least 4096, so the minimum priming size is at least
             // 8192 samples.
-            var fifoCount = Math.Max((int)DaqDevInfoApi.Instance.GetDACFifoSize(controller.DeviceType), 4096);
+            var fifoCount = Math.Max(DaqDevInfoApi.Instance.GetDACFifoSize(controller.DeviceType), 4096);
             return fifoCount * 2;
         }
 

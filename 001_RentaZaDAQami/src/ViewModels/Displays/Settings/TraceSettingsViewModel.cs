@@ -35,9 +35,7 @@ namespace RentaZa.DAQami.ViewModels.Displays.Settings
             // object leaves the channel as it was.
             _cm = cm;
             Name = cm.Name;
-            // The cast throws InvalidCastException if the channel's brush is not a
-            // SolidColorBrush.
-            Color = (SolidColorBrush)cm.Color;
+            Color = cm.Color;
         }
 
         #endregion
@@ -114,7 +112,7 @@ namespace RentaZa.DAQami.ViewModels.Displays.Settings
         {
             _cm.Name = this.Name;
             // The channel gets the same brush instance held here, not a copy.
-            _cm.Color = (SolidColorBrush)this.Color;
+            _cm.Color = this.Color;
         }
 
         /// <summary>
