@@ -515,23 +515,23 @@ namespace RentaZa.DAQami.Service
             var device = App.Services.DeviceManager.ConfiguredDevices[boardNum];
             switch (device.HalDevice.DeviceInfo.ProductId)
             {
-                case 117:
-                case 122:
-                case 135:
-                case 226:
-                case 291:
+                case (uint)ProductId.MINI_LAB1008:
+                case (uint)ProductId.USB_1208LS:
+                case (uint)ProductId.MINI_LAB1008_001:
+                case (uint)ProductId.MINI_LAB1008_002:
+                case (uint)ProductId.MINI_LAB1008_004:
                     ErrorDialog.Show(LocalizedErrorMessages.Error_AlreadyActive, LocalizedErrorMessages.Solution_AlreadyActive);
                     return true;
 
-                case 130:
-                case 161:
-                case 240:
-                case 248:
+                case (uint)ProductId.USB_1208FS:
+                case (uint)ProductId.USB_1408FS:
+                case (uint)ProductId.USB_7204:
+                case (uint)ProductId.USB_1208FS_002:
                     ErrorDialog.Show(LocalizedErrorMessages.Error_MixedHWPacedScansNotSupported, LocalizedErrorMessages.Solution_MixedHWPacedScansNotSupported);
                     return true;
 
-                case 317:
-                case 318:
+                case (uint)ProductId.USB_1808:
+                case (uint)ProductId.USB_1808X:
                     ErrorDialog.Show(LocalizedErrorMessages.Error_DiOrCiHwAndAiSwNotSupported, LocalizedErrorMessages.Solution_DiOrCiHwAndAiSwNotSupported);
                     return true;
             }

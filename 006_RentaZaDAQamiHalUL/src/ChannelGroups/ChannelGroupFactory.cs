@@ -393,11 +393,11 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
         {
             switch (pid)
             {
-                case 132:
-                case 140:
-                case 150:
-                case 153:
-                case 189:
+                case (uint)Enums.ProductId.USB_PDISO8:
+                case (uint)Enums.ProductId.USB_PDISO8_001:
+                case (uint)Enums.ProductId.USB_PDISO8_40:
+                case (uint)Enums.ProductId.USB_1608HS_2AO:
+                case (uint)Enums.ProductId.USB_1608HS:
                     return true;
                 default: return false;
             }

@@ -69,9 +69,9 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
             var compiCaps = this._devCaps.Compi;
             var ciCaps = this._devCaps.Ci;
 
-            // These two product ids share their rate limits between counter and digital input
+            // The USB_CTR04 and USB_CTR08 share their rate limits between counter and digital input
             // channels instead of AI channels.
-            if (this._devCaps.ProductId == 302 || this._devCaps.ProductId == 295)
+            if (this._devCaps.ProductId == (uint)Enums.ProductId.USB_CTR04 || this._devCaps.ProductId == (uint)Enums.ProductId.USB_CTR08)
             {
                 int ciActiveChannelCount = 0;
                 if (this._channelGroup.CiChannelGroup != null)

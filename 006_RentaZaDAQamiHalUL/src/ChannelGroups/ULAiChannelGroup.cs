@@ -107,8 +107,8 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
 				// requirements of the basic scan rate limits calculator:
 				// - For 1616FS, the minimum scan rate is supposed to be 0.001
 				// - For 1616FS, the maximum scan rate depends on how many channels are in the group
-				if (deviceCaps.ProductId == 129u ||
-					deviceCaps.ProductId == 212u)
+				if (deviceCaps.ProductId == (uint)Enums.ProductId.USB_1616FS ||
+					deviceCaps.ProductId == (uint)Enums.ProductId.USB_1616FS_USB)
 				{
 					return new Usb1616FSScanRateCalculator(this, deviceCaps);
 				}

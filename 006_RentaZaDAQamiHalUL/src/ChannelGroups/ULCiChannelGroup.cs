@@ -88,10 +88,10 @@ namespace RentaZa.DAQami.Hal.UL.ChannelGroups
 				int activeChannelCount = this.Count(channel => channel.IsActive);
 
 				double maxHWPacedScanRate;
-				// Only for product ids 302 and 295 is the hardware-paced rate shared among active
+				// Only for the USB_CTR04 and USB_CTR08 is the hardware-paced rate shared among active
 				// channels; other devices keep the full caps value.
-				if (device.DeviceInfo.ProductId == 302u ||
-					device.DeviceInfo.ProductId == 295u)
+				if (device.DeviceInfo.ProductId == (uint)Enums.ProductId.USB_CTR04 ||
+					device.DeviceInfo.ProductId == (uint)Enums.ProductId.USB_CTR08)
 				{
 					// Math.Max(1, count) avoids dividing by zero when no channel is active, so the
 					// full rate applies.

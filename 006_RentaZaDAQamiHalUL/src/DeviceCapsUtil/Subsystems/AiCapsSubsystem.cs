@@ -239,10 +239,10 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
                 // pin-multiplexing, so just hardcode this stuff
                 switch (ProductId)
                 {
-                    case 189:
-                    case 153:
-                    case 318:
-                    case 317:
+                    case (uint)Enums.ProductId.USB_1608HS:
+                    case (uint)Enums.ProductId.USB_1608HS_2AO:
+                    case (uint)Enums.ProductId.USB_1808X:
+                    case (uint)Enums.ProductId.USB_1808:
                         return true;
 
                     default:
