@@ -638,10 +638,10 @@ namespace RentaZa.DAQami.LegacyCompatibility
             string macAddress = deviceInfoElement.Attribute(Keys.MACAddress).Value;
 
             var detectionType = EnetDeviceDetectionType.Auto;
-            // Auto-detect uses an empty host and port 54211. Host and port are read from the file
+            // Auto-detect uses an empty host and the default port. Host and port are read from the file
             // only in Manual mode.
             string networkHost = string.Empty;
-            int port = 54211;
+            int port = ULNetworkDeviceInfo.DEFAULT_PORT;
 
             var detectionTypeString = deviceElement.Attribute(Keys.NetworkDetectionType).Value;
             if (detectionTypeString == Keys.Manual)
