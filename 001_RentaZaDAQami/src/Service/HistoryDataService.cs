@@ -268,7 +268,7 @@ namespace RentaZa.DAQami.Service
                     // Any subsystem holding more than one million samples makes the user pick a
                     // time range before reading. The file info is read before this choice, so the
                     // check costs no data read.
-                    if (info.Subsystems.Any(subsystem => subsystem.MaxDataCount > 1000000))
+                    if (info.Subsystems.Any(subsystem => subsystem.MaxDataCount > AcquisitionDataService.MAX_DATA_COUNT))
                     {
                         bool? tdmsDialogResult = null;
                         var tdmsDialogViewModel = new OpenLargeTDMSDialogViewModel(info);
