@@ -445,14 +445,14 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 					var internalStopTrigger = ((SoftwareLinkedScanTrigger)StopTrigger).InternalTrigger;
 					if (internalStopTrigger.HasFired)
 					{
-						var soloStopTrigEll = internalStopTrigger.TimeOfFire.Subtract(rawSampleResult.StartTime).TotalSeconds;
+						var stopFireTime = internalStopTrigger.TimeOfFire.Subtract(rawSampleResult.StartTime).TotalSeconds;
 						var latestSampleTime = (_prebuffer.Count - 1) / sampleRate;
-						if (soloStopTrigEll <= latestSampleTime)
+						if (stopFireTime <= latestSampleTime)
 						{
 							// Rounding up keeps the sample that straddles the stop time. The count
 							// is then held between 2 and the prebuffer length, so a stop fired
 							// just after the start still publishes two samples.
-							var stopIndex = (int)Math.Ceiling(soloStopTrigEll * sampleRate);
+							var stopIndex = (int)Math.Ceiling(stopFireTime * sampleRate);
 							sampleCount = (int)(stopIndex - startIndex);
 							if (sampleCount < 2)
 								sampleCount = 2;
@@ -507,13 +507,13 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 			}
 			// The total the published count would reach after this block; it decides whether the
 			// block ends exactly on the limit, runs past it or falls short.
-			var ll = newHardwareData[0].Count + _publishedCount;
-			if (_stopTrigSampleCount == ll)
+			var countAfterBlock = newHardwareData[0].Count + _publishedCount;
+			if (_stopTrigSampleCount == countAfterBlock)
 			{
 				stop = true;
 				return new ProcessedHardwareSampleResult(newHardwareData, _publishedCount);
 			}
-			if (_stopTrigSampleCount < ll)
+			if (_stopTrigSampleCount < countAfterBlock)
 			{
 				// Only the part that reaches the limit is kept, e.g. with a limit of 1000, 900
 				// published and a block of 200, each channel keeps its first 100 values.
@@ -968,10 +968,10 @@ namespace RentaZa.DAQami.Hal.UL.Scans
 					// If the stop trigger has already fired at this point, we return only the samples up to it
 					// and note that we should stop.  This can happen if, for example, the 
 					// stop trigger occurs milliseconds after the start trigger.
-					var soloStopTrigEll = StopTrigger.TimeOfFire.Subtract(sampleResult.StartTime).TotalSeconds;
-					if (soloStopTrigEll <= _prebuffer.GetTimestamp(_prebuffer.Count - 1))
+					var stopFireTime = StopTrigger.TimeOfFire.Subtract(sampleResult.StartTime).TotalSeconds;
+					if (stopFireTime <= _prebuffer.GetTimestamp(_prebuffer.Count - 1))
 					{
-						var newStopIndex = _prebuffer.BinarySearchTimeStamps(soloStopTrigEll, true);
+						var newStopIndex = _prebuffer.BinarySearchTimeStamps(stopFireTime, true);
 						sampleCount = (int)(newStopIndex - startIndex);
 						if (sampleCount < 2)
 							sampleCount = 2;
