@@ -287,9 +287,9 @@ namespace RentaZa.DAQami.Service
                 SetState(ScanStatus.Idle);
                 return;
             }
-            catch (TdmsFileNameDoesNotMatchSystemLocaleException acchhh)
+            catch (TdmsFileNameDoesNotMatchSystemLocaleException ex)
             {
-                ErrorDialog.Show(String.Format(LocalizedErrorMessages.Error_TdmsFileNameDoesNotMatchSystemLocale, acchhh.FileName),
+                ErrorDialog.Show(String.Format(LocalizedErrorMessages.Error_TdmsFileNameDoesNotMatchSystemLocale, ex.FileName),
                     LocalizedErrorMessages.Solution_TdmsFileNameDoesNotMatchSystemLocale);
                 SetState(ScanStatus.Idle);
                 return;
