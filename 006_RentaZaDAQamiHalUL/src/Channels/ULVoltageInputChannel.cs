@@ -67,8 +67,8 @@ namespace RentaZa.DAQami.Hal.UL.Channels
         /// </summary>
         private static readonly Units[] _supportedUnits = { Units.Volts, Units.MilliVolts, Units.MicroVolts, default(Units) };
 
-        private const int DataRateConfigItem = 362;
-        private const int AdRangeConfigItem = 6;
+        private const int DataRateConfigItem = UlApi.ConfigItem.BIADDATARATE;
+        private const int AdRangeConfigItem = UlApi.ConfigItem.BIRANGE;
 
         #endregion
 

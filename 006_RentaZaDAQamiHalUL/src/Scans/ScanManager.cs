@@ -31,8 +31,8 @@ namespace RentaZa.DAQami.Hal.UL.Scans
     /// </remarks>
     internal class ScanManager
     {
-        private const int BoardInfoNumAiChannels = 7;
-        private const int BoardInfoNumExpTempChannels = 208;
+        private const int BoardInfoNumAiChannels = UlApi.ConfigItem.BINUMADCHANS;
+        private const int BoardInfoNumExpTempChannels = UlApi.ConfigItem.BINUMTEMPCHANS;
 
         private IList<Scan> _scans;
         private IList<Scan> _inputScans;
@@ -160,16 +160,16 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         {
             foreach (ULDevice device in _devices)
             {
-                // Info item 7 reports the number of AI channels the board has now. If it is below
-                // the count the capabilities expect for the selected mode, an expansion board has
-                // been removed.
+                // Info item BINUMADCHANS reports the number of AI channels the board has now. If
+                // it is below the count the capabilities expect for the selected mode, an
+                // expansion board has been removed.
                 int boards = UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, device.BoardNum, 0, BoardInfoNumAiChannels);
 
                 if (boards < device.Caps.Ai.GetNumAiChannels(device.SelectedChannelMode))
                     throw new ExpansionNoLongerConnectedException(device.BoardNum);
 
-                // Info item 208 reports the expansion temperature channel count. A value below the
-                // capability count means a temperature expansion is gone.
+                // Info item BINUMTEMPCHANS reports the expansion temperature channel count. A
+                // value below the capability count means a temperature expansion is gone.
                 int numExpTempChan = UlApi.GetConfigInt(UlApi.InfoType.BOARDINFO, device.BoardNum, 0, BoardInfoNumExpTempChannels);
 
                 // if temperature channels were present earlier and their number is now less...

@@ -29,9 +29,9 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
             public const string NumTempChannels = "NumTempChannels";
         }
 
-        private const int NumTempChannelsConfigItem = 208;
-        private const int NumTriggerTypesConfigItem = 318;
-        private const int TriggerTypeListConfigItem = 319;
+        private const int NumTempChannelsConfigItem = UlApi.ConfigItem.BINUMTEMPCHANS;
+        private const int NumTriggerTypesConfigItem = UlApi.ConfigItem.BIADNUMTRIGTYPES;
+        private const int TriggerTypeListConfigItem = UlApi.ConfigItem.BIADTRIGTYPE;
 
         private static readonly double[] SUPPORTED_DATA_RATES = new[] { 3750.0, 2000.0, 1000.0, 500.0, 100.0, 60.0, 50.0, 30.0, 25.0, 15.0, 10.0, 5.0, 2.5 };
         private static readonly IList<double> NO_DATA_RATES = new double[] { };                           // stays empty for other boards
