@@ -52,8 +52,6 @@ namespace RentaZa.DAQami.Views.Displays
             // stays false and the next Loaded tries again.
             if (!_attached)
             {
-                var _ = (FrameworkElement)sender;
-
                 _displayContainer = ControlFinder.FindParent<DisplayContainer>(this);
                 if (_displayContainer != null)
                 {
@@ -79,8 +77,6 @@ namespace RentaZa.DAQami.Views.Displays
         {
             if (_attached)
             {
-                var _ = (DependencyObject)sender;
-
                 // Removes the handlers from the same container they were added to at load time,
                 // even if the control has since been moved.
                 DragDropManager.RemoveDragEnterHandler(_displayContainer, OnDragEnter);
