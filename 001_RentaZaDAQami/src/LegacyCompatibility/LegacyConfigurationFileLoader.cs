@@ -590,7 +590,7 @@ namespace RentaZa.DAQami.LegacyCompatibility
                 // First throws if the device manager offers no digital start trigger.
                 var digitalTrigger = (DigitalTrigger)availableStartTriggers.First(triggerToCheck => triggerToCheck is DigitalTrigger);
                 digitalTrigger.SelectedMode = digitalTriggerMode.Value;
-                hal.DeviceManager.StartTrigger = (Trigger)digitalTrigger;
+                hal.DeviceManager.StartTrigger = digitalTrigger;
             }
             else
             {

@@ -63,8 +63,8 @@ namespace RentaZa.DAQami.Hal.UL.Scans
                 // ports whose bits are all outputs are left out. The same test is repeated in
                 // AddChannelsToController and must stay matched with it.
                 activeChannels.AddRange(from port in channelGroup.DigitalChannelGroup.Ports
-                                        where ((IHalChannel)port).IsActive == true &&
-                                        port.Any(channel => ((IHalInputOutputChannel)channel).Direction == IODirection.Input)
+                                        where port.IsActive == true &&
+                                        port.Any(channel => channel.Direction == IODirection.Input)
                                         select port as IHalChannel);
             }
 
@@ -158,10 +158,10 @@ namespace RentaZa.DAQami.Hal.UL.Scans
             {
                 foreach (IDigitalPort port in CompositeInChannelGroup.DigitalChannelGroup.Ports)
                 {
-                    if (((IHalChannel)port).IsActive)
+                    if (port.IsActive)
                     {
                         //Composite does not support port-based scanning. Only add Input channels
-                        if (port.Any(channel => ((IHalInputOutputChannel)channel).Direction == IODirection.Input))
+                        if (port.Any(channel => channel.Direction == IODirection.Input))
                         {
                             controller.AddChannel(CreateMccDaqChannelInfo((ULDigitalPort)port, controller));
                             Scan.CheckError(controller, false);

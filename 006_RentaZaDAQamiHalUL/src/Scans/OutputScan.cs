@@ -165,7 +165,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
         {
           var io = (IHalInputOutputChannel) channel;
           if (channel.IsActive && io.Direction == IODirection.Output)
-            ((IHalOutputChannel) io).SelectedSignalChanged += OnChannelSelectedSignalChanged;
+            io.SelectedSignalChanged += OnChannelSelectedSignalChanged;
         }
         else
         {
@@ -235,7 +235,7 @@ namespace RentaZa.DAQami.Hal.UL.Scans
           {
             var io = (IHalInputOutputChannel) channel;
             if (channel.IsActive && io.Direction == IODirection.Output)
-              ((IHalOutputChannel) io).SelectedSignalChanged -= OnChannelSelectedSignalChanged;
+              io.SelectedSignalChanged -= OnChannelSelectedSignalChanged;
           }
           else
           {

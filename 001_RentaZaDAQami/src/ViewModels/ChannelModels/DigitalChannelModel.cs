@@ -43,7 +43,7 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
         /// <param name="indexInPort">Channel number within the digital port</param>
         /// <param name="channelGroup">The channel group the channel is part of</param>
         public DigitalChannelModel(DeviceModel parentDevice, IDigitalChannel channel, DigitalPortModel port, ULChannelGroup channelGroup, SolidColorBrush color)
-            : base(parentDevice, (IHalInputOutputChannel)channel, channelGroup, color)
+            : base(parentDevice, channel, channelGroup, color)
         {
             // The port must be set before PortIndex, because the channel data is built from the
             // bit position and the port's shared data.

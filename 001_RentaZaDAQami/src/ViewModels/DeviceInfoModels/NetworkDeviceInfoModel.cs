@@ -34,9 +34,8 @@ namespace RentaZa.DAQami.ViewModels.DeviceInfoModels
 
         public string MACAddress
         {
-            // The cast reads UniqueId from the ULDeviceInfo base, which this property exposes as
-            // the MAC address.
-            get { return ((ULDeviceInfo)_deviceInfo).UniqueId; }
+            // The device's UniqueId is exposed here as the MAC address.
+            get { return _deviceInfo.UniqueId; }
         }
 
         public int ConnectionCode
