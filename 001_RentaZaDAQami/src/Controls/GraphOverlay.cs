@@ -70,26 +70,26 @@ namespace RentaZa.DAQami.Controls
         /// </summary>
         private static void OnGraphChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GraphOverlay this_ = (GraphOverlay)d;
+            GraphOverlay overlay = (GraphOverlay)d;
             Graph oldGraph = (Graph)e.OldValue;
             Graph newGraph = (Graph)e.NewValue;
 
             if (oldGraph != null)
             {
-                WeakEventManager<Graph, RoutedEventArgs>.RemoveHandler(oldGraph, "Loaded", this_.OnGraphLoaded);
-                WeakEventManager<Graph, RoutedEventArgs>.RemoveHandler(oldGraph, "Unloaded", this_.OnGraphUnloaded);
+                WeakEventManager<Graph, RoutedEventArgs>.RemoveHandler(oldGraph, "Loaded", overlay.OnGraphLoaded);
+                WeakEventManager<Graph, RoutedEventArgs>.RemoveHandler(oldGraph, "Unloaded", overlay.OnGraphUnloaded);
 
-                if (this_._plotArea != null)
+                if (overlay._plotArea != null)
                 {
-                    WeakEventManager<FrameworkElement, SizeChangedEventArgs>.RemoveHandler(this_._plotArea, "SizeChanged", this_.OnPlotAreaSizeChanged);
-                    this_._plotArea = null;
+                    WeakEventManager<FrameworkElement, SizeChangedEventArgs>.RemoveHandler(overlay._plotArea, "SizeChanged", overlay.OnPlotAreaSizeChanged);
+                    overlay._plotArea = null;
                 }
             }
 
             if (newGraph != null)
             {
-                WeakEventManager<Graph, RoutedEventArgs>.AddHandler(newGraph, "Loaded", this_.OnGraphLoaded);
-                WeakEventManager<Graph, RoutedEventArgs>.AddHandler(newGraph, "Unloaded", this_.OnGraphUnloaded);
+                WeakEventManager<Graph, RoutedEventArgs>.AddHandler(newGraph, "Loaded", overlay.OnGraphLoaded);
+                WeakEventManager<Graph, RoutedEventArgs>.AddHandler(newGraph, "Unloaded", overlay.OnGraphUnloaded);
             }
         }
 
