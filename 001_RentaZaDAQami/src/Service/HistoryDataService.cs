@@ -452,10 +452,9 @@ namespace RentaZa.DAQami.Service
                 }
             }
 
-            const double MicroSecondsPerSecond = 1e6;
             // Converts the fastest scan rate into a sample period in microseconds. For example, a
             // fastest rate of 1000 scans per second gives 1e6 / 1000 = 1000 microseconds.
-            return MicroSecondsPerSecond / maxRate;
+            return MathConstants.MICROSECONDS_IN_SECOND / maxRate;
         }
 
         /// <summary>
