@@ -139,8 +139,8 @@ namespace RentaZa.DAQami.Hal.UL.Channels
             if (OutputChannelInfo != null)
               directions.Add(IODirection.Output);
 
-            // This override replaces the base setter and does not call it. Default signals are
-            // therefore not set up here, and the direction list is rebuilt from the caps.
+            // base.Device above ran ULInputOutputChannel's setter, which sets up default signals
+            // when none are set; the direction list is rebuilt here from the caps.
             this._supportedDirections = directions.ToArray();
           }
         }

@@ -450,8 +450,8 @@ namespace RentaZa.DAQami.ViewModels.Displays
                 // As acquisition rolls in that extra blockSize is where the new data will be displayed.
                 if (zoomLevel > 1.0)
                 {
-                    // Running example: the same data gives 5, leaving one spare block to the right
-                    // for incoming data.
+                    // Running example: the same data also gives 6, since 5 + 4 + 1 reaches 10 and
+                    // 6 + 4 + 1 passes it. With 10.5 s it gives 6 where the stopped case gives 7.
                     while (scrollMax + windowSize + blockSize <= maxSeconds)
                     {
                         scrollMax += blockSize;

@@ -166,8 +166,9 @@ namespace RentaZa.DAQami.ViewModels.Displays.GraphHelpers
                             scanRate = channel.Data.ScanRate;
                         }
 
-                        // This is negative when the returned data begins before the visible range
-                        // start.
+                        // actualStartTime is the requested start less the first returned sample's
+                        // time, so this is that sample's time in seconds from the acquisition
+                        // start, its X value.
                         Double startTimeOffset = Math.Max(range.Minimum, 0) - actualStartTime;
 
                         if (channel is DigitalChannelModel)
@@ -198,7 +199,7 @@ namespace RentaZa.DAQami.ViewModels.Displays.GraphHelpers
         /// <param name="scanRate">The used for generating X values for the given data. Value represented in hertz (Hz)</param>
         /// <param name="digitalChNum">The 0-based number of this channel within its digital port</param>
         /// <param name="numDigitalChans">The total number of digital channels being displayed in the graph</param>
-        /// <param name="startTimeOffset">The offset.  Typically 0, unless there is a gap in the data, in which case this value will be negative to indicate the data start time is earlier than the x-axis range start.</param>
+        /// <param name="startTimeOffset">The X value of the first sample: its time in seconds from the acquisition start.</param>
         /// <param name="whiteSpaceOffset">The whitespace offset.</param>
         /// <param name="channelHeight">Height of the channel.</param>
         /// <param name="data">The data to show</param>
@@ -246,7 +247,7 @@ namespace RentaZa.DAQami.ViewModels.Displays.GraphHelpers
         /// </summary>
         /// <param name="digitalChNum">The 0-based number of this channel within its digital port</param>
         /// <param name="numDigitalChans">The total number of digital channels being displayed in the graph</param>
-        /// <param name="startTimeOffset">The offset.  Typically 0, unless there is a gap in the data, in which case this value will be negative to indicate the data start time is earlier than the x-axis range start.</param>
+        /// <param name="startTimeOffset">Added to each time stamp to give its X value: the time, in seconds from the acquisition start, that the time stamps count from.</param>
         /// <param name="whiteSpaceOffset">The whitespace offset.</param>
         /// <param name="channelHeight">Height of the channel.</param>
         /// <param name="data">The data to show</param>
@@ -284,7 +285,7 @@ namespace RentaZa.DAQami.ViewModels.Displays.GraphHelpers
         /// Constructs a list of <see cref="Point"/>s for an analog channel using the
         /// given region's settings.
         /// </summary>
-        /// <param name="startTimeOffset">The offset.  Typically 0, unless there is a gap in the data, in which case this value will be negative to indicate the data start time is earlier than the x-axis range start.</param>
+        /// <param name="startTimeOffset">The X value of the first sample: its time in seconds from the acquisition start.</param>
         /// <param name="scanRate">The scan rate of the acquisition. Value represented in hertz (Hz)</param>
         /// <param name="data">The data to show</param>
         private static List<Point> BuildAnalogPointsList(double startTimeOffset, double scanRate, IList<double> data)
@@ -308,7 +309,7 @@ namespace RentaZa.DAQami.ViewModels.Displays.GraphHelpers
         /// Constructs a list of <see cref="Point"/>s for an analog channel using the
         /// given region's settings.
         /// </summary>
-        /// <param name="startTimeOffset">The offset.  Typically 0, unless there is a gap in the data, in which case this value will be negative to indicate the data start time is earlier than the x-axis range start.</param>
+        /// <param name="startTimeOffset">Added to each time stamp to give its X value: the time, in seconds from the acquisition start, that the time stamps count from.</param>
         /// <param name="data">The data to show</param>
         /// <param name="timeStamps">The time stamps for the data in seconds</param>
         private static List<Point> BuildIrregularAnalogPointsList(double startTimeOffset, IList<double> data, IList<double> timeStamps)
