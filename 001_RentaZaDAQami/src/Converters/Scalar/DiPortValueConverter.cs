@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Windows;
 using static RentaZa.DAQami.ViewModels.Displays.ScalarViewDisplayModel.ScalarDigitalPortModel;
 
 namespace RentaZa.DAQami.Converters.Scalar
@@ -11,6 +13,13 @@ namespace RentaZa.DAQami.Converters.Scalar
             {
                 // Too few binding values means the binding is still initialising.
                 return double.NaN.ToString();
+            }
+
+            // A source that has not resolved yet gives UnsetValue; returning it defers the text
+            // until the binding has real values.
+            if (values.Take(3).Any(v => v == DependencyProperty.UnsetValue))
+            {
+                return DependencyProperty.UnsetValue;
             }
 
             var value = (double)values[0];
