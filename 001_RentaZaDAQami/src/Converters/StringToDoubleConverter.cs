@@ -8,11 +8,10 @@ namespace RentaZa.DAQami.Converters
                                         object parameter, System.Globalization.CultureInfo culture)
         {
             double result;
-            // Parsing uses the current culture; on success the original value is passed through
-            // unchanged, not the parsed double.
+            // Parsing uses the current culture; on success the parsed double is returned.
             if (value != null && double.TryParse(value.ToString(), out result))
             {
-                return value;
+                return result;
             }
             else
             {
