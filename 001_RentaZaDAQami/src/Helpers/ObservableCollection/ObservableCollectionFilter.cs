@@ -90,10 +90,10 @@ namespace RentaZa.DAQami.Helpers.ObservableCollection
                 case NotifyCollectionChangedAction.Replace:
                     TItem addedItem2 = (TItem)e.NewItems[0];
                     TItem removedItem2 = (TItem)e.OldItems[0];
-                    // Adding before removing keeps the view correct when the new and old items are
+                    // Removing before adding keeps the view correct when the new and old items are
                     // equal.
-                    UpdateFilter(addedItem2);
                     _filteredCollection.Remove(removedItem2);
+                    UpdateFilter(addedItem2);
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     _filteredCollection.Clear();

@@ -80,8 +80,7 @@ namespace RentaZa.DAQami.Helpers.ObservableCollection
                     {
                         TItem newItem = (TItem)e.NewItems[0];
                         TItem oldItem = (TItem)e.OldItems[0];
-                        // The new item is subscribed before the old one is removed. This matches
-                        // the base order for Replace.
+                        // The new item is subscribed before the old one is removed.
                         PropertyChangedEventManager.AddHandler(newItem, OnItemPropertyChanged, _propertyName);
                         PropertyChangedEventManager.RemoveHandler(oldItem, OnItemPropertyChanged, _propertyName);
                         break;
