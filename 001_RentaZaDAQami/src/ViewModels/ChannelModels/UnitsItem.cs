@@ -38,17 +38,17 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels
         {
             switch (unitsType)
             {
-                case Units.Volts:
-                case Units.DegreesCelsius:
-                    // Default scale factors by unit type. For example, mV gives 0.001 and uV gives
-                    // 0.000001. Unlisted types use 1.
-                    return 1000;
-                case Units.DegreesFahrenheit:
-                case Units.Kelvin:
-                    return 1000000;
-                case Units.MicroVolts:
-                    return 0.000001;
                 case Units.MilliVolts:
+                case Units.MilliAmps:
+                    // Default scale factors from the base unit, as the HAL scales the readings.
+                    // For example, mV gives 1000 and kHz gives 0.001. Unlisted types use 1.
+                    return 1000;
+                case Units.MicroVolts:
+                case Units.MicroAmps:
+                    return 1000000;
+                case Units.MegaHertz:
+                    return 0.000001;
+                case Units.KiloHertz:
                     return 0.001;
                 default:
                     return 1;
