@@ -143,17 +143,19 @@ namespace RentaZa.DAQami.ViewModels.ChannelModels.Data
         /// </summary>
         public override IList<double> GetAllAvailableData()
         {
-            var retData = new List<double>();
-            if (_portData == null)
-                return retData;
-            // Reads the port buffer without taking DataLock, unlike the other read methods.
-            foreach (double portData in _portData.UnsafeData)
+            return ReadLock(() =>
             {
-                //mask it so only data for this channel is stored
-                double masked = (double)(((uint)portData & _portMask) >> _portIndex);
-                retData.Add(masked);
-            }
-            return retData;
+                var retData = new List<double>();
+                if (_portData == null)
+                    return retData;
+                foreach (double portData in _portData.UnsafeData)
+                {
+                    //mask it so only data for this channel is stored
+                    double masked = (double)(((uint)portData & _portMask) >> _portIndex);
+                    retData.Add(masked);
+                }
+                return retData;
+            });
         }
 
         /// <summary>
