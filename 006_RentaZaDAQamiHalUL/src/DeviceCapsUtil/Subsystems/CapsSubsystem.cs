@@ -149,7 +149,7 @@ namespace RentaZa.DAQami.Hal.UL.DeviceCapsUtil.Subsystems
 
         /// <summary>
         /// Splits measurement codes into two unit kinds at 200. For example, 199 and any negative
-        /// code give Volts, while 200 and anything above give ThermocoupleVolts.
+        /// code give Volts, while 200 and anything above give MilliAmps.
         /// </summary>
         protected Units GetUnits(Int32 code)
         {
